@@ -1,0 +1,24 @@
+using System.Windows.Controls;
+using System.Windows;
+
+namespace melvimex
+{
+    //! プラグインクラス
+  public abstract class PluginObject
+  {
+    /// <summary>
+    /// Default plugins have no icon, resource or resource handling; subclasses override what they
+    /// need.
+    /// </summary>
+    public virtual System.Windows.UIElement CreateIcon()
+    { return null; }
+
+    public virtual PluginResource CreatePluginResource()
+    { return null; }
+
+    public virtual void SetPluginResource( PluginResource plugin_resource )
+    {}
+
+    public PluginInfo Info;
+  }
+}

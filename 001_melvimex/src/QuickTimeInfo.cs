@@ -1,0 +1,9 @@
+namespace melvimex
+{
+	/// <summary>
+	/// QuickTimeInfo：QuickTimeファイル情報クラス
+	/// </summary>
+	public class QuickTimeInfo
+	{
+	}
+}

@@ -1,0 +1,1335 @@
+using System;
+using System.Xml;
+using System.Threading;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace melvimex
+{
+    public abstract class SourceElement : Element
+    {
+        protected object lockObject;
+        protected long privateStartTime;
+        //この素材のIN点
+        protected long privateInPoint;
+        protected long privateOutPoint;
+        protected double privateFrameRate;
+        protected long privateOneFrameTime;
+        protected long privateFrameCount;
+        protected long privateDuration;
+        protected List<EffectElement> PrivateEffectList;
+        protected long nextTimeSaved;
+        protected bool isInitLayerTransform;
+        private MixElement parentElement;
+        public List<SubElement> SubElementList;
+        private bool hasAudioFlag;
+        private bool hasVisualFlag;
+        private bool isMovieSourceFlag;
+        private bool isTextSourceFlag;
+        private bool hasAnotherViewModeFlag;
+        private int widthValue;
+        private int heightValue;
+        private double srcSpeedValue;
+        public TransformParam transform;
+        public readonly CutList cutList = new CutList();
+        public static string TextTransform = MessageTable.get("textParamTransformTitle");
+        public static string SubElementListName = "SubElementList";
+
+        /// <summary>
+        /// If any setup step throws, the base class is disposed before the exception leaves the
+        /// constructor.
+        /// </summary>
+        public SourceElement()
+            : base()
+        {
+            bool block0 = false;
+            try
+            {
+                this.PrivateEffectList = new List<EffectElement>();
+                this.SubElementList = new List<SubElement>();
+                this.lockObject = new object();
+                this.transform = new TransformParam();
+                ParamCheckBox local1 = new ParamCheckBox(SourceElement.TextTransform, "Transform", false, "");
+                local1.AnimationIsEnable = true;
+                this.ParamList.Add(local1);
+                this.srcSpeed = 1;
+                block0 = true;
+            }
+            finally
+            {
+                if (!block0)
+                    base.Dispose(true);
+            }
+        }
+
+        /// <summary>
+        /// Walks up the parent chain to the topmost element. Its lockObject is the lock that a
+        /// whole mixed tree shares.
+        /// </summary>
+        private SourceElement LockElement
+        {
+            get
+            {
+                SourceElement local0 = this;
+                MixElement local4;
+                MixElement local1 = this.parentElement;
+                if (local1 != null)
+                {
+
+                    MixElement local2 = local1;
+                    do
+                    {
+                        local0 = local2;
+                        local4 = (MixElement)local0.parentElement;
+                        local2 = local4;
+                    }
+                    while (local4 != null);
+
+                }
+                return local0;
+            }
+        }
+
+        /// <summary>
+        /// The lists are set to null afterwards, so methods that go through them throw once the
+        /// element has been disposed.
+        /// </summary>
+        private void releaseLists()
+        {
+            List<EffectElement> local0 = this.PrivateEffectList;
+            if (local0 != null)
+            {
+                IDisposable local1 = (object)local0 as IDisposable;
+                if (local1 != null)
+                    local1.Dispose();
+                this.PrivateEffectList = null;
+            }
+            List<SubElement> local2 = this.SubElementList;
+            if (local2 != null)
+            {
+                IDisposable local3 = (object)local2 as IDisposable;
+                if (local3 != null)
+                    local3.Dispose();
+                this.SubElementList = null;
+            }
+        }
+
+        private void release()
+        {
+            this.releaseLists();
+        }
+
+        /// <summary>
+        /// Locks on the root element's lockObject, not this clip's own. All clips under one mix
+        /// then serialize on a single monitor. Every call must be paired with exit() on the same
+        /// thread.
+        /// </summary>
+        public void enter()
+        {
+            SourceElement local1 = this;
+            MixElement local5;
+            MixElement local2 = this.parentElement;
+            if (local2 != null)
+            {
+
+                MixElement local3 = local2;
+                do
+                {
+                    local1 = local3;
+                    local5 = local1.parentElement;
+                    local3 = local5;
+                }
+                while (local5 != null);
+
+            }
+            Monitor.Enter(local1.lockObject);
+        }
+
+        /// <summary>
+        /// Releases the root lock taken by enter(). The parent chain must not change between the
+        /// two calls, or Monitor.Exit hits a different object and throws.
+        /// </summary>
+        public void exit()
+        {
+            SourceElement local1 = this;
+            MixElement local5;
+            MixElement local2 = this.parentElement;
+            if (local2 != null)
+            {
+
+                MixElement local3 = local2;
+                do
+                {
+                    local1 = local3;
+                    local5 = local1.parentElement;
+                    local3 = local5;
+                }
+                while (local5 != null);
+
+            }
+            Monitor.Exit(local1.lockObject);
+        }
+
+        /// <summary>
+        /// The effect must not already be in the list. Adding it also sets the effect's
+        /// back-reference to this clip, under the root lock.
+        /// </summary>
+        public void AddEffect(EffectElement peffect)
+        {
+            sbyte local0 = !this.PrivateEffectList.Contains(peffect) ? (sbyte)1 : (sbyte)0;
+            Debug.Assert(local0 != 0);
+            try
+            {
+                // enter() sits inside the try, so if it throws, the finally still calls exit() on
+                // a lock that was never taken.
+                this.enter();
+                this.PrivateEffectList.Add(peffect);
+                Debug.Assert(this.PrivateEffectList.Contains(peffect));
+                ((Element)peffect).SourceElement = (SourceElement)this;
+            }
+            finally
+            {
+
+                this.exit();
+            }
+        }
+
+        /// <summary>
+        /// Detaching also clears the effect's SourceElement back-reference.
+        /// </summary>
+        public void RemoveEffect(EffectElement peffect)
+        {
+            Debug.Assert(this.PrivateEffectList.Contains(peffect));
+            try
+            {
+                this.enter();
+                this.PrivateEffectList.Remove(peffect);
+                ((Element)peffect).SourceElement = (SourceElement)null;
+            }
+            finally
+            {
+
+                this.exit();
+            }
+        }
+
+        /// <summary>
+        /// dst_index is an index into the list after the effect has been removed. It must be
+        /// between 0 and Count-1, or Insert throws once the effect is already out of the list.
+        /// </summary>
+        public void MoveEffect(int dst_index, EffectElement peffect)
+        {
+            Debug.Assert(this.PrivateEffectList.Contains(peffect));
+            try
+            {
+                this.enter();
+                this.PrivateEffectList.Remove(peffect);
+                this.PrivateEffectList.Insert(dst_index, peffect);
+            }
+            finally
+            {
+
+                this.exit();
+            }
+        }
+
+        public IList<EffectElement> EffectList
+        {
+            get
+            {
+                List<EffectElement> local0 = this.PrivateEffectList;
+                if (local0 != null)
+                    return (IList<EffectElement>)local0;
+                else
+                    return (IList<EffectElement>)null;
+            }
+        }
+
+        public virtual bool hasAudio
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.hasAudioFlag;
+            }
+
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this.hasAudioFlag = value;
+            }
+        }
+
+        public virtual bool hasVisual
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.hasVisualFlag;
+            }
+
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this.hasVisualFlag = value;
+            }
+        }
+
+        public virtual bool isMovieSource
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.isMovieSourceFlag;
+            }
+
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this.isMovieSourceFlag = value;
+            }
+        }
+
+        public virtual bool isTextSource
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.isTextSourceFlag;
+            }
+
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this.isTextSourceFlag = value;
+            }
+        }
+
+        public virtual bool hasAnotherViewMode
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                return this.hasAnotherViewModeFlag;
+            }
+
+            [param: MarshalAs(UnmanagedType.U1)]
+            set
+            {
+                this.hasAnotherViewModeFlag = value;
+            }
+        }
+
+        /// <summary>
+        /// Draws the clip into the target, then runs each effect in list order from the previous
+        /// output. The target is cycled only when an effect reports it drew, so a skipped effect
+        /// leaves the last result in place. Nothing is drawn while resources are None.
+        /// </summary>
+        public virtual void Draw(CycleTarget output, DrawSchedule info)
+        {
+            bool local4 = true;
+            if (Element.ResourceState.None == this.InstanceResourceState)
+                return;
+            this.OnDraw(output.GetTargetTexture(), info);
+            output.Cycle();
+            EffectElement local0;
+            List<EffectElement>.Enumerator local1 = this.PrivateEffectList.GetEnumerator();
+            if (!local1.MoveNext())
+                return;
+
+            do
+            {
+                local0 = local1.Current;
+                if (local4 == local0.Draw(output.GetRefTexture(), output.GetTargetTexture(), info))
+                    output.Cycle();
+            }
+            while (local1.MoveNext());
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool isReadyToDraw(DrawSchedule schd)
+        {
+            return this.isResourceReady(schd);
+        }
+
+        /// <summary>
+        /// Outside play time the clip counts as ready unless a start trigger comes while resources
+        /// are still Creating; the trigger waits for them. Inside play time the clip and every
+        /// effect must be fully Created.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public override bool isResourceReady(DrawSchedule schd)
+        {
+            if (this.isPlayTime(schd))
+            {
+                if (Element.ResourceState.Created != this.InstanceResourceState)
+                    return false;
+                EffectElement local0;
+                List<EffectElement>.Enumerator local1 = this.PrivateEffectList.GetEnumerator();
+                while (local1.MoveNext())
+                {
+                    local0 = local1.Current;
+                    if (!local0.isResourceReady(schd))
+                        return false;
+                }
+            }
+            else
+            {
+                if (schd.isStartTrigger && this.InstanceResourceState == Element.ResourceState.Creating)
+                    return false;
+            }
+            return true;
+        }
+
+        public virtual AudioPacket renderAudio(DrawSchedule info)
+        {
+            return this.onRenderAudio(info);
+        }
+
+        /// <summary>
+        /// Builds or frees this clip's resources by the render schedule. In non-strict mode a clip
+        /// that has not reached its in point yet still counts as playing up to 5 seconds ahead (5 *
+        /// 1e9 time units), so loading can start early. This look-ahead applies only when the
+        /// parent is not in play time, playback is not paused, and the last seek was not Accurate.
+        /// </summary>
+        public override void ControlInstanceResource(DrawSchedule schd, AudioSetting setting)
+        {
+            int local0;
+            if (!schd.isStrictMode)
+                local0 = 5;
+            else
+                local0 = 0;
+            long local1;
+            bool local4 = this.isPlayTime(schd);
+            if (!local4 && !schd.isParentPlayTime)
+            {
+                local1 = schd.timeToInPoint;
+                long local2 = (long)local0 * 1000000000;
+                // The early-load window needs timeToInPoint negative but no lower than -5e9. For
+                // example, -3e9 (3 seconds before the in point) loads now and -6e9 does not. In
+                // strict mode the window is zero, so only the exact in point qualifies.
+                if (0L <= local2 + local1 && (local1 < 0L && (!schd.isSeeked || schd.seekMode != DrawSchedule.SeekType.Accurate) && schd.state != PlayState.PAUSE))
+                    local4 = true;
+            }
+            // Resources are created only from None and cleared only from Creating or Created, so
+            // repeated calls on each frame do not create or clear twice.
+            if (local4)
+            {
+                if (Element.ResourceState.None == this.InstanceResourceState)
+                    this.OnCreateInstanceResource(schd, setting);
+            }
+            else
+            {
+                if (Element.ResourceState.Creating == this.InstanceResourceState || Element.ResourceState.Created == this.InstanceResourceState)
+                    this.OnClearInstanceResource();
+            }
+
+            // Effects get the same schedule on every call, whatever this clip decided, so each
+            // effect manages its own resources.
+            List<EffectElement>.Enumerator local3 = this.PrivateEffectList.GetEnumerator();
+            if (!local3.MoveNext())
+                return;
+
+            do
+            {
+                local3.Current.ControlInstanceResource(schd, setting);
+            }
+            while (local3.MoveNext());
+        }
+
+        public override void ClearInstanceResource()
+        {
+            this.OnClearInstanceResource();
+            List<EffectElement>.Enumerator local0 = this.PrivateEffectList.GetEnumerator();
+            if (!local0.MoveNext())
+                return;
+
+            do
+            {
+                local0.Current.ClearInstanceResource();
+            }
+            while (local0.MoveNext());
+        }
+
+        public virtual int Width
+        {
+            get
+            {
+                return this.widthValue;
+            }
+
+            set
+            {
+                this.widthValue = value;
+            }
+        }
+
+        public virtual int Height
+        {
+            get
+            {
+                return this.heightValue;
+            }
+
+            set
+            {
+                this.heightValue = value;
+            }
+        }
+
+        public virtual bool isFullResolution
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                if (this.resultWidth == this.Width && this.resultHeight == this.Height)
+                    return true;
+                else
+                    return false;
+            }
+        }
+
+        public virtual long StartTime
+        {
+            get
+            {
+                return this.privateStartTime;
+            }
+
+            set
+            {
+                this.privateStartTime = value;
+            }
+        }
+
+        /// <summary>
+        /// EndTime is inclusive: StartTime + Duration - one frame. For example, at 25 fps
+        /// (40,000,000 per frame) a clip with start 0 and duration 80,000,000 ends at 40,000,000.
+        /// </summary>
+        public virtual long EndTime
+        {
+            get
+            {
+                long local0 = this.privateStartTime - this.OneFrameTime;
+                return this.Duration + local0;
+            }
+
+            // Setting EndTime sets Duration from the distance to StartTime plus one frame. The
+            // distance is taken as an absolute value, so an end before the start still gives a
+            // positive duration.
+            set
+            {
+                long local1 = this.privateStartTime;
+                long local2 = value - local1;
+                long local0;
+                if (local2 < 0L)
+                    local0 = local1 - value;
+                else
+                    local0 = local2;
+                this.Duration = this.OneFrameTime + local0;
+            }
+        }
+
+        public virtual double srcSpeed
+        {
+            get
+            {
+                return this.srcSpeedValue;
+            }
+
+            set
+            {
+                this.srcSpeedValue = value;
+            }
+        }
+
+        /// <summary>
+        /// privateInPoint is kept in source time; the getter converts it to timeline time by
+        /// dividing by srcSpeed. For example, a stored 2e9 at speed 2.0 reads back as 1e9. A speed
+        /// of zero or below returns the raw value.
+        /// </summary>
+        public virtual long InPoint
+        {
+            get
+            {
+                if (this.srcSpeed != 1.0 && this.srcSpeed > 0.0)
+                {
+                    double local0 = (double)this.privateInPoint;
+                    return (long)(local0 / this.srcSpeed);
+                }
+                else
+                    return this.privateInPoint;
+            }
+        }
+
+        public virtual long OutPoint
+        {
+            get
+            {
+                if (this.srcSpeed != 1.0 && this.srcSpeed > 0.0)
+                {
+                    double local0 = (double)this.privateOutPoint;
+                    return (long)(local0 / this.srcSpeed);
+                }
+                else
+                    return this.privateOutPoint;
+            }
+        }
+
+        /// <summary>
+        /// Inclusive length of the in-out range: OutPoint - InPoint + 1.
+        /// </summary>
+        public virtual long ActualDuration
+        {
+            get
+            {
+                long local1 = 1L - this.InPoint;
+                return this.OutPoint + local1;
+            }
+        }
+
+        /// <summary>
+        /// Values come in timeline time and are stored times srcSpeed. The out point is always at
+        /// least half a frame past the in point. Movie sources clamp the out point to EndTime, and
+        /// only the clamped value is scaled. Other sources also reset Start, End and Duration to
+        /// match the new range.
+        /// </summary>
+        public virtual void setInOutPoint(long @in, long @out)
+        {
+            if (this.isMovieSource)
+            {
+                this.privateInPoint = (long)(this.srcSpeed * (double)@in);
+                if (@out > this.EndTime)
+                {
+                    double local0 = (double)this.EndTime;
+                    @out = (long)(this.srcSpeed * local0);
+                }
+                this.privateOutPoint = @out;
+                if (this.privateOutPoint < this.OneFrameTime / 2L + this.privateInPoint)
+                    this.privateOutPoint = this.OneFrameTime / 2L + this.privateInPoint;
+            }
+            else
+            {
+                this.privateInPoint = (long)(this.srcSpeed * (double)@in);
+                this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
+                if (this.privateOutPoint < this.OneFrameTime / 2L + this.privateInPoint)
+                    this.privateOutPoint = this.OneFrameTime / 2L + this.privateInPoint;
+                // StartTime and EndTime are read back through the srcSpeed-divided getters, so
+                // they are in timeline time. This order matters: Duration below depends on EndTime
+                // set just before it.
+                this.StartTime = this.InPoint;
+                this.EndTime = this.OutPoint;
+                long local1 = this.EndTime - this.StartTime;
+                this.Duration = this.OneFrameTime + local1;
+            }
+        }
+
+        /// <summary>
+        /// Clamps to between StartTime and OutPoint minus half a frame, then stores in source
+        /// units.
+        /// </summary>
+        public virtual void setInPoint(long @in)
+        {
+            if (@in < this.StartTime)
+                @in = this.StartTime;
+            long local1 = this.OneFrameTime / 2L;
+            if (@in > this.OutPoint - local1)
+            {
+                long local0 = this.OneFrameTime / 2L;
+                @in = this.OutPoint - local0;
+            }
+            this.privateInPoint = (long)(this.srcSpeed * (double)@in);
+        }
+
+        /// <summary>
+        /// Clamps to between InPoint plus half a frame and EndTime, then stores in source units.
+        /// </summary>
+        public virtual void setOutPoint(long @out)
+        {
+            if (@out > this.EndTime)
+                @out = this.EndTime;
+            long local1 = this.OneFrameTime / 2L;
+            if (this.InPoint + local1 > @out)
+            {
+                long local0 = this.OneFrameTime / 2L;
+                @out = this.InPoint + local0;
+            }
+            this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
+        }
+
+        /// <summary>
+        /// Compares effect names by ordinal string CompareTo while holding the root lock. Throws if
+        /// any Info.Name is null.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool hasSameNameEffect(EffectElement effect)
+        {
+            SourceElement local0;
+            MixElement local5;
+            bool local2 = false;
+            try
+            {
+                this.enter();
+                IEnumerator<EffectElement> local1 = this.EffectList.GetEnumerator();
+                try
+                {
+                    while (local1.MoveNext())
+                        if (local1.Current.Info.Name.CompareTo(effect.Info.Name) == 0)
+                        {
+                            local2 = true;
+                            break;
+                        }
+                }
+                finally
+                {
+                    if (null != local1)
+                        local1.Dispose();
+                }
+            }
+            finally
+            {
+                // Releases the root lock by walking the parent chain inline, the same way exit()
+                // does.
+                local0 = this;
+                MixElement local8 = this.parentElement;
+                if (local8 != null)
+                {
+
+                    MixElement local9 = local8;
+                    do
+                    {
+                        local0 = local9;
+                        local5 = (MixElement)local0.parentElement;
+                        local9 = local5;
+                    }
+                    while (null != local5);
+
+                }
+                Monitor.Exit(local0.lockObject);
+            }
+            return local2;
+        }
+
+        public virtual long Duration
+        {
+            get
+            {
+                return this.privateDuration;
+            }
+
+            // Setting Duration also sets FrameCount by integer division, rounding down. For
+            // example, 100,000,000 at 40,000,000 per frame gives 2 frames. A zero frame time gives
+            // 0 frames instead of a divide-by-zero.
+            set
+            {
+                this.privateDuration = value;
+                long local0;
+                if ((double)this.OneFrameTime != 0.0)
+                    local0 = value / this.OneFrameTime;
+                else
+                    local0 = 0L;
+                this.privateFrameCount = local0;
+            }
+        }
+
+        public virtual long FrameCount
+        {
+            get
+            {
+                return this.privateFrameCount;
+            }
+
+            // Setting FrameCount sets Duration to frames times frame time.
+            set
+            {
+                this.privateFrameCount = value;
+                this.privateDuration = this.OneFrameTime * value;
+            }
+        }
+
+        public virtual double FrameRate
+        {
+            get
+            {
+                return this.privateFrameRate;
+            }
+
+            // Frame rate and frame time are kept in step; time is in 1e9 units per second. For
+            // example, 25 fps gives a frame time of 40,000,000. A rate of 0 gives a frame time of
+            // 0, which the time and frame helpers treat as no frames.
+            set
+            {
+                this.privateFrameRate = value;
+                if (value != 0.0)
+                    this.privateOneFrameTime = (long)(1.0 / value * 1.0E+09);
+                else
+                    this.privateOneFrameTime = 0L;
+            }
+        }
+
+        public virtual long OneFrameTime
+        {
+            get
+            {
+                return this.privateOneFrameTime;
+            }
+
+            // The reverse conversion: a frame time of 40,000,000 gives 25.0 fps.
+            set
+            {
+                this.privateOneFrameTime = value;
+                if ((double)value != 0.0)
+                    this.privateFrameRate = 1.0E+09 / (double)value;
+                else
+                    this.privateFrameRate = 0.0;
+            }
+        }
+
+        /// <summary>
+        /// A root element is always in play time. Any other element is in play time only while its
+        /// parent is playing and the render time lies within InPoint..OutPoint, both ends included.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public virtual bool isPlayTime(DrawSchedule schd)
+        {
+            if (!schd.isRootElement)
+            {
+                if (this.OutPoint < schd.renderTime || (schd.renderTime < this.InPoint || !schd.isParentPlayTime))
+                    return false;
+            }
+            return true;
+        }
+
+        public long Frame2Time(long frame)
+        {
+            return this.OneFrameTime * frame;
+        }
+
+        public long Time2Frame(long time)
+        {
+            if ((double)this.OneFrameTime != 0.0)
+                return time / this.OneFrameTime;
+            else
+                return 0L;
+        }
+
+        /// <summary>
+        /// Rounds a time down to a whole-frame boundary. For example, 95,000,000 with 40,000,000
+        /// per frame gives 80,000,000. Negative times round toward zero.
+        /// </summary>
+        public long fixTime(long time)
+        {
+            long local0;
+            if ((double)this.OneFrameTime != 0.0)
+                local0 = time / this.OneFrameTime;
+            else
+                local0 = 0L;
+            return this.OneFrameTime * local0;
+        }
+
+        /// <summary>
+        /// The reader must be on the EffectList start element. Each child element's CharCode
+        /// attribute names the effect to create. Children with no CharCode, or for which the engine
+        /// returns null, are skipped without notice. The loop ends at the matching end tag at the
+        /// same depth.
+        /// </summary>
+        public static List<EffectElement> loadEffectList(XmlReader reader)
+        {
+            if (reader.Name != "EffectList" || reader.NodeType != XmlNodeType.Element)
+                Debug.Assert(false);
+            List<EffectElement> local0 = new List<EffectElement>();
+            if (!reader.IsEmptyElement)
+            {
+                int local7 = reader.Depth;
+                if (reader.Read())
+                {
+                    do
+                    {
+                        if (reader.NodeType == XmlNodeType.Element)
+                        {
+                            string local1 = reader.GetAttribute("CharCode");
+                            List<IParam> local2 = null;
+                            Dictionary<string, string> local3 = null;
+                            int local4 = reader.Depth;
+                            string local5 = reader.Name;
+                            // Reads the ParamList and Optional children of this effect node and
+                            // stops at its own end tag, so a later sibling is never read as part
+                            // of it.
+                            if (!reader.IsEmptyElement && reader.Read())
+                            {
+                                do
+                                {
+                                    if (reader.NodeType == XmlNodeType.Element)
+                                    {
+                                        if (reader.Name == "ParamList")
+                                            local2 = Element.loadParameterList(reader);
+                                        else if (reader.Name == "Optional")
+                                            local3 = Element.loadOptionalData(reader);
+                                    }
+                                    else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == local5 && reader.Depth == local4)
+                                        break;
+                                }
+                                while (reader.Depth > local4 && reader.Read());
+                            }
+                            if (local1 != null)
+                            {
+                                EffectElement local6 = Engine.CreateEffectElement(local1);
+                                if (local6 != null)
+                                {
+                                    if (local2 != null)
+                                        local6.setParameter(local2);
+                                    if (local3 != null)
+                                        local6.setOptionalData(local3);
+                                    local0.Add(local6);
+                                }
+                            }
+                        }
+                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "EffectList" && reader.Depth == local7)
+                            break;
+                    }
+                    while (reader.Depth > local7 && reader.Read());
+                }
+            }
+            return local0;
+        }
+
+        /// <summary>
+        /// Clears first and then adds through AddEffect, so each effect gets its back-reference.
+        /// Effects cleared from the list keep their old back-reference.
+        /// </summary>
+        public virtual void setEffect(List<EffectElement> input_effects)
+        {
+            this.PrivateEffectList.Clear();
+            EffectElement local0;
+            List<EffectElement>.Enumerator local1 = input_effects.GetEnumerator();
+            if (!local1.MoveNext())
+                return;
+
+            do
+            {
+                local0 = local1.Current;
+                this.AddEffect(local0);
+            }
+            while (local1.MoveNext());
+        }
+
+        /// <summary>
+        /// Parameters are matched by CharCode or Name. Unknown ParamDouble and ParamVector2
+        /// children are ignored, and missing ones keep the TransformParam defaults. Baseline
+        /// attributes are parsed with the current culture, the same way writeTransformParam writes
+        /// them.
+        /// </summary>
+        public static TransformParam loadLayerTransform(XmlReader reader)
+        {
+            if (reader.Name != "LayerTransform" || reader.NodeType != XmlNodeType.Element)
+                Debug.Assert(false);
+            TransformParam local1 = new TransformParam();
+            if (!reader.IsEmptyElement)
+            {
+                string local2 = reader.GetAttribute("BaselineWidth");
+                if (null != local2)
+                    local1.baselineWidth = double.Parse(local2);
+                string local3 = reader.GetAttribute("BaselineHeight");
+                if (null != local3)
+                    local1.baselineHeight = double.Parse(local3);
+                int local4 = reader.Depth;
+                if (reader.Read())
+                {
+                    do
+                    {
+                        if (reader.NodeType == XmlNodeType.Element)
+                        {
+                            if (reader.Name == "ParamDouble")
+                            {
+                                IParam local5 = ParamFactory.loadParam(reader);
+                                if (local5 != null)
+                                {
+                                    if (!(local5.CharCode == "Rotate") && !(local5.Name == "Rotate"))
+                                    {
+                                        if (local5.CharCode == "Scale" || local5.Name == "Scale")
+                                            local1.scale = (ParamDouble)local5;
+                                    }
+                                    else
+                                        local1.rotate = (ParamDouble)local5;
+                                }
+                            }
+                            else if (reader.Name == "ParamVector2")
+                            {
+                                IParam local6 = ParamFactory.loadParam(reader);
+                                if (local6 != null)
+                                {
+                                    if (!(local6.CharCode == "Translate") && !(local6.Name == "Translate"))
+                                    {
+                                        if (local6.CharCode == "AnchorPoint" || local6.Name == "AnchorPoint")
+                                            local1.anchorPoint = (ParamVector2)local6;
+                                    }
+                                    else
+                                        local1.translate = (ParamVector2)local6;
+                                }
+                            }
+                        }
+                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "LayerTransform" && reader.Depth == local4)
+                            break;
+                    }
+                    while (reader.Depth > local4 && reader.Read());
+                }
+            }
+            return local1;
+        }
+
+        public virtual void setTransform(TransformParam transform)
+        {
+            this.isInitLayerTransform = true;
+            this.transform = transform;
+        }
+
+        /// <summary>
+        /// Fits the clip into the baseline frame while keeping its aspect ratio. For example, a
+        /// 1920x1080 clip in a 1280x720 frame scales by 720/1080 = 0.667, and since 1920*0.667 =
+        /// 1280 is not wider than the frame, it stays. The anchor is the clip centre, and translate
+        /// puts that centre at the frame centre. designated_param resets only scale, translate or
+        /// rotate; null or an unknown value resets all three. A zero width or height stores the
+        /// baseline and leaves the transform unset.
+        /// </summary>
+        public void initLayerTransform(double baseline_width, double baseline_height, string designated_param)
+        {
+            this.transform.baselineWidth = baseline_width;
+            this.transform.baselineHeight = baseline_height;
+            if (this.Width == 0 || this.Height == 0)
+                return;
+            this.isInitLayerTransform = true;
+            double local2 = this.transform.baselineHeight / (double)this.Height;
+            if ((double)this.Width * local2 > this.transform.baselineWidth)
+                local2 = this.transform.baselineWidth / (double)this.Width;
+            bool local3 = false;
+            bool local4 = false;
+            bool local5 = false;
+            if (designated_param != null)
+            {
+                if (designated_param.CompareTo(TransformParam.CharCodeScale) == 0)
+                    local3 = true;
+                else if (designated_param.CompareTo(TransformParam.CharCodeTranslate) == 0)
+                    local4 = true;
+                else if (designated_param.CompareTo(TransformParam.CharCodeRotate) == 0)
+                    local5 = true;
+            }
+            if (false == local3 && false == local4 && false == local5)
+            {
+                local5 = true;
+                local4 = true;
+                local3 = true;
+            }
+            this.transform.anchorPoint.ValueNotAnimated = new Vector2((float)((double)this.Width * 0.5), (float)((double)this.Height * 0.5));
+            if (local3)
+                this.transform.scale.ValueNotAnimated = local2;
+            double local6 = this.transform.anchorPoint.ValueNotAnimated.x;
+            double local7 = this.transform.baselineWidth * 0.5;
+            double local8 = local7 - (double)this.Width * 0.5 + local6;
+            double local9 = this.transform.anchorPoint.ValueNotAnimated.y;
+            double local10 = this.transform.baselineHeight * 0.5;
+            double local11 = local10 - (double)this.Height * 0.5 + local9;
+            if (local4)
+                this.transform.translate.ValueNotAnimated = new Vector2((float)local8, (float)local11);
+            if (!local5)
+                return;
+            this.transform.rotate.ValueNotAnimated = 0.0;
+        }
+
+        public void initLayerTransform(double baseline_width, double baseline_height)
+        {
+            this.initLayerTransform(baseline_width, baseline_height, (string)null);
+        }
+
+        /// <summary>
+        /// Rescales an existing transform when the baseline size changes. Scale and translate are
+        /// multiplied by the height ratio, and keyframes are shifted so the content stays centred
+        /// horizontally. The static x shift is applied to a copy only, so it does not reach the
+        /// stored value. The baseline must be updated last, because the ratio reads the old one.
+        /// </summary>
+        public void updateLayerTransform(double baseline_width, double baseline_height)
+        {
+            if (this.isInitLayerTransform)
+            {
+                TransformParam local0 = this.transform;
+                double local1 = baseline_height / local0.baselineHeight;
+                this.transform.scale.ValueNotAnimated = local0.scale.ValueNotAnimated * local1;
+                this.transform.translate.ValueNotAnimated.x = (float)((double)this.transform.translate.ValueNotAnimated.x * local1);
+                this.transform.translate.ValueNotAnimated.y = (float)((double)this.transform.translate.ValueNotAnimated.y * local1);
+                Vector2 local2 = this.transform.translate.ValueNotAnimated;
+                local2.x = (float)((double)(float)((baseline_width - this.transform.baselineWidth * local1) * 0.5) + (double)local2.x);
+                this.transform.scale.MultiplyKeyframeValue(local1);
+                float local3 = (float)local1;
+                this.transform.translate.MultiplyKeyframeValue(new Vector2(local3, local3));
+                this.transform.translate.ShiftKeyframeValue(new Vector2((float)((baseline_width - this.transform.baselineWidth * local1) * 0.5), 0.0f));
+            }
+            else
+                this.initLayerTransform(baseline_width, baseline_height, (string)null);
+            this.transform.baselineWidth = baseline_width;
+            this.transform.baselineHeight = baseline_height;
+        }
+
+        /// <summary>
+        /// Translation is given relative to the anchor point, so the anchor lands at the translate
+        /// position. Scale is uniform on both axes.
+        /// </summary>
+        public Matrix44 getLayerTransform(long time)
+        {
+            Vector2 local0 = this.transform.anchorPoint.GetValue(time);
+            float local1 = (float)this.transform.scale.GetValue(time);
+            Vector2 local2 = this.transform.translate.GetValue(time);
+            float local3 = (float)this.transform.rotate.GetValue(time);
+            Vector2 local4 = new Vector2((float)((double)local2.x - (double)local0.x), (float)((double)local2.y - (double)local0.y));
+            Matrix44 local5 = new Matrix44();
+            local5.SetTransform2D(local0, new Vector2(local1, local1), local3, local4);
+            return local5;
+        }
+
+        public void layerTransformAnimationCheckIsVisible([MarshalAs(UnmanagedType.U1)] bool is_visible)
+        {
+            IParam local0 = this.findParam("Transform");
+            if (local0 == null)
+                return;
+            local0.Visible = is_visible;
+        }
+
+        public bool layerTransformIsAnimated
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get
+            {
+                IParam local0 = this.findParam("Transform");
+                if (local0 != null)
+                    return local0.Animated;
+                else
+                    return false;
+            }
+        }
+
+        public void writeSubElementList(ProjectWriter writer)
+        {
+            if (this.SubElementList.Count <= 0)
+                return;
+            writer.beginNode(SourceElement.SubElementListName);
+            SubElement local0;
+            List<SubElement>.Enumerator local1 = this.SubElementList.GetEnumerator();
+            while (local1.MoveNext())
+            {
+                local0 = local1.Current;
+                local0.save(writer);
+            }
+            writer.endNode();
+        }
+
+        public static List<SubElement> loadSubElementList(XmlReader reader)
+        {
+            if (reader.Name != SourceElement.SubElementListName || reader.NodeType != XmlNodeType.Element)
+                Debug.Assert(false);
+            List<SubElement> local0 = new List<SubElement>();
+            if (!reader.IsEmptyElement)
+            {
+                int local2 = reader.Depth;
+                if (reader.Read())
+                {
+                    do
+                    {
+                        if (reader.NodeType == XmlNodeType.Element)
+                        {
+                            SubElement local1 = (SubElement)null;
+                            if (reader.Name == TextTemplateSetting.MyName)
+                                local1 = (SubElement)TextTemplateSetting.load(reader);
+                            else if (reader.Name == TextPropertySetting.MyName)
+                                local1 = (SubElement)TextPropertySetting.load(reader);
+                            else if (reader.Name == TextDropShadowSetting.MyName)
+                                local1 = (SubElement)TextDropShadowSetting.load(reader);
+                            if (local1 != null)
+                                local0.Add(local1);
+                        }
+                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == SourceElement.SubElementListName && reader.Depth == local2)
+                            break;
+                    }
+                    while (reader.Depth > local2 && reader.Read());
+                }
+            }
+            return local0;
+        }
+
+        /// <summary>
+        /// Replaces existing entries in place with input entries that have the same name and
+        /// runtime type. Entries with no match stay, and extra input entries are not added. When
+        /// more than one input matches, the last one wins.
+        /// </summary>
+        public virtual void setSubElement(List<SubElement> input_subElements)
+        {
+            if (input_subElements == null)
+                return;
+            int local0 = 0;
+            if (0 >= this.SubElementList.Count)
+                return;
+            do
+            {
+                SubElement local2 = this.SubElementList[local0];
+                SubElement local6;
+                List<SubElement>.Enumerator local1 = input_subElements.GetEnumerator();
+                if (local1.MoveNext())
+                {
+                    do
+                    {
+                        local6 = local1.Current;
+                        if (local2.Info.Name.CompareTo(local6.Info.Name) == 0 && local2.GetType().Equals(local6.GetType()))
+                            this.SubElementList[local0] = local6;
+                    }
+                    while (local1.MoveNext());
+                }
+                local0 = local0 + 1;
+            }
+            while (local0 < this.SubElementList.Count);
+        }
+
+        public MixElement Parent
+        {
+            get
+            {
+                return this.parentElement;
+            }
+
+            internal set
+            {
+                this.parentElement = value;
+            }
+        }
+
+        /// <summary>
+        /// Both branches release the effect and sub-element lists before passing disposal to the
+        /// base class, and the base class runs even if the release throws.
+        /// </summary>
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            if (disposing)
+            {
+                try
+                {
+                    this.releaseLists();
+                }
+                finally
+                {
+
+                    base.Dispose(true);
+                }
+            }
+            else
+            {
+                try
+                {
+                    this.releaseLists();
+                }
+                finally
+                {
+
+                    base.Dispose(false);
+                }
+            }
+        }
+
+        public abstract void OnDraw(TargetTexture output, DrawSchedule info);
+
+        public abstract AudioPacket onRenderAudio(DrawSchedule info);
+
+        /// <summary>
+        /// Time within the clip where playback starts, clamped to StartTime..EndTime. When the
+        /// parent is not yet playing, timeToInPoint is taken off the render time.
+        /// </summary>
+        protected long getPlayStartTime(DrawSchedule schd)
+        {
+            long local0;
+            if (!schd.isParentPlayTime)
+                local0 = schd.renderTime - schd.timeToInPoint;
+            else
+                local0 = schd.renderTime;
+            if (local0 < this.StartTime)
+                local0 = this.StartTime;
+            if (local0 > this.EndTime)
+                local0 = this.EndTime;
+            return local0;
+        }
+
+        protected void writeEffectList(ProjectWriter writer)
+        {
+            if (this.PrivateEffectList.Count <= 0)
+                return;
+            writer.beginNode("EffectList");
+            EffectElement local0;
+            List<EffectElement>.Enumerator local1 = this.PrivateEffectList.GetEnumerator();
+            while (local1.MoveNext())
+            {
+                local0 = local1.Current;
+                local0.save(writer);
+            }
+            writer.endNode();
+        }
+
+        /// <summary>
+        /// Written only after the transform has been set up, so the loader otherwise falls back to
+        /// defaults.
+        /// </summary>
+        protected void writeTransformParam(ProjectWriter writer)
+        {
+            if (!this.isInitLayerTransform)
+                return;
+            writer.beginNode("LayerTransform");
+            writer.writeAttribute("BaselineWidth", this.transform.baselineWidth.ToString());
+            writer.writeAttribute("BaselineHeight", this.transform.baselineHeight.ToString());
+            this.transform.anchorPoint.save(writer);
+            this.transform.scale.save(writer);
+            this.transform.translate.save(writer);
+            this.transform.rotate.save(writer);
+            writer.endNode();
+        }
+
+        /// <summary>
+        /// Fits the input into max_width by max_height, keeping the aspect ratio, with integer
+        /// division. The longer side is tried first, then the other side if the result still does
+        /// not fit. For example, 4000x3000 into 1920x1080: the width pass gives 1920x1440, which is
+        /// too tall, so the height pass gives 1440x1080. Whatever still does not fit is set to the
+        /// maximum size, which may distort it. A zero input dimension that has to be scaled divides
+        /// by zero.
+        /// </summary>
+        protected unsafe void limitSize(int max_width, int max_height, int in_width, int in_height, int* out_width, int* out_height)
+        {
+            *out_width = in_width;
+            *out_height = in_height;
+            if (in_width >= in_height)
+            {
+                if (in_width > max_width)
+                {
+                    *out_width = max_width;
+                    *out_height = max_width * in_height / in_width;
+                }
+            }
+            else if (in_height > max_height)
+            {
+                *out_height = max_height;
+                *out_width = max_height * in_width / in_height;
+            }
+            if (*out_width > max_width || *out_height > max_height)
+            {
+                if (in_width >= in_height)
+                {
+                    if (in_height > max_height)
+                    {
+                        *out_height = max_height;
+                        *out_width = max_height * in_width / in_height;
+                    }
+                }
+                else if (in_width > max_width)
+                {
+                    *out_width = max_width;
+                    *out_height = max_width * in_height / in_width;
+                }
+            }
+            if (*out_width <= max_width && *out_height <= max_height)
+                return;
+            *out_width = max_width;
+            *out_height = max_height;
+        }
+    }
+}

@@ -1,0 +1,198 @@
+using System;
+using System.Drawing;
+using System.Windows.Media;
+
+namespace melvimex
+{
+	/// <summary>
+	/// フォント描画設定クラス
+	/// </summary>
+	public class FontSetting : System.IDisposable
+	{
+		unsafe public FontSetting()
+		{
+			is_begin			= false;
+			font				= null;
+			// Two unmanaged buffers are allocated here and released in Dispose, on both the
+			// disposing and the finalizer path.
+			glyph_bitmap		= (sbyte*)Module1.el(1048576u);
+			d3d_bitmap			= (uint*)Module1.el(4194304u);
+		}
+		/// <summary>
+		/// フォントを設定
+		/// </summary>
+		/// <param name="name_">フォント名</param>
+		/// <param name="size_">フォントサイズ</param>
+		/// <returns>成否</returns>
+		public bool Set(string name_,float size_)
+		{
+			if(null!=font)
+			{
+				font.Dispose();
+				font = null;
+			}
+			font	= new System.Drawing.Font(name_, size_);
+			name	= string.Copy(name_);
+			size	= size_;
+
+			return true;
+		}
+		/// <summary>
+		/// フォント設定を開始する
+		/// </summary>
+		/// <returns>成否</returns>
+		unsafe public bool Begin()
+		{
+			// Begin fails until Set has created a font.
+			if(null==font)
+				return false;
+		
+			hdc = Module1.ek(0);
+
+			System.IntPtr hf = font.ToHfont();
+
+			// The previously selected object is kept so End can restore it.
+			old_font = (global::z*)Module1.ek(hdc, hf.ToPointer());
+
+			is_begin = true;
+			return true;
+		}
+
+		/// <summary>
+		/// フォント設定を終了する
+		/// </summary>
+		/// <returns>成否</returns>
+		unsafe public bool End()
+		{
+			// End only restores the font; it does not clear is_begin, so IsValid stays true
+			// afterwards.
+			if(!is_begin)
+				return false;
+
+			Module1.ek(hdc, (void*)old_font);
+
+			return true;
+		}
+		/// <summary>
+		/// フォント設定が有効であるか
+		/// </summary>
+		/// <returns>成否</returns>
+		public bool IsValid()
+		{
+			return is_begin;
+		}
+		/// <summary>
+		/// 指定した文字の高さを取得
+		/// </summary>
+		/// <param name="code_">文字</param>
+		/// <returns>高さ</returns>
+		public float GetHeight(char code_)
+		{
+			// The character argument is ignored; every character gets the line height of the whole
+			// font.
+			return font.GetHeight();
+		}
+		/// <summary>
+		/// フォントサイズを取得
+		/// </summary>
+		/// <returns>フォントサイズ</returns>
+		public float GetSize()
+		{
+			return size;
+		}
+
+		/// <summary>
+		/// クローン演算子
+		/// </summary>
+		public virtual unsafe FontSetting op_Assign(FontSetting f_)
+		{
+			// Only the font is cloned; the device handle and saved font are shared with the
+			// source, and name and size are not copied.
+			font		= (System.Drawing.Font)f_.font.Clone();
+			is_begin	= f_.is_begin;
+			hdc			= f_.hdc;
+			old_font	= f_.old_font;
+
+			return this;
+		}
+		/// <summary>
+		/// 不等価演算子
+		/// </summary>
+		public virtual bool op_Inequality(FontSetting f_)
+		{
+			return !op_Equality(f_);
+		}
+
+		/// <summary>
+		/// 等価演算子
+		/// </summary>
+		public virtual bool op_Equality(FontSetting f_)
+		{
+			// A null font never compares equal, even to another setting with a null font.
+			if(font != null && font.Equals(f_.font))
+			{
+				return true;
+			}
+			else
+			{
+				return false;
+			}
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			if(disposing)
+			{
+				unsafe
+				{
+					Module1.eg(d3d_bitmap);
+					Module1.eg(glyph_bitmap);
+				}
+			}
+			else
+			{
+				unsafe
+				{
+					Module1.eg(d3d_bitmap);
+					Module1.eg(glyph_bitmap);
+				}
+			}
+		}
+		~FontSetting()
+		{
+			Dispose (false);
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			System.GC.SuppressFinalize (this);
+		}
+		protected Font font;
+		protected float size;
+		protected string name;
+		protected bool is_begin;
+	
+		unsafe protected global::e* hdc;
+		unsafe protected global::z* old_font;
+
+		unsafe protected sbyte* glyph_bitmap;
+		unsafe protected uint* d3d_bitmap;
+
+		/// <summary>
+		/// 描画リソース
+		/// </summary>
+		public struct DrawResource 
+		{
+			public Texture tex;
+			public Vertex vtx;
+			public int pitch;
+			public DrawResource(Texture t_,Vertex v_)
+			{
+				tex = t_;
+				vtx = v_;
+				pitch = 0;
+			}
+		};
+	};
+}
