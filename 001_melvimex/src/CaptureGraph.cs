@@ -75,6 +75,7 @@ namespace melvimex {
         /// they are being freed.
         /// </summary>
         public sealed override void ClearInstanceResource() {
+            bool wasRendering = InstanceResourceState == ResourceState.Created;
             lock (AllocateComObjectSyncronize) {
                 if (OutputTexture != null) {
                     OutputTexture.Dispose();
@@ -100,6 +101,120 @@ namespace melvimex {
             // has been freed.
             Engine.soundStop(this);
             InstanceResourceState = ResourceState.None;
+            if (wasRendering) {
+                CaptureGraphStopRenderingHandler handler = onStopRendering;
+                if (handler != null) {
+                    handler(this);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Builds the outputs for the format the source reports: the texture the device writes
+        /// frames into, the RGB frame they are converted to, and the audio packet; then starts the
+        /// sound output. Called (under the lock) when the source has been analysed or its
+        /// resolution changed, so outputs already built are freed first. A failure frees them again
+        /// and raises onRenderingError.
+        /// </summary>
+        public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting) {
+            lock (AllocateComObjectSyncronize) {
+                ClearInstanceResource();
+                InstanceResourceState = ResourceState.Creating;
+                try {
+                    if (HasVideo && Width > 0 && Height > 0) {
+                        // YUY2 without YUY2 textures arrives packed, two pixels to one ARGB texel,
+                        // and is converted by the source's shader and mask.
+                        bool dropYUY2 = (GetColorFmt() == ColorFmt.YUY2 && DrawingCaps.canUseYUY2Texture() == false);
+                        int textureWidth = dropYUY2 ? Width / 2 : Width;
+                        OutputTexture = new DynamicTexture(textureWidth, Height);
+                        OutputVertex = Drawing.CreateRectVertex(dropYUY2 ? 2 : 1, Width, Height, true);
+                        OutputVideo = new TargetTexture(Width, Height, Width, Height, ColorFmt.A8R8G8B8);
+                        source.SetOutputTexture(OutputTexture);
+                    }
+                    if (HasAudio) {
+                        AudioSetting format;
+                        GetAudioSetting(&format);
+                        outputAudioSetting = format;
+                        OutputAudioPacket = new AudioPacket();
+                        OutputAudioPacket.numChannels = format.numChannels;
+                        OutputAudioPacket.samplesPerSec = format.samplesPerSec;
+                        source.SetOutputAudioPacket(OutputAudioPacket);
+                        Engine.soundStart(this);
+                    }
+                    InstanceResourceState = ResourceState.Created;
+                } catch (Exception e) {
+                    Debug.Print(@"CaptureGraph::OnCreateInstanceResource " + e.ToString());
+                    ClearInstanceResource();
+                    CaptureGraphErrorHandler handler = onRenderingError;
+                    if (handler != null) {
+                        handler(this);
+                    }
+                    return;
+                }
+            }
+            CaptureGraphStartRenderingHandler start = onStartRendering;
+            if (start != null) {
+                start(this);
+            }
+        }
+
+        public sealed override void OnClearInstanceResource() {
+            ClearInstanceResource();
+        }
+
+        /// <summary>
+        /// The source has written a frame into OutputTexture: it is converted into the RGB frame,
+        /// then onRendered is raised.
+        /// </summary>
+        public sealed override void OnRenderedSampleVideoData() {
+            lock (AllocateComObjectSyncronize) {
+                if (OutputTexture == null) {
+                    return;
+                }
+                DrawArg arg = new DrawArg();
+                arg.RenderingTarget = OutputVideo;
+                arg.Vertex = OutputVertex;
+                arg.Texture0 = OutputTexture;
+                if (isUseDropYUY2AtARGB) {
+                    // SD takes BT.601 and HD BT.709, as the file decoders do.
+                    arg.PixelShaderConstant = (Height < 720) ? Engine.psYUY2toRGBConstantsBT601 : Engine.psYUY2toRGBConstantsBT709;
+                    arg.Texture1 = GetMaskTexture();
+                    arg.PixelShader = GetYUY2ToRGBPixelShader();
+                }
+                Drawing.Draw(arg);
+            }
+            CaptureGraphRenderedHandler handler = onRendered;
+            if (handler != null) {
+                handler(this);
+            }
+        }
+
+        /// <summary>
+        /// The source has filled OutputAudioPacket: it goes to the sound output.
+        /// </summary>
+        public sealed override void OnRenderedSampleAudioData() {
+            lock (AllocateComObjectSyncronize) {
+                if (OutputAudioPacket != null) {
+                    Engine.soundOut(this, OutputAudioPacket);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new graph on a copy of the source, with this graph's parameter values.
+        /// </summary>
+        public sealed override object deepCopy() {
+            CaptureGraph copy = new CaptureGraph((CaptureSourceElement)source.deepCopy());
+            copy.setParameter(this.paramDeepCopy());
+            return copy;
+        }
+
+        public sealed override void save(ProjectWriter writer) {
+            writer.beginNode(@"CaptureGraph");
+            writer.writeAttribute(@"CharCode", Info.CharCode);
+            writeParamList(writer);
+            source.save(writer);
+            writer.endNode();
         }
         
         public sealed override void OnDraw(TargetTexture output, DrawSchedule info) { /* すでにタイムテーブル内のキャプチャは */ /* 出力されている */ }
@@ -122,6 +237,22 @@ namespace melvimex {
         public override int AspectRatioY { get { return source.AspectRatioY; } }
         public sealed override ValueType getMediaInfo() { return source.getMediaInfo(); }
 
+        /// <summary>
+        /// COM is initialized before the source opens its interface; the audio devices become the
+        /// choices of the device parameter.
+        /// </summary>
+        public sealed override void SetUpInterfaceToDevices() {
+            CoInitialize();
+            source.SetUpInterfaceToDevices();
+            devicelist.Clear();
+            SortedList<string, string> audio_devices = source.GetConnectedAudioDevicesNameList();
+            if (audio_devices != null) {
+                foreach (KeyValuePair<string, string> device in audio_devices) {
+                    devicelist.Add(device.Key, device.Value);
+                }
+            }
+            isconnected = true;
+        }
         /// <summary>
         /// The source interface is shut down first and COM is uninitialized last, after the output
         /// resources are cleared.

@@ -7,12 +7,25 @@ namespace melvimex
   //! プラグインエレメントクラス
 	public abstract class Element : PluginObject , IDeepCopyable , IDisposable
 	{
+    //! インスタンスリソースの状態
+    public enum ResourceState
+    {
+      None,
+      Creating,
+      Created,
+    }
+
     /// <summary>
     /// volatile, so a state written on one thread is seen by readers on others.
     /// </summary>
     protected volatile ResourceState PrivateInstanceResourceState;
 
-    public System.Collections.Generic.List<IParam> ParamList;
+    public System.Collections.Generic.List<IParam> ParamList = new System.Collections.Generic.List<IParam>();
+
+    /// <summary>
+    /// The source this element works on; SourceElement.AddEffect sets it and RemoveEffect clears it.
+    /// </summary>
+    public SourceElement SourceElement { get; set; }
 
     public abstract void ControlInstanceResource( DrawSchedule schd , AudioSetting setting );
     public abstract void ClearInstanceResource();

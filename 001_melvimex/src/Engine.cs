@@ -1,4 +1,3 @@
-using MarshalStructs;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -1001,8 +1000,7 @@ namespace melvimex
 			string ext;
 			ext = Path.GetExtension(path).ToLower();
 
-			// Throws if forceFallBackExtensions has not been created, since no code here
-			// initialises it.
+			// Throws if forceFallBackExtensions has not been created, i.e. before Initialize.
 			foreach (string t in forceFallBackExtensions)
 			{
 				if (ext == t)

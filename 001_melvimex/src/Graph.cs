@@ -68,6 +68,11 @@ namespace melvimex
 				_DynamicBlackTexture.Dispose();
 				_DynamicBlackTexture = null;
 			}
+			if(null != _DeinterlaceMaskTexture)
+			{
+				_DeinterlaceMaskTexture.Dispose();
+				_DeinterlaceMaskTexture = null;
+			}
 		}
 
 	}

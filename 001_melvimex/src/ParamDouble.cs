@@ -42,6 +42,21 @@ namespace melvimex
 			return val;
 		}
 		
+		/// <summary>
+		/// For load: the file holds no range, so the range is left open and the loaded value is
+		/// kept as written. setValue onto an element's own parameter applies that one's range.
+		/// </summary>
+		public ParamDouble():base("","",0.0)
+		{
+			mMaxValue = double.MaxValue;
+			mMinValue = double.MinValue;
+			
+			mUIType = UIType.Slider;
+			
+			mStartColor = Colors.Black;
+			mEndColor = Colors.Black;
+		}
+
 		//コンストラクタ
 		public ParamDouble(string name,string code,double max_val,double min_val,double default_val):base(name,code,default_val)
 		{
@@ -264,7 +279,7 @@ namespace melvimex
 					do{
 						if( reader.NodeType == XmlNodeType.Element )
 						{
-							IParamKeyframe<double> keyframe=ParamKeyframeLoader.loadKeyframe<double>(reader);
+							IParamKeyframe<double> keyframe=ParamKeyframeLoad.LoadKeyframe<double>(reader);
 							if(keyframe!=null)
 							{
 								PrivateKeyframeList.Add(keyframe);

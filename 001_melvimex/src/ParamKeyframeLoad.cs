@@ -31,7 +31,7 @@ namespace melvimex
 			}
 			else if (reader.Name == "LinearColorKeyframe")
 			{
-				new_kf = (IParamKeyframe<T>)(object)new melvimex.LinearColorKeyframe();
+				new_kf = (IParamKeyframe<T>)newLinearColorKeyframe();
 				if (null != new_kf) new_kf.load(reader);
 			}
 			else if (reader.Name == "BoolKeyframe")
@@ -41,6 +41,13 @@ namespace melvimex
 			}
 			// Null for any unrecognised element name, and callers skip it.
 			return new_kf;
+		}
+
+		// Kept apart so that loading the other keyframe kinds never needs the WPF Color type.
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		static object newLinearColorKeyframe()
+		{
+			return new melvimex.LinearColorKeyframe();
 		}
 	}
 

@@ -36,6 +36,10 @@ namespace melvimex
 			// Only name, code and default reach the constructor, so the remaining state is copied
 			// field by field below.
 			ParamVector2 ret = new ParamVector2(this.Name, this.CharCode, this.DefaultValue);
+			ret.Enable = this.Enable;
+			ret.Visible = this.Visible;
+			ret.GroupName = this.GroupName;
+			ret.IsExpanded = this.IsExpanded;
 			ret.Animated = this.Animated;
 			ret.AnimationIsEnable = this.AnimationIsEnable;
 			// Takes a deep copy so the clone and the source never share one Vector2 instance.

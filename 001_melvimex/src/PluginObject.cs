@@ -20,5 +20,11 @@ namespace melvimex
     {}
 
     public PluginInfo Info;
+
+    /// <summary>
+    /// The factory that built this object; copies are built through it, so they get the same
+    /// plugin resource.
+    /// </summary>
+    internal PluginObjectFactory Factory;
   }
 }

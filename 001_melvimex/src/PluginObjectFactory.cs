@@ -43,6 +43,7 @@ namespace melvimex
                 Monitor.Enter(this);
 
                 obj = (PluginObject)thisAssembly.CreateInstance(className);
+                obj.Factory = this;
                 if (need_plugin_resource)
                 {
                     // The first instance that needs a resource creates it; every later instance

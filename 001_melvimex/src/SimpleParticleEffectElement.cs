@@ -48,7 +48,7 @@ namespace melvimex
 		[return: MarshalAs( UnmanagedType.U1)]
 		public override bool Draw( Texture input, TargetTexture output, DrawSchedule info)
 		{
-			if( InstanceResourceState == ObjectState.None)
+			if( InstanceResourceState == ResourceState.None)
 			{
 				return( false);
 			}
@@ -111,7 +111,7 @@ namespace melvimex
 			else
 			{
 				ret = false;
-				if( InstanceResourceState != ObjectState.None)
+				if( InstanceResourceState != ResourceState.None)
 				{
 					ret = OnDraw( input, output, info);
 				}

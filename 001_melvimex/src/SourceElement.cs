@@ -408,7 +408,7 @@ namespace melvimex
                 // The early-load window needs timeToInPoint negative but no lower than -5e9. For
                 // example, -3e9 (3 seconds before the in point) loads now and -6e9 does not. In
                 // strict mode the window is zero, so only the exact in point qualifies.
-                if (0L <= local2 + local1 && (local1 < 0L && (!schd.isSeeked || schd.seekMode != DrawSchedule.SeekType.Accurate) && schd.state != PlayState.PAUSE))
+                if (0L <= local2 + local1 && (local1 < 0L && (!schd.isSeeked || schd.seekMode != SeekMode.Accurate) && schd.state != PlayState.PAUSE))
                     local4 = true;
             }
             // Resources are created only from None and cleared only from Creating or Created, so
@@ -474,6 +474,30 @@ namespace melvimex
             set
             {
                 this.heightValue = value;
+            }
+        }
+
+        /// <summary>
+        /// The size the clip is rendered at: Width and Height fitted into the engine's maximum
+        /// input resolution, keeping the aspect ratio.
+        /// </summary>
+        public virtual unsafe int resultWidth
+        {
+            get
+            {
+                int width, height;
+                this.limitSize(Engine.ResolutionMaxWidth, Engine.ResolutionMaxHeight, this.Width, this.Height, &width, &height);
+                return width;
+            }
+        }
+
+        public virtual unsafe int resultHeight
+        {
+            get
+            {
+                int width, height;
+                this.limitSize(Engine.ResolutionMaxWidth, Engine.ResolutionMaxHeight, this.Width, this.Height, &width, &height);
+                return height;
             }
         }
 
@@ -941,7 +965,7 @@ namespace melvimex
                         {
                             if (reader.Name == "ParamDouble")
                             {
-                                IParam local5 = ParamFactory.loadParam(reader);
+                                IParam local5 = ParameterListLoad.ParameterListLoad_Element(reader);
                                 if (local5 != null)
                                 {
                                     if (!(local5.CharCode == "Rotate") && !(local5.Name == "Rotate"))
@@ -955,7 +979,7 @@ namespace melvimex
                             }
                             else if (reader.Name == "ParamVector2")
                             {
-                                IParam local6 = ParamFactory.loadParam(reader);
+                                IParam local6 = ParameterListLoad.ParameterListLoad_Element(reader);
                                 if (local6 != null)
                                 {
                                     if (!(local6.CharCode == "Translate") && !(local6.Name == "Translate"))

@@ -229,6 +229,19 @@ namespace melvimex
             g_deinterlaceSettingList.Add(new DeinterlaceSettingItem { dispName = MessageTable.get("textDeinterlaceON"), charCode = "b0-on", deinitelace_mode = DeinterlaceMode.FORCE_DEINTERLACE });
             g_deinterlaceSettingList.Add(new DeinterlaceSettingItem { dispName = MessageTable.get("textDeinterlaceOFF"), charCode = "c0-off", deinitelace_mode = DeinterlaceMode.NO_DEINTERLACE });
 
+			// The default item keeps the source's own frame rate; frameRateSettingChanged never
+			// reads its zero rate.
+			g_frameRateSettingList = new List<AllFrameRateSettingItem>();
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = MessageTable.get("textDefault"), charCode = "a0-default", frameRate = 0.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "23.976", charCode = "b0-23.976", frameRate = 24000.0 / 1001.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "24", charCode = "c0-24", frameRate = 24.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "25", charCode = "d0-25", frameRate = 25.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "29.97", charCode = "e0-29.97", frameRate = 30000.0 / 1001.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "30", charCode = "f0-30", frameRate = 30.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "50", charCode = "g0-50", frameRate = 50.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "59.94", charCode = "h0-59.94", frameRate = 60000.0 / 1001.0 });
+			g_frameRateSettingList.Add(new AllFrameRateSettingItem { dispName = "60", charCode = "i0-60", frameRate = 60.0 });
+
 			// The order must follow the SingleClipRotate values, and the charCode strings are
 			// matched by the Exif orientation mapping in createSimpleFileSourceGraph.
 			g_singleClipRotateSettingList = new List<SingleClipRotateSettingItem>();
@@ -404,6 +417,13 @@ namespace melvimex
 			{
 				pcombo.onDropDownClosed -= aspectSettingChanged;				// 万一登録されてたら困る。			
 				pcombo.onDropDownClosed += v.aspectSettingChanged;
+			}
+
+			pcombo = v.findParam("FrameRate") as ParamComboBox;
+			if (null != pcombo)
+			{
+				pcombo.onDropDownClosed -= frameRateSettingChanged;				// 万一登録されてたら困る。
+				pcombo.onDropDownClosed += v.frameRateSettingChanged;
 			}
 
 
@@ -600,8 +620,8 @@ namespace melvimex
 
             foreach ( var layer in privateLayerList )
 			{
-				// Each layer gets its own copy of the schedule because graphToLayer changes it
-				// into layer time.
+				// Each layer gets its own copy of the schedule; graphToLayer gives it in layer
+				// time.
 				var schd2 = (DrawSchedule)(schd.deepCopy());
 				if ( layer.source.isPlayTime( layer.graphToLayer(schd2) ) )
 				{

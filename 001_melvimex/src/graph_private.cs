@@ -1188,6 +1188,15 @@ namespace melvimex
 			graph.ParamList.Add(rotationCombo);
 			rotationCombo.onDropDownClosed += graph.aspectSettingChanged;
 
+			// フレームレート
+			var frameRateItems = toComboItems<AllFrameRateSettingItem>(g_frameRateSettingList);
+			var frameRateCombo = new ParamComboBox(MessageTable.get("textFrameRate"), "FrameRate", frameRateItems.Keys[0], frameRateItems, group);
+			graph.ParamList.Add(frameRateCombo);
+			frameRateCombo.onDropDownClosed += graph.frameRateSettingChanged;
+
+			// ボリューム（volumeControl と renderAudio が名前で探す）
+			graph.ParamList.Add(new ParamDouble(ParamVolumeName, ParamVolumeName, MaxVolume, MinVolume, DefaultVolume, group));
+
 			// 静止画なら Exif の向き情報から回転を決める
 			if (!fileSource.isMovieSource && !fileSource.isTextSource)
 			{

@@ -565,8 +565,7 @@ namespace melvimex
 
 						// フレームレートの指定
 						{
-							// Uses g_frameRateSettingList, which the static constructor never
-							// fills.
+							// Index 0 (default) or an unknown key uses the source's own frame rate.
 							int index = sender.indexOfKey((String)(sender.ValueNotAnimated));
 							if (g_frameRateSettingList.Count > index && index > 0)
 							{
@@ -574,7 +573,7 @@ namespace melvimex
 							}
 							else
 							{
-								FrameRate = g_frameRateSettingList[index].frameRate;
+								FrameRate = source.FrameRate;
 							}
 						}
 						// 接続先へ通知

@@ -16,6 +16,12 @@ namespace melvimex
 {
 	public class ParamString : ParamBase<string>
 	{
+		// 読み込み用
+		public ParamString()
+			: this("", "", "")
+		{
+		}
+
 		public ParamString(string name, string code, string default_val)
 			: base(name, code, default_val)
 		{
@@ -106,12 +112,33 @@ namespace melvimex
 			{
 				base.Animated = bool.Parse(attribute4);
 			}
-			// ParamString and ParamTemplate read no keyframe children, even though save writes
-			// them, so keyframes are not restored for these two types on load.
 			string attribute5 = reader.GetAttribute("ValueNotAnimated");
 			if (null != attribute5)
 			{
 				base.ValueNotAnimated = attribute5;
+			}
+			if (!reader.IsEmptyElement)
+			{
+				int depth = reader.Depth;
+				if (reader.Read())
+				{
+					do
+					{
+						if (reader.NodeType == System.Xml.XmlNodeType.Element)
+						{
+							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
+							if (iParamKeyframe != null)
+							{
+								base.PrivateKeyframeList.Add(iParamKeyframe);
+							}
+						}
+						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamString" && reader.Depth == depth)
+						{
+							break;
+						}
+					}
+					while (reader.Depth > depth && reader.Read());
+				}
 			}
 		}
 
@@ -222,6 +249,12 @@ namespace melvimex
 		private string previousXamlName;
 
 		public TemplateViewMode viewMode;
+
+		// 読み込み用（テンプレート一覧は持たない）
+		public ParamTemplate()
+			: this("", "", null, "")
+		{
+		}
 
 		public ParamTemplate(string name, string code, List<ParamTemplateListElement> list, string default_value)
 			: base(name, code, default_value)
@@ -402,6 +435,29 @@ namespace melvimex
 			{
 				viewMode.mode = TemplateViewMode.convListStringToViewMode(attribute6);
 			}
+			if (!reader.IsEmptyElement)
+			{
+				int depth = reader.Depth;
+				if (reader.Read())
+				{
+					do
+					{
+						if (reader.NodeType == System.Xml.XmlNodeType.Element)
+						{
+							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
+							if (iParamKeyframe != null)
+							{
+								base.PrivateKeyframeList.Add(iParamKeyframe);
+							}
+						}
+						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamTemplate" && reader.Depth == depth)
+						{
+							break;
+						}
+					}
+					while (reader.Depth > depth && reader.Read());
+				}
+			}
 		}
 
 		public override void setValue(IParam _src)
@@ -429,6 +485,12 @@ namespace melvimex
 		private ComboBoxChangedEventHandler changedHandler;
 
 		private ComboBoxChangedEventHandler dropDownClosedHandler;
+
+		// 読み込み用（項目は持たない）
+		public ParamComboBox()
+			: this("", "", "", new DefINIs())
+		{
+		}
 
 		public ParamComboBox(string name, string code, string default_value, DefINIs item)
 			: base(name, code, default_value)
@@ -669,7 +731,7 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<string> iParamKeyframe = bh.zs<string>(reader);
+							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
 							if (iParamKeyframe != null)
 							{
 								base.PrivateKeyframeList.Add(iParamKeyframe);
@@ -744,6 +806,12 @@ namespace melvimex
 	public class ParamRadioButton : ParamBase<string>, IDisposable
 	{
 		private DefINIs items;
+
+		// 読み込み用（項目は持たない）
+		public ParamRadioButton()
+			: this("", "", "", new DefINIs())
+		{
+		}
 
 		public ParamRadioButton(string name, string code, string default_value, DefINIs item)
 			: base(name, code, default_value)
@@ -877,7 +945,7 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<string> iParamKeyframe = bh.zs<string>(reader);
+							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
 							if (iParamKeyframe != null)
 							{
 								base.PrivateKeyframeList.Add(iParamKeyframe);
@@ -923,6 +991,12 @@ namespace melvimex
 	public class ParamCheckBox : ParamBase<bool>, IDisposable
 	{
 		private List<string> itemNames;
+
+		// 読み込み用
+		public ParamCheckBox()
+			: this("", "", false, "")
+		{
+		}
 
 		public ParamCheckBox(string name, string code, [MarshalAs(UnmanagedType.U1)] bool default_value, string group)
 			: base(name, code, default_value, group)
@@ -1061,7 +1135,7 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<bool> iParamKeyframe = bh.zs<bool>(reader);
+							IParamKeyframe<bool> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<bool>(reader);
 							if (iParamKeyframe != null)
 							{
 								base.PrivateKeyframeList.Add(iParamKeyframe);
@@ -1109,6 +1183,19 @@ namespace melvimex
 		private double strokeThickness;
 
 		private Color strokeColor;
+
+		//! 区切り線
+		public ParamLine()
+			: this(1.0)
+		{
+		}
+
+		public ParamLine(double thickness)
+			: base("", "", 0.0)
+		{
+			strokeThickness = thickness;
+			strokeColor = System.Windows.Media.Colors.Gray;
+		}
 
 		private void initialize()
 		{

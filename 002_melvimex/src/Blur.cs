@@ -128,7 +128,7 @@ namespace melvimex
 			if(isPentOnOff)
 			{
 				//フレームバッファを用意
-				TargetTexture fb = new TargetTexture(output.Width,output.Height,output.actualWidth,output.actualHeight,ColorFmt.Pixel32);
+				TargetTexture fb = new TargetTexture(output.Width,output.Height,output.actualWidth,output.actualHeight,ColorFmt.A8R8G8B8);
 				//マスクを描く
 				base.procAndRender(null,fb,info,DrawArg.DestColorOp.Clear);
 
@@ -253,7 +253,7 @@ namespace melvimex
 
 			// The state is marked initialized before the base call, so the base sees it already
 			// set.
-			InstanceResourceState = ResourceState.Initialized;
+			InstanceResourceState = ResourceState.Created;
 			base.OnCreateInstanceResource(schd,setting);
 		}
 
@@ -276,7 +276,7 @@ namespace melvimex
 				blurVertex = null;
 			}
 
-			InstanceResourceState = ResourceState.NotInitialized;
+			InstanceResourceState = ResourceState.None;
 			base.OnClearInstanceResource();
 		}
 

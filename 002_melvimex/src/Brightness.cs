@@ -34,8 +34,8 @@ namespace melvimex
 				#region パラメータの登録
 				ParamDouble clitchParam;
 
-				// Contrast defaults to 0.5 and ranges from -0.5 to 0.0 as given to this
-				// constructor.
+				// Contrast ranges from -0.5 to 0.5 and defaults to 0.0 (max, min, default as
+				// given to this constructor).
 				clitchParam = new ParamDouble(MessageTable.get("textBrightnessEffectContrast"),	"Contrast", 0.5,  -0.5,0.0);
 				clitchParam.AnimationIsEnable	= true;//アニメ可能
 				clitchParam.isPercentValue = true;
@@ -126,7 +126,7 @@ namespace melvimex
 			base.OnCreateInstanceResource(schd,setting);
 
 			// Unlike the blur effect, the state is set after the base call here.
-			InstanceResourceState = ResourceState.Initialized;
+			InstanceResourceState = ResourceState.Created;
 		}
 
 		//インスタンスリソースの削除
@@ -140,7 +140,7 @@ namespace melvimex
 
 			base.OnClearInstanceResource();
 
-			InstanceResourceState = ResourceState.NotInitialized;
+			InstanceResourceState = ResourceState.None;
 		}
 
 		//プラグインアイコン

@@ -82,7 +82,7 @@ namespace melvimex
             }
             // Scratch texture the same size as output, filled with what lies beneath this element;
             // the shader reads its red channel as the mask.
-            TargetTexture target = new TargetTexture(((Surface) output).Width, ((Surface) output).Height, output.actualWidth, output.actualHeight, ColorFmt.ARGB32);
+            TargetTexture target = new TargetTexture(((Surface) output).Width, ((Surface) output).Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
             // Must run before Drawing.Draw, since Texture1 has to hold the rendered content when
             // the shader samples it.
             this.procAndRender(null, target, info, DrawArg.DestColorOp.Copy);
@@ -173,12 +173,12 @@ namespace melvimex
             // The vertex depends on the source element's size and must be rebuilt whenever
             // instance resources are recreated.
             this.vertex = Drawing.CreateRectVertex(2, this.SourceElement.Width, this.SourceElement.Height, true);
-            this.InstanceResourceState = ResourceState.ResourceState_Done;
+            this.InstanceResourceState = ResourceState.Created;
             base.OnCreateInstanceResource(schd, setting);
         }
 
         /// <summary>
-        /// Leaves state Invalidate so the host knows it has to call OnCreateInstanceResource before
+        /// Leaves state None so the host knows it has to call OnCreateInstanceResource before
         /// the next draw.
         /// </summary>
         public sealed override void OnClearInstanceResource()
@@ -188,7 +188,7 @@ namespace melvimex
                 this.vertex.Dispose();
                 this.vertex = null;
             }
-            this.InstanceResourceState = ResourceState.ResourceState_Invalidate;
+            this.InstanceResourceState = ResourceState.None;
             base.OnClearInstanceResource();
         }
 

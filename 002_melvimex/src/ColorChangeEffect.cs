@@ -112,13 +112,13 @@ namespace melvimex
         }
 
         /// <summary>
-        /// Unlike the clipping effect, the state is set to Done only after the base call returns.
+        /// Unlike the clipping effect, the state is set to Created only after the base call returns.
         /// </summary>
         public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
             this.vertex = Drawing.CreateRectVertex(1, this.SourceElement.Width, this.SourceElement.Height);
             base.OnCreateInstanceResource(schd, setting);
-            this.InstanceResourceState = ResourceState.ResourceState_Done;
+            this.InstanceResourceState = ResourceState.Created;
         }
 
         public sealed override void OnClearInstanceResource()
@@ -128,9 +128,9 @@ namespace melvimex
                 this.vertex.Dispose();
                 this.vertex = null;
             }
-            // Base cleanup runs before the state is marked Invalidate.
+            // Base cleanup runs before the state is marked None.
             base.OnClearInstanceResource();
-            this.InstanceResourceState = ResourceState.ResourceState_Invalidate;
+            this.InstanceResourceState = ResourceState.None;
         }
 
         public sealed override UIElement CreateIcon()

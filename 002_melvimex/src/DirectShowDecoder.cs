@@ -350,13 +350,13 @@ namespace melvimex {
                 param.Vertex = vertex;
                 param.RenderingTarget = output;
 
-                // NEAREST is used only when the decoded size equals the output exactly, e.g.
+                // Point is used only when the decoded size equals the output exactly, e.g.
                 // 1920x1080 into 1920x1080. Any scaling, e.g. 1440x1080 into 1920x1080, uses
-                // LINEAR.
+                // Linear.
                 if( player.Width == output.Width && player.Height == output.Height )
-                    param.TextureFilter = TextureFiltering.NEAREST;
+                    param.TextureFilter = TextureFiltering.Point;
                 else
-                    param.TextureFilter = TextureFiltering.LINEAR;
+                    param.TextureFilter = TextureFiltering.Linear;
 
                 PlanerYUVTextureSetNV textureSet = nvTextureSet;
                 param.Texture0 = textureSet.texY;
@@ -370,7 +370,7 @@ namespace melvimex {
             {
                 // The shader conversion runs only when the device cannot use YUY2 textures.
                 // Otherwise YUY2 takes the plain draw below.
-                if( player.mediaFormat == ColorFmt.FORMAT_YUY2 && !DrawingCaps.canUseYUY2Texture() )
+                if( player.mediaFormat == ColorFmt.YUY2 && !DrawingCaps.canUseYUY2Texture() )
                 {
                     // YUY2で定義されているRGBへの変換式は、画像全面が白、黒で構成される場合は、表現できない。例えば、(1, 235)とか。
                     // MPEG2画質劣化によって、(0, 255)付近が観測されるから。
@@ -386,9 +386,9 @@ namespace melvimex {
                     param.RenderingTarget = output;
 
                     if( player.Width == output.Width && player.Height == output.Height )
-                        param.TextureFilter = TextureFiltering.NEAREST;
+                        param.TextureFilter = TextureFiltering.Point;
                     else
-                        param.TextureFilter = TextureFiltering.LINEAR;
+                        param.TextureFilter = TextureFiltering.Linear;
 
                     param.Texture0 = dynamicTexture;
                     // The mask texture goes in slot 1 next to the packed YUY2 data in slot 0.
@@ -406,9 +406,9 @@ namespace melvimex {
                     param.Texture0 = dynamicTexture;
 
                     if( player.Width == output.Width && player.Height == output.Height )
-                        param.TextureFilter = TextureFiltering.NEAREST;
+                        param.TextureFilter = TextureFiltering.Point;
                     else
-                        param.TextureFilter = TextureFiltering.LINEAR;
+                        param.TextureFilter = TextureFiltering.Linear;
 
                     Drawing.Draw( param );
                 }
@@ -426,9 +426,9 @@ namespace melvimex {
                 param.RenderingTarget = output;
 
                 if( player.Width == output.Width && player.Height == output.Height )
-                    param.TextureFilter = TextureFiltering.NEAREST;
+                    param.TextureFilter = TextureFiltering.Point;
                 else
-                    param.TextureFilter = TextureFiltering.LINEAR;
+                    param.TextureFilter = TextureFiltering.Linear;
 
                 // The two interlace textures take slots 0 and 1, so the Y, U and V planes move to
                 // slots 2 to 4.

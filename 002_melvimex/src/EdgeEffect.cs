@@ -8,8 +8,6 @@ using System.Reflection;
 using System.IO;
 using System.Runtime.InteropServices;
 
-using aviutl2.plugin;
-
 
 namespace melvimex
 {
@@ -29,23 +27,23 @@ namespace melvimex
             bool flag = false;
             try
             {
-                Info.Name = MessageTable.Get("textEdgeEffectTitle");
+                Info.Name = MessageTable.get("textEdgeEffectTitle");
                 Info.Auth = "DravoNia inc.";
                 Info.DetailInfo = "Edge Effect Plugin";
                 Info.CharCode = "DravoNia.Edge";
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                Info.GroupName = MessageTable.Get("textMenuEffect");
+                Info.GroupName = MessageTable.get("textMenuEffect");
 
                 // Intensity must stay at ParamList index 0 and thickness at index 1, because
                 // OnDraw reads them by position.
-                ParamDouble pIntensity = new ParamDouble(MessageTable.Get("textEffectIntensity"), "Intensity", 1, 0, 0.5);
+                ParamDouble pIntensity = new ParamDouble(MessageTable.get("textEffectIntensity"), "Intensity", 1, 0, 0.5);
                 pIntensity.AnimationIsEnable = true;
                 pIntensity.isPercentValue = true;
                 ParamList.Add(pIntensity);
 
-                ParamDouble pThickness = new ParamDouble(MessageTable.Get("textEdgeEffectThickness"), "Thickness", 30, 1, 4);
+                ParamDouble pThickness = new ParamDouble(MessageTable.get("textEdgeEffectThickness"), "Thickness", 30, 1, 4);
                 pThickness.AnimationIsEnable = true;
                 ParamList.Add(pThickness);
 
@@ -198,10 +196,10 @@ namespace melvimex
         public override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
             // The quad is sized from the source element, so it must be rebuilt when the source
-            // size changes. The state is marked Loaded only after the base has finished.
+            // size changes. The state is marked Created only after the base has finished.
             pVertex = Drawing.CreateRectVertex(1, SourceElement.Width, SourceElement.Height, true);
             base.OnCreateInstanceResource(schd, setting);
-            InstanceResourceState = ResourceState.Loaded;
+            InstanceResourceState = ResourceState.Created;
         }
 
         public override void OnClearInstanceResource()
@@ -210,7 +208,7 @@ namespace melvimex
             pVertex?.Dispose();
             pVertex = null;
             base.OnClearInstanceResource();
-            InstanceResourceState = ResourceState.NotLoaded;
+            InstanceResourceState = ResourceState.None;
         }
         
         public override UIElement CreateIcon()

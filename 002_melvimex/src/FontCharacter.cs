@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using melvimex;
 
 /// <summary>
@@ -12,6 +13,7 @@ internal class FontCharacter : IDisposable
 	protected Vector3 scale;
 	protected Vector3 position;
 	protected Vector3 rotation;
+	protected int color;
 
 	public FontCharacter(FontCharacter.CharInfo charInfo, FontSetting setting)
 	{
@@ -67,6 +69,33 @@ internal class FontCharacter : IDisposable
 		position.x = charInfo.posX;
 		position.y = charInfo.posY;
 		SetTransform(scale, rotation, position);
+	}
+
+	//配置を変える
+	public virtual void Setup(FontCharacter.CharInfo charInfo)
+	{
+		info.CopyFrom(charInfo);
+		SetPosition(charInfo);
+	}
+
+	//色だけを変える
+	public virtual void Setup(int color)
+	{
+		this.color = color;
+	}
+
+	public virtual void Draw(ValueType arg_)
+	{
+		// The glyph is drawn with its own texture, vertex, colour and transform.
+		if(resource.tex == null)
+			return;
+		DrawArg arg = new DrawArg();
+		arg.Texture0 = resource.tex;
+		arg.Vertex = resource.vtx;
+		arg.LocalWorldMatrix = transform;
+		arg.PixelShaderConstant = new List<Vector4>();
+		arg.PixelShaderConstant.Add(new Vector4(((color >> 16) & 0xff) / 255f, ((color >> 8) & 0xff) / 255f, (color & 0xff) / 255f, ((color >> 24) & 0xff) / 255f));
+		Drawing.Draw(arg);
 	}
 
 	protected virtual void Dispose(bool disposing)

@@ -4,14 +4,14 @@ namespace melvimex
     /// Holds the shaders for a glow effect, created once and shared by the instances that use them.
     /// Every field is null until it is assigned.
     /// </summary>
-    public sealed class GlowResource : aviutl2.plugin.ParticleEffectElementResource
+    public sealed class GlowResource : ParticleEffectElementResource
     {
-        public aviutl2.plugin.PixelShader extractShader = null;
-        public aviutl2.plugin.PixelShader AveShader = null;
-        public aviutl2.plugin.VertexShader UVShiftShader = null;
-        public aviutl2.plugin.PixelShader addColor = null;
-        public aviutl2.plugin.PixelShader addColorMask = null;
-        public aviutl2.plugin.PixelShader invAddColorMask = null;
+        public PixelShader extractShader = null;
+        public PixelShader AveShader = null;
+        public VertexShader UVShiftShader = null;
+        public PixelShader addColor = null;
+        public PixelShader addColorMask = null;
+        public PixelShader invAddColorMask = null;
     }
 
 

@@ -3,11 +3,11 @@ namespace melvimex
     /// <summary>
     /// Holds three pixel shaders for colour inversion: no mask, a mask, or an inverted mask.
     /// </summary>
-    public sealed class InvertColorsResource : aviutl2.plugin.ParticleEffectElementResource
+    public sealed class InvertColorsResource : ParticleEffectElementResource
     {
-        public aviutl2.plugin.PixelShader withoutMask = null;
-        public aviutl2.plugin.PixelShader withMask = null;
-        public aviutl2.plugin.PixelShader withInvMask = null;
+        public PixelShader withoutMask = null;
+        public PixelShader withMask = null;
+        public PixelShader withInvMask = null;
     }
 
 

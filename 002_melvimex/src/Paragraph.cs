@@ -12,7 +12,7 @@ namespace melvimex
 		{
 		// variable
 
-			public readonly FontSetting font;
+			public readonly FontSetting font = new FontSetting();
 			public	string	str				;//	null - none
 			public	ALIGN	v_align			;//	align
 			public	ALIGN	h_align			;	
@@ -25,7 +25,7 @@ namespace melvimex
 			/// Needs at least two elements, read at index 0 and 1, and Copy writes into the
 			/// existing array.
 			/// </summary>
-			public	float[]	shadow_pos;//影の位置
+			public	float[]	shadow_pos = new float[2];//影の位置
 
 			public	float	x				;//表示位置		X	基本左上基準
 			public	float	y				;//表示位置		Y	基本左上基準
@@ -130,11 +130,11 @@ namespace melvimex
 
 		// variable
 
-		readonly Desc			desc;
+		readonly Desc			desc = new Desc();
 
-		List<Character>			character;	// 実体
+		List<FontCharacter>		character = new List<FontCharacter>();	// 実体
 
-		List<Character.Desc>	current;	// 生成 = SetupCharacterDescに於いて
+		List<FontCharacter.CharInfo>	current = new List<FontCharacter.CharInfo>();	// 生成 = SetupCharacterDescに於いて
 		// function
 
 		void SetupShadow()
@@ -199,7 +199,7 @@ namespace melvimex
 			character.Clear();
 			for(var index = 0; index < current.Count; index++)
 			{
-				var param = new Character(current[index], desc.font);
+				var param = new FontCharacter(current[index], desc.font);
 				character.Add(param);
 			}
 			desc.font.End();
@@ -278,7 +278,7 @@ namespace melvimex
 
 					// Y drops one line pitch per line from the top edge. With h 100, chr_height
 					// 20, line_blank 4, the second line gets 50 - 24 - 20 = 6.
-					var desc_		= new Character.Desc(
+					var desc_		= new FontCharacter.CharInfo(
 						  desc.str[index]
 						, y_offset
 						, x_offset
@@ -320,7 +320,7 @@ namespace melvimex
 			}
 			for(var index = 0; index < current.Count; index++)
 			{
-				current[index].y -= y;
+				current[index].posY -= y;
 			}
 
 			desc.font.End();//label

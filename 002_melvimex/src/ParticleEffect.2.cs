@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 
 namespace melvimex
 {
-    [EffectElementPriority(-1.0)]
     public sealed partial class ParticleEffect : ParticleEffectElement
     {
         /// <summary>
@@ -34,7 +33,7 @@ namespace melvimex
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                Info.GroupName = MessageTable.Get("textMenuEffect");
+                Info.GroupName = MessageTable.get("textMenuEffect");
 
                 // Runs after Info is filled in. The false argument is passed as given.
                 initialize(false);

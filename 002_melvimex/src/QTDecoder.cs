@@ -57,7 +57,7 @@ namespace melvimex
         /// </summary>
         private void deleteAndResetResource()
         {
-            if (InstanceResourceState == ResourceState.READY)
+            if (InstanceResourceState == ResourceState.Created)
             {
                 QTPlayer player = mPlayer;
                 if (player != null) { player.Dispose(); mPlayer = null; }
@@ -77,8 +77,8 @@ namespace melvimex
             }
 
             firstDequeAudio = false;
-            // Setting NOT_INIT last makes the next create start a new load, whichever branch ran.
-            InstanceResourceState = ResourceState.NOT_INIT;
+            // Setting None last makes the next create start a new load, whichever branch ran.
+            InstanceResourceState = ResourceState.None;
         }
 
         public QTDecoder()
@@ -136,9 +136,9 @@ namespace melvimex
 
         public sealed override void onPreDraw(DrawSchedule next_schedule)
         {
-            if (InstanceResourceState == ResourceState.READY)
+            if (InstanceResourceState == ResourceState.Created)
             {
-                bool play_state = next_schedule.state == PlayState.PLAY;
+                bool play_state = next_schedule.state == PlayState.PLAY_FORWARD;
                 // Fetching runs only once loading is complete; before that no player exists.
                 mPlayer.fetch(next_schedule.isSeeked, play_state, next_schedule.isStrictMode, next_schedule.renderTime);
             }
@@ -146,8 +146,8 @@ namespace melvimex
 
         public sealed override void OnDraw(TargetTexture output, DrawSchedule info)
         {
-            byte notNull = (byte)(InstanceResourceState == ResourceState.READY ? 1 : 0);
-            // Drawing needs READY. In release builds, a call made earlier dereferences a null
+            byte notNull = (byte)(InstanceResourceState == ResourceState.Created ? 1 : 0);
+            // Drawing needs Created. In release builds, a call made earlier dereferences a null
             // player.
             Debug.Assert(notNull != 0);
 
@@ -161,14 +161,14 @@ namespace melvimex
                 // Linear filtering is used only when scaling, so same-size frames are copied pixel
                 // for pixel.
                 if ((arg.Texture0.Width != output.Width) || (arg.Texture0.Height != output.Height))
-                { arg.TextureFilter = TextureFiltering.LINEAR; }
+                { arg.TextureFilter = TextureFiltering.Linear; }
 
             Drawing.Draw(arg);
         }
         public sealed override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
-            // The load runs on the thread pool, and the state goes to INITING at once so callers
-            // wait for READY.
+            // The load runs on the thread pool, and the state goes to Creating at once so callers
+            // wait for Created.
             WaitCallback action = new WaitCallback(loadResourceThreadFunc);
             var arg = new ResourceLoadContext();
             loadContext = arg; 
@@ -176,8 +176,10 @@ namespace melvimex
             loadContext.isFullResolution = this.isFullResolution;
             loadContext.playStartTime = getPlayStartTime(schd);
             loadContext.isActive = true;
-            ThreadPool.QueueUserWorkItem(action, loadContext);			
-            this.InstanceResourceState = ResourceState.INITING;
+            loadContext.audioSetting = setting;
+            // Creating is set before queuing, since the load thread itself sets Created.
+            this.InstanceResourceState = ResourceState.Creating;
+            ThreadPool.QueueUserWorkItem(action, loadContext);
         }
 
         public sealed override void OnClearInstanceResource()
@@ -191,7 +193,7 @@ namespace melvimex
         {
             // The schedule's pause state is mirrored to the player on every check. Pause ignores
             // calls that repeat the current state.
-            if(InstanceResourceState == ResourceState.READY)
+            if(InstanceResourceState == ResourceState.Created)
             {
                 if (schd.state == PlayState.USER_PENDING)
                 { mPlayer.Pause(true); }
@@ -228,7 +230,7 @@ namespace melvimex
 
         public sealed override AudioPacket onRenderAudio(DrawSchedule info)
         {
-            if (this.InstanceResourceState != ResourceState.READY)
+            if (this.InstanceResourceState != ResourceState.Created)
             {
                 Debug.Print("### ERROR ! in RenderAudio");
                 return null;
@@ -308,6 +310,7 @@ namespace melvimex
             public bool isFullResolution;
             public bool isActive;
             public bool isCanceled;
+            public AudioSetting audioSetting;
 
             public ResourceLoadContext()
             {

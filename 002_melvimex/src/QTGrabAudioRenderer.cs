@@ -2,6 +2,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System;
+using QuickTime;
 
 namespace melvimex
 {
@@ -120,7 +121,7 @@ namespace melvimex
                 do
                 {
                     long elapsed = NanoClock.Now - start;
-                    duration = s.pExtInfo->Duration / (uint)s.audioData->kStatus.SampleRate;
+                    duration = (double)s.pExtInfo->Duration / (uint)s.audioData->kStatus.SampleRate;
 
                     // timedOut is cleared after each sleep, so it only covers the current pass and
                     // only matters in NORMAL mode.
@@ -198,6 +199,8 @@ namespace melvimex
 
             if( sound != null )
             {
+                if( sound->session != null )
+                    Module1.MovieAudioExtractionEnd( sound->session );
                 Module1.DisposePtr( sound );
                 this.audioData = null;
             }
@@ -282,6 +285,9 @@ namespace melvimex
 				Module1.memcpy_s( @out, (uint)size, sampleBuffer, (uint)size );
 				int h = sampleCount - ( size >> 2 );
                 sampleCount = h;
+				// The samples left move to the front, so the next read goes on from them.
+				if ( h > 0 )
+					Buffer.MemoryCopy( sampleBuffer + ( size >> 2 ), sampleBuffer, (long)bufferSize, (long)h * 4 );
 
                 byte s = 0;
 
@@ -364,7 +370,7 @@ namespace melvimex
         public double getRenderedTime()
         {
             // Audio seconds rendered since the start. getCurrentTime adds startTime to this.
-            return this.pExtInfo->Duration / (uint)( this.audioData->kStatus.SampleRate );
+            return (double)this.pExtInfo->Duration / (uint)( this.audioData->kStatus.SampleRate );
 		}
 
 
@@ -385,7 +391,7 @@ namespace melvimex
 
         public double getCurrentTime()
         {
-            return pExtInfo->Duration / (uint)audioData->kStatus.SampleRate + startTime;
+            return (double)pExtInfo->Duration / (uint)audioData->kStatus.SampleRate + startTime;
 		}
 
         //実際に描画された映像の時間を返す関数

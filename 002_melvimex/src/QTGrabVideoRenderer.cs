@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using QuickTime;
 
 namespace melvimex
 {
@@ -171,14 +172,14 @@ namespace melvimex
             { audio.terminateRenderThread(); }
         }
 
-        private void _audioStreamPlay(MovieType** movie, AudioExtractionInfo* info, QT_AVRENDERMODE render_mode)
+        private void _audioStreamPlay(MovieType** movie, TimeRecord* info, QT_AVRENDERMODE render_mode)
         {
             QTGrabAudioRenderer audio = pQTGrabAudioRenderer;
             if (audio != null)
             { audio.streamPlay(movie, info, render_mode); }
         }
 
-        private void _audioFramePlay(MovieType** movie, AudioExtractionInfo* info)
+        private void _audioFramePlay(MovieType** movie, TimeRecord* info)
         {
             QTGrabAudioRenderer audio = pQTGrabAudioRenderer;
             if (audio != null)

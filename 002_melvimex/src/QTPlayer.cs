@@ -140,7 +140,7 @@ namespace melvimex
                     VideoRenderedTime = 0;
                     AudioRenderedTime = 0;
                 }
-                player_state = PlayState.PLAY;
+                player_state = PlayState.PLAY_FORWARD;
             }            
         }
 

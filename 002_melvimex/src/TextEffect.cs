@@ -22,14 +22,14 @@ namespace melvimex
             bool createdInManaged = false;
             try
             {
-                Info.Name = MessageTable.Get("textTextEffectTitle");
+                Info.Name = MessageTable.get("textTextEffectTitle");
                 Info.Auth = "DravoNia inc.";
                 Info.DetailInfo = "Text Effect Plugin";
                 Info.CharCode = "DravoNia.Text";
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                Info.GroupName = MessageTable.Get("textMenuArt") ;
+                Info.GroupName = MessageTable.get("textMenuArt") ;
 
                 createdInManaged = true;
             }

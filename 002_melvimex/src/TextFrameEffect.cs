@@ -25,7 +25,7 @@ namespace melvimex
             bool createdInManaged = false;
             try
             {
-                Info.Name = MessageTable.Get("textTextFrameEffectTitle");
+                Info.Name = MessageTable.get("textTextFrameEffectTitle");
                 Info.Auth = "DravoNia inc.";
                 Info.DetailInfo = "TextFrame Effect Plugin";
                 // The same CharCode as TextEffect.
@@ -33,7 +33,7 @@ namespace melvimex
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                Info.GroupName = MessageTable.Get("textMenuArt");
+                Info.GroupName = MessageTable.get("textMenuArt");
 
                 createdInManaged = true;
             }

@@ -40,27 +40,27 @@ namespace melvimex
             bool createdInManaged = false;
             try
             {
-                Info.Name = MessageTable.Get("textThresholdEffectTitle");
+                Info.Name = MessageTable.get("textThresholdEffectTitle");
                 Info.Auth = "DravoNia inc.";
                 Info.DetailInfo = "Threshold Effect Plugin";
                 Info.CharCode = "DravoNia.Threshold";
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                Info.GroupName = MessageTable.Get("textMenuEffect");
+                Info.GroupName = MessageTable.get("textMenuEffect");
                 // OnDraw reads parameters by index. Intensity must stay at index 0, Threshold at 1
                 // and BlackAndWhite at 2.
-                ParamDouble valParam = new ParamDouble(MessageTable.Get("textEffectIntensity"), "Intensity", 1.0, 0.0, 0.5);
+                ParamDouble valParam = new ParamDouble(MessageTable.get("textEffectIntensity"), "Intensity", 1.0, 0.0, 0.5);
                 valParam.AnimationIsEnable = true;
                 valParam.isPercentValue = true;
                 ParamList.Add(valParam);
 
-                ParamDouble valParam3 = new ParamDouble(MessageTable.Get("textThresholdEffectThreshold")
+                ParamDouble valParam3 = new ParamDouble(MessageTable.get("textThresholdEffectThreshold")
                                                       , "Threshold", 1.0, 0.0, 0.3);
                 valParam3.AnimationIsEnable = true;
                 ParamList.Add(valParam3);
 
-                ParamCheckBox valParam4 = new ParamCheckBox(MessageTable.Get("textThresholdEffectBW"), "BlackAndWhite", false, "");
+                ParamCheckBox valParam4 = new ParamCheckBox(MessageTable.get("textThresholdEffectBW"), "BlackAndWhite", false, "");
                 ParamList.Add(valParam4);
 
 
@@ -112,7 +112,7 @@ namespace melvimex
                 // The mask is rendered into a temporary texture the size of output. It is bound as
                 // t1, where its value weights the mix between the thresholded result and the
                 // input.
-                TargetTexture msk = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.ARGB);
+                TargetTexture msk = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
                 procAndRender(null, msk, info, DrawArg.DestColorOp.CopyColor);
                 DrawArg arg = new DrawArg();
                 arg.Vertex = vertex;
@@ -252,7 +252,7 @@ namespace melvimex
 
             base.OnCreateInstanceResource(schd, setting);
             // Set only after the base call succeeds.
-            InstanceResourceState = ResourceState.Initialized;
+            InstanceResourceState = ResourceState.Created;
         }
 
         public sealed override void OnClearInstanceResource()
@@ -262,7 +262,7 @@ namespace melvimex
                 vertex.Dispose();
             vertex = null;
             base.OnClearInstanceResource();
-            InstanceResourceState = ResourceState.Uninitialized;
+            InstanceResourceState = ResourceState.None;
         }
 
         public sealed override UIElement CreateIcon()

@@ -164,7 +164,7 @@ namespace melvimex
                     context.isCanceled = true;
                 }
             }
-            this.InstanceResourceState = ResourceState.Null;
+            this.InstanceResourceState = ResourceState.None;
         }
     
         /// <summary>
@@ -332,7 +332,7 @@ namespace melvimex
                                     // The texture is created from the buffer before FreeHGlobal,
                                     // and is built even when CopyPixels threw a
                                     // FileFormatException.
-                                    staticTexture = new StaticTexture(pixelWidth, pixelHeight, ColorFmt.ARGB32, (void*)buffer, pixelHeight * pixelWidth << 2);
+                                    staticTexture = new StaticTexture(pixelWidth, pixelHeight, ColorFmt.A8R8G8B8, (void*)buffer, pixelHeight * pixelWidth << 2);
                                     context.textures.Add(staticTexture);
                                     Marshal.FreeHGlobal(buffer);
                                 }
@@ -503,7 +503,7 @@ namespace melvimex
             // loading.
             this.loadContext.isLoading = true;
             ThreadPool.QueueUserWorkItem(waitCallback, this.loadContext);
-            this.InstanceResourceState = ResourceState.Loading;
+            this.InstanceResourceState = ResourceState.Creating;
         }
         
         public override void OnClearInstanceResource() {
@@ -524,7 +524,7 @@ namespace melvimex
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool isResourceReady(DrawSchedule schd) {
-            if (this.InstanceResourceState == ResourceState.Loading) {
+            if (this.InstanceResourceState == ResourceState.Creating) {
                 byte b;
                 if (this.loadContext == null) {
                     b = 0;

@@ -7,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using engine;
-using utility;
 
 namespace melvimex
 {
@@ -378,7 +376,7 @@ namespace melvimex
         /// </summary>
         public sealed override void OnDraw(TargetTexture output, DrawSchedule info)
         {
-            Debug.Assert(this.InstanceResourceState == ResourceState.CREATED_INSTANCE_RESOURCE);
+            Debug.Assert(this.InstanceResourceState == ResourceState.Created);
             Debug.Assert(drawInfo.isReady);
 
             TextTemplate tmpl = this.drawInfo.tmplSetting;
@@ -406,7 +404,7 @@ namespace melvimex
             // example a default-size texture drawn to a larger output.
             if (arg.Texture0.Width != output.Width || arg.Texture0.Height != output.Height)
             {
-                arg.TextureFilter = TextureFiltering.Enabled;
+                arg.TextureFilter = TextureFiltering.Linear;
             }
             Drawing.Draw(arg);
         }
@@ -441,7 +439,7 @@ namespace melvimex
 
             ThreadPool.QueueUserWorkItem(wcb, createResourceInfo);
 
-            this.InstanceResourceState = ResourceState.CREATING_INSTANCE_RESOURCE;
+            this.InstanceResourceState = ResourceState.Creating;
         }
 
         public sealed override void OnClearInstanceResource()
@@ -454,7 +452,7 @@ namespace melvimex
 
             // Frees resources directly only once creation has finished. Otherwise it tells the
             // running thread to abort, and the thread frees its own partial results.
-            if (this.InstanceResourceState == ResourceState.CREATED_INSTANCE_RESOURCE)
+            if (this.InstanceResourceState == ResourceState.Created)
             {
                 /* リソースの破棄 */
                 if (vertex != null)
@@ -475,7 +473,7 @@ namespace melvimex
                     createResourceInfo.isDestroyWorking = true;
                 }
             }
-            this.InstanceResourceState = ResourceState.NOT_CREATED_INSTANCE_RESOURCE;
+            this.InstanceResourceState = ResourceState.None;
 
             /* 作成の情報もリリース */
             createResourceInfo = null;
@@ -498,7 +496,7 @@ namespace melvimex
 
         public sealed override bool isResourceReady(DrawSchedule schd)
         {
-            if (this.InstanceResourceState == ResourceState.CREATING_INSTANCE_RESOURCE)
+            if (this.InstanceResourceState == ResourceState.Creating)
             {
                 Debug.Assert(createResourceInfo != null);
 
@@ -527,7 +525,7 @@ namespace melvimex
                     textDropShadow = createResourceInfo.dropShadow;
                     textDropShadowSetting = createResourceInfo.dsSetting;
 
-                    this.InstanceResourceState = ResourceState.CREATED_INSTANCE_RESOURCE;
+                    this.InstanceResourceState = ResourceState.Created;
 
                     this.createResourceInfo = null;
                 }
@@ -608,7 +606,7 @@ namespace melvimex
             return schd.isParentPlayTime;
         }
 
-        public sealed override void saveOptionalData(Dictionary<string, string> table)
+        protected sealed override void saveOptionalData(Dictionary<string, string> table)
         {
             // Always saves the settings at time 0, so later keyframes are not stored.
             info = textTemplateSetting.getSetting(0);

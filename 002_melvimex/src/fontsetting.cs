@@ -93,6 +93,46 @@ namespace melvimex
 			return font.GetHeight();
 		}
 		/// <summary>
+		/// 指定した文字の幅を取得
+		/// </summary>
+		/// <param name="code_">文字</param>
+		/// <returns>幅</returns>
+		public float GetWidth(char code_)
+		{
+			using(Bitmap bmp = new Bitmap(1, 1))
+			using(Graphics g = Graphics.FromImage(bmp))
+			{
+				return g.MeasureString(code_.ToString(), font, PointF.Empty, StringFormat.GenericTypographic).Width;
+			}
+		}
+		/// <summary>
+		/// 指定した文字の描画リソースを作成
+		/// </summary>
+		/// <param name="code_">文字</param>
+		/// <param name="resolution_">解像度</param>
+		/// <returns>描画リソース</returns>
+		unsafe public DrawResource GetDrawResource(char code_, int resolution_)
+		{
+			// The glyph is drawn white on a cell of the font's line height and copied as ARGB.
+			int h = (int)Math.Ceiling(font.GetHeight());
+			int w = Math.Max(1, (int)Math.Ceiling(GetWidth(code_)));
+			using(Bitmap bmp = new Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+			{
+				using(Graphics g = Graphics.FromImage(bmp))
+				{
+					g.DrawString(code_.ToString(), font, System.Drawing.Brushes.White, PointF.Empty, StringFormat.GenericTypographic);
+				}
+				for(int y = 0; y < h; y++)
+				{
+					for(int x = 0; x < w; x++)
+					{
+						d3d_bitmap[y * w + x] = (uint)bmp.GetPixel(x, y).ToArgb();
+					}
+				}
+			}
+			return new DrawResource(new StaticTexture(w, h, ColorFmt.A8R8G8B8, d3d_bitmap, w * h * 4), Drawing.CreateRectVertex(1, w, h, false));
+		}
+		/// <summary>
 		/// フォントサイズを取得
 		/// </summary>
 		/// <returns>フォントサイズ</returns>

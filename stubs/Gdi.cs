@@ -1,0 +1,45 @@
+// Stand-in for Win32 GDI (user32 GetDC and gdi32 SelectObject), which the font setting of
+// the plugins calls through Module1. It keeps the object selected into each device context and
+// hands back the previous one, as SelectObject does. It draws nothing.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+// HDC__
+public struct e
+{
+}
+
+// HGDIOBJ__
+public struct z
+{
+}
+
+public static unsafe partial class Module1
+{
+	private static IntPtr screenDC;
+	private static readonly Dictionary<IntPtr, IntPtr> selectedObjects = new Dictionary<IntPtr, IntPtr>();
+
+	// GetDC: the window handle 0 is the screen, which is the only context here.
+	public static e* ek(int hwnd)
+	{
+		lock (selectedObjects)
+		{
+			if (screenDC == IntPtr.Zero)
+				screenDC = Marshal.AllocHGlobal(1);
+			return (e*)screenDC;
+		}
+	}
+
+	// SelectObject: returns the object that was selected before.
+	public static void* ek(e* hdc, void* obj)
+	{
+		lock (selectedObjects)
+		{
+			IntPtr old;
+			selectedObjects.TryGetValue((IntPtr)hdc, out old);
+			selectedObjects[(IntPtr)hdc] = (IntPtr)obj;
+			return (void*)old;
+		}
+	}
+}

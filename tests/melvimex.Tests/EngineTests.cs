@@ -1,0 +1,93 @@
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace melvimex.Tests
+{
+	public unsafe class EngineTests
+	{
+		[Fact]
+		public void LimitsAcceptOnlyTheSupportedRange()
+		{
+			Assert.True(Engine.ValidWidth(1));
+			Assert.True(Engine.ValidWidth(2048));
+			Assert.False(Engine.ValidWidth(0));
+			Assert.False(Engine.ValidWidth(2049));
+			Assert.True(Engine.ValidHeight(2048));
+			Assert.False(Engine.ValidHeight(-1));
+			Assert.True(Engine.ValidFPS(60));
+			Assert.False(Engine.ValidFPS(60.5));
+			Assert.False(Engine.ValidFPS(double.NaN));
+		}
+
+		[Fact]
+		public void PathsLieBesideTheEngineAssembly()
+		{
+			string exe_dir = Path.GetDirectoryName(typeof(Engine).Assembly.Location);
+			Assert.Equal(exe_dir, Engine.getExeDirPath());
+			Assert.Equal(exe_dir + "\\plugins\\", Engine.getPluginDirPath());
+			Assert.Equal(exe_dir + "\\DravoNia.Codec\\", Engine.getCodecDirPath());
+		}
+
+		[Fact]
+		public void CachePathHashesTheLowerCasedSourcePath()
+		{
+			Engine.setCashDir("cache");
+			string dir = "cache" + Path.DirectorySeparatorChar;
+			// md5 of "c:\movies\photo.jpeg" and of "c:\movies\clip.gif"
+			Assert.Equal(dir + "2a0de9eddc746b5628a369d8d8c30628.dravonia.jpg", Engine.getCashFilePath("C:\\Movies\\Photo.JPEG"));
+			Assert.Equal(dir + "da8643db46d823c9e918cc0a96cb1ae6.dravonia.png", Engine.getCashFilePath("c:\\movies\\clip.gif"));
+		}
+
+		[Fact]
+		public void NativeStringsHoldTheConvertedText()
+		{
+			ae s;
+			Engine.String2string(&s, "movie.mp4");
+			Assert.Equal("movie.mp4", new string(s.ptr, 0, s.size));
+			cn w;
+			Engine.String2wstring(&w, "動画.mp4");
+			Assert.Equal("動画.mp4", new string(w.ptr, 0, w.size));
+		}
+
+		[Fact]
+		public void SoundGoesThroughTheSoundModule()
+		{
+			FieldInfo field = typeof(Engine).GetField("soundOutModule", BindingFlags.NonPublic | BindingFlags.Static);
+			SoundOutDevice device = new SoundOutDevice(null);
+			device.setAudioSetting(new AudioSetting { samplesPerSec = 48000, numChannels = 6, bitPerSample = 24 });
+			field.SetValue(null, device);
+			try
+			{
+				object graph = new object();
+				AudioPacket packet = new AudioPacket(4, 2, 48000);
+				Engine.soundStart(graph);
+				Assert.Same(graph, device.playingGraph);
+				Engine.soundOut(graph, packet);
+				Engine.soundOut(graph, null);
+				Engine.soundReset(graph);
+				Assert.Equal(48000, Engine.getSoundOutAudioSetting().samplesPerSec);
+				Engine.soundStop(graph);
+				Assert.Null(device.playingGraph);
+
+				Assert.Equal(2, device.packets.Count);
+				Assert.Same(packet, device.packets[0]);
+				Assert.True(device.packets[1].needReset);
+				Assert.Equal(0, device.packets[1].sampleCount);
+			}
+			finally
+			{
+				field.SetValue(null, null);
+			}
+		}
+
+		[Fact]
+		public void SoundSettingWithoutModuleIsCdQuality()
+		{
+			AudioSetting setting = Engine.getSoundOutAudioSetting();
+			Assert.Equal(44100, setting.samplesPerSec);
+			Assert.Equal(16, setting.bitPerSample);
+			Assert.Equal(2, setting.numChannels);
+		}
+	}
+}

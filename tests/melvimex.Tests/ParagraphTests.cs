@@ -1,0 +1,58 @@
+using System.Collections;
+using System.Linq;
+using Xunit;
+
+namespace melvimex.Tests
+{
+	public class ParagraphTests
+	{
+		// The laid-out characters as (code, line, posX, posY, width).
+		static (char code, int line, float x, float y, float w)[] Layout(string str, float w, Paragraph.ALIGN h_align, Paragraph.ALIGN v_align)
+		{
+			var desc = new Paragraph.Desc();
+			desc.font.Set("DejaVu Sans", 20f);
+			desc.str = str;
+			desc.w = w;
+			desc.h = 200f;
+			desc.h_align = h_align;
+			desc.v_align = v_align;
+			var paragraph = new Paragraph();
+			paragraph.Setup(desc);
+			var current = (IList)typeof(Paragraph).GetField("current", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(paragraph);
+			return current.Cast<object>().Select(c =>
+			{
+				var t = c.GetType();
+				return ((char)t.GetField("code").GetValue(c), ((int[])t.GetField("cellSize").GetValue(c))[0],
+					(float)t.GetField("posX").GetValue(c), (float)t.GetField("posY").GetValue(c), (float)t.GetField("width").GetValue(c));
+			}).ToArray();
+		}
+
+		[Fact]
+		public void LineFeedStartsANewLineBelowAtTheLeftEdge()
+		{
+			var chars = Layout("ab\ncd", 1000f, Paragraph.ALIGN.MIN, Paragraph.ALIGN.MIN);
+
+			Assert.Equal("abcd", new string(chars.Select(c => c.code).ToArray()));
+			Assert.Equal(new[] { 0, 0, 1, 1 }, chars.Select(c => c.line).ToArray());
+			Assert.Equal(-500f, chars[0].x, 3);
+			Assert.Equal(chars[0].x, chars[2].x, 3);
+			Assert.True(chars[2].y < chars[0].y);
+		}
+
+		[Fact]
+		public void ALineWiderThanTheBoxBreaksButKeepsOneCharacter()
+		{
+			var chars = Layout("abc", 1f, Paragraph.ALIGN.MIN, Paragraph.ALIGN.MIN);
+
+			Assert.Equal(new[] { 0, 1, 2 }, chars.Select(c => c.line).ToArray());
+		}
+
+		[Fact]
+		public void RightAlignmentEndsTheLineAtTheRightEdge()
+		{
+			var chars = Layout("ab", 300f, Paragraph.ALIGN.MAX, Paragraph.ALIGN.MIN);
+
+			Assert.Equal(150f, chars[1].x + chars[1].w, 2);
+		}
+	}
+}
