@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Text;
 using System.Linq;
 using System.Threading;
-using DravoNia.Extensions;
-using DravoNia.Utility;
 
 using DShowCLR;
 
@@ -58,13 +56,19 @@ namespace melvimex {
         private bool hasDrawError;
 
         /// <summary>
-        /// When READY, the GPU and player objects go to a pool thread for disposal. Otherwise only
+        /// Taken by OnClearInstanceResource and by the hand-over at the end of a background load, so
+        /// a load never completes in the middle of a release.
+        /// </summary>
+        private readonly object resourceLock = new object();
+
+        /// <summary>
+        /// When Created, the GPU and player objects go to a pool thread for disposal. Otherwise only
         /// a pending async drawing is asked to dispose. Either way the flags are cleared and the
-        /// state ends as UNINIT.
+        /// state ends as None.
         /// </summary>
         private void ReleaseResources()
         {
-            if( InstanceResourceState == ResourceState.READY )
+            if( InstanceResourceState == ResourceState.Created )
             {
                 DisposabledObjects dispobjs = new DisposabledObjects();
                 dispobjs.player = player;
@@ -105,16 +109,21 @@ namespace melvimex {
             needAudioReset = false;
             hasDrawError = false;
 
-            InstanceResourceState = ResourceState.UNINIT;
+            InstanceResourceState = ResourceState.None;
         }
 
 
         /// <summary>
-        /// A second set of the same resources, with completion and error state. disposeRequested is
-        /// the only member written in this file.
+        /// A second set of the same resources, with completion and error state: the load that
+        /// OnCreateInstanceResource hands to a pool thread, with what it opens. isVideoPending,
+        /// isAudioPending and scheduleHelper are not used in this file.
         /// </summary>
         private class AsyncDrawing
         {
+            public string filePath;
+            public AudioSetting audioSetting;
+            public bool isFullResolution;
+
             public DShowPlayer player;
             public Vertex vertex;
             public DynamicTexture dynamicTexture;
@@ -295,14 +304,14 @@ namespace melvimex {
         }
 
         /// <summary>
-        /// Requires READY. Passes the seek flag, play state and render time to the player ahead of
+        /// Requires Created. Passes the seek flag, play state and render time to the player ahead of
         /// OnDraw.
         /// </summary>
         public sealed override void onPreDraw( DrawSchedule next_schedule )
         {
-            Debug.Assert( InstanceResourceState == ResourceState.READY );
+            Debug.Assert( InstanceResourceState == ResourceState.Created );
 
-            bool isPlay = (next_schedule.state == PlayState.PLAY);
+            bool isPlay = (next_schedule.state == PlayState.PLAY_FORWARD);
 
             player.schedule( next_schedule.isSeeked, isPlay, next_schedule.renderTime );
         }
@@ -314,7 +323,7 @@ namespace melvimex {
         /// </summary>
         public sealed override void OnDraw( TargetTexture output, DrawSchedule info )
         {
-            Debug.Assert( InstanceResourceState == ResourceState.READY );
+            Debug.Assert( InstanceResourceState == ResourceState.Created );
 
             DrawArg param = new DrawArg();
 
@@ -467,12 +476,179 @@ namespace melvimex {
 
 
         //-------------------------------------------------------------------------
+        /// <summary>
+        /// The player and the textures for its format are built on a pool thread, from the file (the
+        /// proxy file when one is set) at the play start time. The state stays Creating until
+        /// CreateObjectsInBackground hands them over and sets Created.
+        /// </summary>
+        public sealed override void OnCreateInstanceResource( DrawSchedule schd, AudioSetting setting )
+        {
+            AsyncDrawing params_ = new AsyncDrawing();
+            params_.filePath = string.IsNullOrEmpty( proxyFileUri ) ? fileUri : proxyFileUri;
+            params_.mediaInfo = mediaInfo;
+            params_.renderTime = getPlayStartTime( schd );
+            params_.audioSetting = setting;
+            params_.isFullResolution = isFullResolution;
+            asyncDrawing = params_;
+
+            // Creating is set before queuing, since the pool thread sets Created.
+            InstanceResourceState = ResourceState.Creating;
+            ThreadPool.QueueUserWorkItem( CreateObjectsInBackground, params_ );
+        }
+
+
+        /// <summary>
+        /// Runs on a thread-pool thread. The textures follow OnDraw's paths: a DXVA target, the NV12
+        /// or YV12/I420 planes (with the interlace textures for interlaced YV12/I420), YUY2 packed
+        /// two pixels to an ARGB texel when the device has no YUY2 textures, or one texture of the
+        /// decoded size. A failed load keeps its error in the AsyncDrawing and leaves the state
+        /// Creating. A load that ReleaseResources asked to dispose meanwhile disposes what it built;
+        /// otherwise it becomes this decoder's, with the player's size, streams and timing.
+        /// </summary>
+        private void CreateObjectsInBackground( Object h )
+        {
+            AsyncDrawing params_ = (AsyncDrawing)h;
+            try
+            {
+                DShowPlayer player_ = new DShowPlayer( params_.filePath, params_.mediaInfo, params_.renderTime, params_.audioSetting );
+                params_.player = player_;
+                params_.mediaInfo = player_.mediaInfo;
+                params_.isDXVAMode = player_.isDXVAMode;
+
+                int width = player_.Width;
+                int height = player_.Height;
+                // One set of texture coordinates per texture that the pixel shader reads by its own
+                // coordinates.
+                int texCoordCount = 1;
+
+                // The textures are made on the device the render thread draws with.
+                Engine.Lock();
+                try
+                {
+                    if( player_.isDXVAMode )
+                    {
+                        params_.dxvaTarget = new TargetTexture( width, height, width, height, ColorFmt.A8R8G8B8 );
+                    }
+                    else if( player_.mediaFormat == ColorFmt.FORMAT_NV12 )
+                    {
+                        params_.nvTextureSet = new PlanerYUVTextureSetNV( width, height );
+                        texCoordCount = 3;
+                    }
+                    else if( player_.mediaFormat == ColorFmt.FORMAT_YV12 || player_.mediaFormat == ColorFmt.FORMAT_I420 )
+                    {
+                        params_.yvTextureSet = new PlanerYUVTextureSetYV( width, height );
+                        if( player_.isInterlaced )
+                        {
+                            params_.interlaceTexture0 = CreateInterlaceTexture( height, false );
+                            params_.interlaceTexture1 = CreateInterlaceTexture( height, true );
+                        }
+                        texCoordCount = 3;
+                    }
+                    else if( player_.mediaFormat == ColorFmt.YUY2 && !DrawingCaps.canUseYUY2Texture() )
+                    {
+                        params_.dynamicTexture = new DynamicTexture( width / 2, height );
+                        texCoordCount = 2;
+                    }
+                    else
+                    {
+                        params_.dynamicTexture = new DynamicTexture( width, height );
+                    }
+                    params_.vertex = Drawing.CreateRectVertex( texCoordCount, width, height, params_.isFullResolution );
+                }
+                finally
+                {
+                    Engine.Unlock();
+                }
+
+                player_.setOutputTextures( params_.dynamicTexture, params_.yvTextureSet, params_.nvTextureSet );
+            }
+            catch( Exception e )
+            {
+                params_.error = e;
+                Debug.Print( "DirectShowDecoder load error : " + params_.filePath + "\n" + e.ToString() );
+            }
+            params_.completed = true;
+
+            lock( resourceLock )
+            {
+                if( params_.disposeRequested || params_.error != null )
+                {
+                    DisposabledObjects dispobjs = new DisposabledObjects();
+                    dispobjs.player = params_.player;
+                    dispobjs.vertex = params_.vertex;
+                    dispobjs.dynamicTexture = params_.dynamicTexture;
+                    dispobjs.dxvaTarget = params_.dxvaTarget;
+                    dispobjs.yvTextureSet = params_.yvTextureSet;
+                    dispobjs.nvTextureSet = params_.nvTextureSet;
+                    dispobjs.interlaceTexture0 = params_.interlaceTexture0;
+                    dispobjs.interlaceTexture1 = params_.interlaceTexture1;
+                    DirectShowDecoder.DisposeObjectsInBackground( dispobjs );
+                    return;
+                }
+
+                player = params_.player;
+                vertex = params_.vertex;
+                dynamicTexture = params_.dynamicTexture;
+                dxvaTarget = params_.dxvaTarget;
+                yvTextureSet = params_.yvTextureSet;
+                nvTextureSet = params_.nvTextureSet;
+                interlaceTexture0 = params_.interlaceTexture0;
+                interlaceTexture1 = params_.interlaceTexture1;
+                mediaInfo = params_.mediaInfo;
+
+                Width = player.Width;
+                Height = player.Height;
+                hasVisual = player.hasVideo();
+                hasAudio = player.hasAudio();
+                OneFrameTime = player.OneFrameTime;
+                Duration = player.Duration;
+
+                InstanceResourceState = ResourceState.Created;
+            }
+        }
+
+
+        /// <summary>
+        /// One texel per line, read by Engine.psYV12toRGBInterlace at the luma coordinates. Read as
+        /// progressive 4:2:0, lines 4n+1 and 4n+2 would take the chroma line of the other field: the
+        /// switcher (sign false) turns the one-line offset on for them, and the sign texture points
+        /// it down for 4n+1 and up for 4n+2.
+        /// </summary>
+        private static unsafe StaticTexture CreateInterlaceTexture( int height, bool sign )
+        {
+            uint[] lines = new uint[height];
+            for( int y = 0; y < height; y++ )
+            {
+                bool on = sign ? ( y % 4 == 1 ) : ( y % 4 == 1 || y % 4 == 2 );
+                lines[y] = on ? 0xFFFFFFFF : 0xFF000000;
+            }
+            fixed( uint* bits = lines )
+            {
+                return new StaticTexture( 1, height, ColorFmt.A8R8G8B8, bits, height * 4 );
+            }
+        }
+
+
+        /// <summary>
+        /// The player gives interlaced YV12 or I420 frames, so OnDraw reads each line's chroma from
+        /// its own field through the two interlace textures.
+        /// </summary>
+        private bool isInterlacedOutput
+        {
+            get { return player.isInterlaced; }
+        }
+
+
+        //-------------------------------------------------------------------------
         public sealed override void OnClearInstanceResource()
         {
             // ReleaseResources runs first, so a pending async drawing gets its dispose flag before
             // the reference is dropped.
-            ReleaseResources();
-            asyncDrawing = null;
+            lock( resourceLock )
+            {
+                ReleaseResources();
+                asyncDrawing = null;
+            }
         }
 
 
@@ -489,13 +665,13 @@ namespace melvimex {
 
 
         /// <summary>
-        /// Returns null when not READY, when there is no audio, or when no packet is available.
+        /// Returns null when not Created, when there is no audio, or when no packet is available.
         /// Example: a seek, then a call with no packet keeps the flag; the next packet then carries
         /// needReset.
         /// </summary>
         public sealed override AudioPacket onRenderAudio( DrawSchedule info )
         {
-            if( InstanceResourceState != ResourceState.READY )
+            if( InstanceResourceState != ResourceState.Created )
                 Debug.Print( "### ERROR ! in RenderAudio" );
             else if( player.hasAudio() )
             {
@@ -535,6 +711,16 @@ namespace melvimex {
         public sealed override ValueType getMediaInfo()
         {
             return mediaInfo;
+        }
+
+
+        /// <summary>
+        /// FileSourceElement.deepCopy hands the copy the media information read here, so its player
+        /// opens without reading the file again.
+        /// </summary>
+        public sealed override void setMediaInfo( ValueType info )
+        {
+            mediaInfo = info;
         }
 
 

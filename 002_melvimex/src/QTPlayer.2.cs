@@ -11,8 +11,6 @@ namespace melvimex
         /// </summary>
         public void open(string path, long start_time, AudioSetting setting)
         {
-            _deleteResource();
-
             QTGrabVideoRenderer renderer = new QTGrabVideoRenderer();
             grabVideoRenderer = renderer;
             renderer.openMovie(path);

@@ -124,7 +124,7 @@ namespace melvimex
                 captor.Dispose();
             }
             captor = null;
-            this.InstanceResourceState = ResourceState.Null;
+            this.InstanceResourceState = ResourceState.None;
         }
 
         /// <summary>
