@@ -103,20 +103,6 @@ namespace QuickTime
 		public AudioStreamBasicDescription format;
 		public TimeRecord currentTime;
 	}
-
-	// A native narrow string (std::string)
-	public unsafe struct NativeString
-	{
-		public sbyte* ptr;
-		public int size;
-	}
-
-	// A native wide string (std::wstring)
-	public unsafe struct NativeWideString
-	{
-		public char* ptr;
-		public int size;
-	}
 }
 
 public static unsafe partial class Module1
@@ -488,29 +474,14 @@ public static unsafe partial class Module1
 	//---------------------------------------------------------------------
 	// Native strings
 	//---------------------------------------------------------------------
-	public static void AssignString(NativeWideString* s, char* text)
+	// The native strings are the std::string and std::wstring that Engine fills (stubs/StdString.cs).
+	public static void AssignString(cn* s, char* text)
 	{
-		int n = 0;
-		while (text[n] != 0)
-			n++;
-		char* copy = (char*)Marshal.AllocHGlobal((n + 1) * sizeof(char));
-		Buffer.MemoryCopy(text, copy, (n + 1) * sizeof(char), (n + 1) * sizeof(char));
-		if (s->ptr != null)
-			Marshal.FreeHGlobal((IntPtr)s->ptr);
-		s->ptr = copy;
-		s->size = n;
+		aph(s, text);
 	}
 
-	public static void AssignString(NativeString* s, sbyte* text)
+	public static void AssignString(ae* s, sbyte* text)
 	{
-		int n = 0;
-		while (text[n] != 0)
-			n++;
-		sbyte* copy = (sbyte*)Marshal.AllocHGlobal(n + 1);
-		Buffer.MemoryCopy(text, copy, n + 1, n + 1);
-		if (s->ptr != null)
-			Marshal.FreeHGlobal((IntPtr)s->ptr);
-		s->ptr = copy;
-		s->size = n;
+		ri(s, text);
 	}
 }

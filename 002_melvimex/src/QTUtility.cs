@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using QuickTime;
+using NativeString = ae;
+using NativeWideString = cn;
 
 namespace melvimex
 {
