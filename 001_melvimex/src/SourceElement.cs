@@ -614,9 +614,8 @@ namespace melvimex
 
         /// <summary>
         /// Values come in timeline time and are stored times srcSpeed. The out point is always at
-        /// least half a frame past the in point. Movie sources clamp the out point to EndTime, and
-        /// only the clamped value is scaled. Other sources also reset Start, End and Duration to
-        /// match the new range.
+        /// least half a frame past the in point. Movie sources clamp the out point to EndTime.
+        /// Other sources also reset Start, End and Duration to match the new range.
         /// </summary>
         public virtual void setInOutPoint(long @in, long @out)
         {
@@ -624,11 +623,8 @@ namespace melvimex
             {
                 this.privateInPoint = (long)(this.srcSpeed * (double)@in);
                 if (@out > this.EndTime)
-                {
-                    double local0 = (double)this.EndTime;
-                    @out = (long)(this.srcSpeed * local0);
-                }
-                this.privateOutPoint = @out;
+                    @out = this.EndTime;
+                this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
                 if (this.privateOutPoint < this.OneFrameTime / 2L + this.privateInPoint)
                     this.privateOutPoint = this.OneFrameTime / 2L + this.privateInPoint;
             }
@@ -1066,9 +1062,9 @@ namespace melvimex
 
         /// <summary>
         /// Rescales an existing transform when the baseline size changes. Scale and translate are
-        /// multiplied by the height ratio, and keyframes are shifted so the content stays centred
-        /// horizontally. The static x shift is applied to a copy only, so it does not reach the
-        /// stored value. The baseline must be updated last, because the ratio reads the old one.
+        /// multiplied by the height ratio, and the value and keyframes are shifted so the content
+        /// stays centred horizontally. The baseline must be updated last, because the ratio reads
+        /// the old one.
         /// </summary>
         public void updateLayerTransform(double baseline_width, double baseline_height)
         {

@@ -328,9 +328,8 @@ namespace melvimex
             return;
         }
         /// <summary>
-        /// Both names must already be in the list. Replacing keeps the old position, removing needs
-        /// only old_one, and adding needs a new_one that is already present. Returns false when
-        /// both are null.
+        /// old_one must be in the list and new_one must not be. Replacing keeps the old position,
+        /// removing needs only old_one, and adding only new_one. Returns false when both are null.
         /// </summary>
         public static bool EditTextEffectTemplates(string old_one, string new_one)
         {
@@ -342,7 +341,7 @@ namespace melvimex
             {
                 return false;
             }
-            if (new_one != null && !list.Contains(new_one))
+            if (new_one != null && list.Contains(new_one))
             {
                 return false;
             }

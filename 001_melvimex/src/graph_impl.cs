@@ -294,7 +294,9 @@ namespace melvimex
             {
                 // Effects must be copied before layers, as the existing note says.
                 var effect_copy = (EffectElement)effect.deepCopy();
-                v.AddEffect(effect_copy);
+                // Effects that cannot be copied (deepCopy gives null) are left out.
+                if (null != effect_copy)
+                    v.AddEffect(effect_copy);
             }
 			
 			// レイヤとソースをコピー

@@ -166,12 +166,17 @@ namespace melvimex
 			try
 			{
 				controlCurrentResource();
-				if (isCurrentResourceReady() && isCurrentReadyToDraw())
+				if (isCurrentResourceReady())
 				{
+					// The sources are told the frame first; they are ready to draw once they have
+					// made it.
 					preDrawCurrent();
-					drawCurrent();
-					packet = renderCurrentAudio();
-					return true;
+					if (isCurrentReadyToDraw())
+					{
+						drawCurrent();
+						packet = renderCurrentAudio();
+						return true;
+					}
 				}
 				return false;
 			}

@@ -498,6 +498,19 @@ namespace melvimex {
 
 
         /// <summary>
+        /// A failed background load is reported here, on the render thread, so the graph stops and
+        /// raises onNotSupportedFile instead of waiting for Created.
+        /// </summary>
+        public sealed override void ControlInstanceResource( DrawSchedule schd, AudioSetting setting )
+        {
+            AsyncDrawing params_ = asyncDrawing;
+            if( params_ != null && params_.error != null )
+                throw new NotSupportedFileException( params_.error.Message );
+            base.ControlInstanceResource( schd, setting );
+        }
+
+
+        /// <summary>
         /// Runs on a thread-pool thread. The textures follow OnDraw's paths: a DXVA target, the NV12
         /// or YV12/I420 planes (with the interlace textures for interlaced YV12/I420), YUY2 packed
         /// two pixels to an ARGB texel when the device has no YUY2 textures, or one texture of the
@@ -602,6 +615,9 @@ namespace melvimex {
                 hasAudio = player.hasAudio();
                 OneFrameTime = player.OneFrameTime;
                 Duration = player.Duration;
+                // The first load gives the in and out points the whole file; set ones are kept.
+                if( 0 == OutPoint )
+                    setInOutPoint( StartTime, EndTime );
 
                 InstanceResourceState = ResourceState.Created;
             }

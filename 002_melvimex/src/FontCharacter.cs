@@ -86,10 +86,10 @@ internal class FontCharacter : IDisposable
 
 	public virtual void Draw(ValueType arg_)
 	{
-		// The glyph is drawn with its own texture, vertex, colour and transform.
+		// The glyph is drawn into the caller's DrawArg target with its own texture, vertex, colour and transform.
 		if(resource.tex == null)
 			return;
-		DrawArg arg = new DrawArg();
+		DrawArg arg = (arg_ is DrawArg) ? (DrawArg)arg_ : new DrawArg();
 		arg.Texture0 = resource.tex;
 		arg.Vertex = resource.vtx;
 		arg.LocalWorldMatrix = transform;

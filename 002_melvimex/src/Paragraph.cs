@@ -200,6 +200,7 @@ namespace melvimex
 			for(var index = 0; index < current.Count; index++)
 			{
 				var param = new FontCharacter(current[index], desc.font);
+				param.Setup(desc.color);
 				character.Add(param);
 			}
 			desc.font.End();

@@ -50,6 +50,9 @@ namespace melvimex
             hasAudio = loaded.hasAudio();
             FrameRate = loaded.FrameRate;
             Duration = loaded.Duration;
+            // The first load gives the in and out points the whole movie; set ones are kept.
+            if (0 == OutPoint)
+            { setInOutPoint(StartTime, EndTime); }
             InstanceResourceState = ResourceState.Created;
         }
     }

@@ -182,6 +182,18 @@ namespace melvimex
             ThreadPool.QueueUserWorkItem(action, loadContext);
         }
 
+        /// <summary>
+        /// A failed background load is reported here, on the render thread, so the graph stops and
+        /// raises onNotSupportedFile instead of waiting for Created.
+        /// </summary>
+        public sealed override void ControlInstanceResource(DrawSchedule schd, AudioSetting setting)
+        {
+            ResourceLoadContext context = loadContext;
+            if (context != null && context.error != null)
+            { throw new NotSupportedFileException(context.error.Message); }
+            base.ControlInstanceResource(schd, setting);
+        }
+
         public sealed override void OnClearInstanceResource()
         {
             Debug.Print("QTDecoder clear! " + this.fileUri);

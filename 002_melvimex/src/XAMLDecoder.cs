@@ -346,8 +346,8 @@ namespace melvimex
             if (this.Duration == 0)
             {
                 this.Duration = 30000000000;
-                this.setInPoint(0);
                 this.setOutPoint(this.Duration);
+                this.setInPoint(0);
             }
             hasVisual_ = true;
 

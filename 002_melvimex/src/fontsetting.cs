@@ -101,8 +101,11 @@ namespace melvimex
 		{
 			using(Bitmap bmp = new Bitmap(1, 1))
 			using(Graphics g = Graphics.FromImage(bmp))
+			using(StringFormat format = (StringFormat)StringFormat.GenericTypographic.Clone())
 			{
-				return g.MeasureString(code_.ToString(), font, PointF.Empty, StringFormat.GenericTypographic).Width;
+				// A space alone is a trailing space, which is not measured without this flag.
+				format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+				return g.MeasureString(code_.ToString(), font, PointF.Empty, format).Width;
 			}
 		}
 		/// <summary>

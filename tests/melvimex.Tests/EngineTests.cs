@@ -1,11 +1,38 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using Microsoft.Win32;
 using Xunit;
 
 namespace melvimex.Tests
 {
 	public unsafe class EngineTests
 	{
+		class CodeEffect : EffectElement
+		{
+			public CodeEffect() { Info.CharCode = "Test.Code"; }
+			public override bool OnDraw(Texture input, TargetTexture output, DrawSchedule info) { return true; }
+			public override void OnCreateInstanceResource(DrawSchedule schd, AudioSetting setting) { }
+			public override void OnClearInstanceResource() { }
+			public override object deepCopy() { return null; }
+		}
+
+		[Fact]
+		public void EffectIsCreatedByItsCharCode()
+		{
+			FieldInfo field = typeof(Engine).GetField("effectFactories", BindingFlags.NonPublic | BindingFlags.Static);
+			field.SetValue(null, new List<EffectPluginFactory> { global::Module1.rh(typeof(CodeEffect).Assembly, typeof(CodeEffect)) });
+			try
+			{
+				Assert.IsType<CodeEffect>(Engine.CreateEffectElement("Test.Code"));
+				Assert.Null(Engine.CreateEffectElement("Test.Other"));
+			}
+			finally
+			{
+				field.SetValue(null, null);
+			}
+		}
+
 		[Fact]
 		public void LimitsAcceptOnlyTheSupportedRange()
 		{
@@ -78,6 +105,32 @@ namespace melvimex.Tests
 			finally
 			{
 				field.SetValue(null, null);
+			}
+		}
+
+		[Fact]
+		public void IntegratedDecodeNeedsTheCodecsAndFollowsItsSwitch()
+		{
+			// No DravoNia.Codec folder beside the tests: the bundled codecs are off.
+			Assert.Equal(IntegratedCodecManager.DecodeMode.Disabled, IntegratedCodecManager.decodeMode);
+			using (RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Haali\\Matroska Splitter"))
+			{
+				Assert.Equal(0, key.GetValue("ui.trayicon"));
+			}
+			FieldInfo field = typeof(IntegratedCodecManager).GetField("use_integrated_codec", BindingFlags.NonPublic | BindingFlags.Static);
+			field.SetValue(null, true);
+			try
+			{
+				IntegratedCodecManager.disableIntegratedDecode(false);
+				Assert.Equal(IntegratedCodecManager.DecodeMode.Full, IntegratedCodecManager.decodeMode);
+				IntegratedCodecManager.disableIntegratedDecode(true);
+				Assert.Equal(IntegratedCodecManager.DecodeMode.Disabled, IntegratedCodecManager.decodeMode);
+				Assert.Equal(IntegratedCodecManager.EncodeMode.Full, IntegratedCodecManager.encodeMode);
+			}
+			finally
+			{
+				field.SetValue(null, false);
+				IntegratedCodecManager.disableIntegratedDecode(false);
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace melvimex.Tests
@@ -28,6 +29,24 @@ namespace melvimex.Tests
 
 			// an unknown key falls back to None
 			Assert.Equal(StrokeMotionShakeMode.None, DigitalInkPropertySetting.convListKeyToMotionShakeMode("99"));
+		}
+
+		[Fact]
+		public void TemplateListIsReadFromTheShippedOneAndEdited()
+		{
+			// The user's copy of the shipped list; the engine copies it from beside its assembly,
+			// which xunit shadow-copies, so the test puts it in place.
+			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+			Directory.CreateDirectory(dir + "TextEffectTemplates");
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TextEffectTemplates", "ls.tfinf"), Path.Combine(dir, "TextEffectTemplates", "ls.tfinf"));
+			TextTemplateSetting.LoadTextEffectTemplates(dir, false);
+
+			string shipped = TextTemplateSetting.noBackgroundTemplateName;
+			Assert.False(TextTemplateSetting.EditTextEffectTemplates(null, shipped));	// already listed
+			Assert.True(TextTemplateSetting.EditTextEffectTemplates(shipped, "mine.xaml"));
+			Assert.False(TextTemplateSetting.EditTextEffectTemplates(shipped, null));
+			Assert.True(TextTemplateSetting.EditTextEffectTemplates(null, shipped));
+			Directory.Delete(dir, true);
 		}
 	}
 }

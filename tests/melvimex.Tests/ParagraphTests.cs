@@ -54,5 +54,22 @@ namespace melvimex.Tests
 
 			Assert.Equal(150f, chars[1].x + chars[1].w, 2);
 		}
+
+		[Fact]
+		public void NewCharactersTakeTheParagraphColour()
+		{
+			var desc = new Paragraph.Desc();
+			desc.font.Set("DejaVu Sans", 20f);
+			desc.str = "ab";
+			desc.w = 1000f;
+			desc.color = 0x11223344;
+			var paragraph = new Paragraph();
+			paragraph.Setup(desc);
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			var characters = ((IList)typeof(Paragraph).GetField("character", flags).GetValue(paragraph)).Cast<object>().ToArray();
+
+			Assert.Equal(2, characters.Length);
+			Assert.All(characters, c => Assert.Equal(0x11223344, (int)c.GetType().GetField("color", flags).GetValue(c)));
+		}
 	}
 }
