@@ -86,10 +86,11 @@ internal class FontCharacter : IDisposable
 
 	public virtual void Draw(ValueType arg_)
 	{
-		// The glyph is drawn into the caller's DrawArg target with its own texture, vertex, colour and transform.
+		// The glyph is drawn to the caller's DrawArg with its own texture, vertex, colour and
+		// transform.
 		if(resource.tex == null)
 			return;
-		DrawArg arg = (arg_ is DrawArg) ? (DrawArg)arg_ : new DrawArg();
+		DrawArg arg = (DrawArg)arg_;
 		arg.Texture0 = resource.tex;
 		arg.Vertex = resource.vtx;
 		arg.LocalWorldMatrix = transform;
