@@ -3,11 +3,10 @@
 // QuickDraw GWorlds, regions and rects, the Memory Manager (NewPtrClear/DisposePtr), movie
 // audio extraction, and the native strings of QTUtility. The obfuscated em/el/eh/eg/ek names
 // are the ones QTDecoderResource and QTGrabVideoRenderer call.
-// It keeps what it is handed (file paths, movie time, GWorld and clip, rects, the extraction
-// format and start time, strings) and answers from that. It decodes, draws and plays nothing:
-// a movie opened here has no tracks and its audio extraction gives no frames.
+// It keeps what it is handed (movie time, GWorld, rects, the extraction format and start time,
+// strings) and answers from that. It decodes, draws and plays nothing: a movie opened here has
+// no tracks and its audio extraction gives no frames.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using QuickTime;
@@ -26,7 +25,6 @@ namespace QuickTime
 	// Movie (a handle: MovieType**)
 	public unsafe struct MovieType
 	{
-		public short fileRefNum;
 		public int timeScale;
 		public int duration;
 		public int time;
@@ -72,8 +70,6 @@ namespace QuickTime
 		public uint pixelFormat;
 		public void* baseAddr;
 		public int rowBytes;
-		public MacRegion** clipRgn;
-		public Rect paintedRect;
 	}
 
 	// Region (a handle: MacRegion**)
@@ -107,14 +103,6 @@ namespace QuickTime
 
 public static unsafe partial class Module1
 {
-	private static readonly object qtLock = new object();
-	private static int qtmlInitCount;
-	private static int moviesEnterCount;
-	private static short lastMoviesError;
-	private static short nextFileRefNum;
-	private static readonly Dictionary<short, string> openMovieFiles = new Dictionary<short, string>();
-	[ThreadStatic] private static CGrafPort* currentPort;
-
 	private static void* newClear(int size)
 	{
 		byte* p = (byte*)Marshal.AllocHGlobal(size);
@@ -129,25 +117,21 @@ public static unsafe partial class Module1
 	// InitializeQTML
 	public static short QTInitialize(int flags)
 	{
-		lock (qtLock) { qtmlInitCount++; }
 		return 0;
 	}
 
 	// TerminateQTML
 	public static void QTTerminate()
 	{
-		lock (qtLock) { if (qtmlInitCount > 0) qtmlInitCount--; }
 	}
 
 	public static short EnterMovies()
 	{
-		lock (qtLock) { moviesEnterCount++; }
 		return 0;
 	}
 
 	public static void ExitMovies()
 	{
-		lock (qtLock) { if (moviesEnterCount > 0) moviesEnterCount--; }
 	}
 
 	// InitializeQTML (QTDecoderResource)
@@ -174,52 +158,34 @@ public static unsafe partial class Module1
 		QTTerminate();
 	}
 
-	// GetMoviesError: the result of the last Movie Toolbox call
+	// GetMoviesError: the calls here do not fail.
 	public static short GetMediaResult()
 	{
-		return lastMoviesError;
+		return 0;
 	}
 
-	// NativePathNameToFSSpec + OpenMovieFile: keeps the path under a new file reference.
+	// NativePathNameToFSSpec + OpenMovieFile: a file that is not there is not opened.
 	public static short OpenMovieFile(string path, short* refNum)
 	{
-		lock (qtLock)
-		{
-			*refNum = 0;
-			if (!File.Exists(path))
-				return lastMoviesError = -43; // fnfErr
-			short r = ++nextFileRefNum;
-			openMovieFiles[r] = path;
-			*refNum = r;
-			return lastMoviesError = 0;
-		}
+		*refNum = (short)(File.Exists(path) ? 1 : 0);
+		return (short)(*refNum != 0 ? 0 : -43); // fnfErr
 	}
 
 	// CloseMovieFile
 	public static short ek(short refNum)
 	{
-		lock (qtLock)
-		{
-			return lastMoviesError = (short)(openMovieFiles.Remove(refNum) ? 0 : -39);
-		}
+		return 0;
 	}
 
 	// NewMovieFromFile: a movie with no tracks, since nothing is decoded.
 	public static short NewMovieFromFile(MovieType*** theMovie, short refNum, short* resId)
 	{
-		lock (qtLock)
-		{
-			*theMovie = null;
-			if (!openMovieFiles.ContainsKey(refNum))
-				return lastMoviesError = -39;
-			MovieType** h = (MovieType**)newClear(sizeof(MovieType*));
-			*h = (MovieType*)newClear(sizeof(MovieType));
-			(*h)->fileRefNum = refNum;
-			*theMovie = h;
-			if (resId != null)
-				*resId = 0;
-			return lastMoviesError = 0;
-		}
+		MovieType** h = (MovieType**)newClear(sizeof(MovieType*));
+		*h = (MovieType*)newClear(sizeof(MovieType));
+		*theMovie = h;
+		if (resId != null)
+			*resId = 0;
+		return 0;
 	}
 
 	// DisposeMovie
@@ -236,7 +202,6 @@ public static unsafe partial class Module1
 
 	public static int GetMovieDuration(MovieType** theMovie)
 	{
-		lastMoviesError = 0;
 		return (*theMovie)->duration;
 	}
 
@@ -292,7 +257,6 @@ public static unsafe partial class Module1
 	// GetMovieNextInterestingTime: with no samples there is no next time (-1).
 	public static void GetMovieNextInterestingTime(MovieType** theMovie, short interestingTimeFlags, short numMediaTypes, uint* whichMediaTypes, int time, int rate, int* interestingTime, int* interestingDuration)
 	{
-		lastMoviesError = 0;
 		if (interestingTime != null)
 			*interestingTime = -1;
 		if (interestingDuration != null)
@@ -322,19 +286,16 @@ public static unsafe partial class Module1
 
 	public static int GetMediaSampleCount(MediaRecord** theMedia)
 	{
-		lastMoviesError = 0;
 		return (*theMedia)->sampleCount;
 	}
 
 	public static int GetMediaDuration(MediaRecord** theMedia)
 	{
-		lastMoviesError = 0;
 		return (*theMedia)->duration;
 	}
 
 	public static int GetMediaTimeScale(MediaRecord** theMedia)
 	{
-		lastMoviesError = 0;
 		return (*theMedia)->timeScale;
 	}
 
@@ -355,14 +316,12 @@ public static unsafe partial class Module1
 	// DisposeGWorld
 	public static void ek(CGrafPort* offscreenGWorld)
 	{
-		if (currentPort == offscreenGWorld)
-			currentPort = null;
 		Marshal.FreeHGlobal((IntPtr)offscreenGWorld);
 	}
 
+	// SetGWorld: nothing is drawn here.
 	public static void SetGWorld(CGrafPort* port)
 	{
-		currentPort = port;
 	}
 
 	public static MacRegion** NewRgn()
@@ -384,25 +343,19 @@ public static unsafe partial class Module1
 		Marshal.FreeHGlobal((IntPtr)rgn);
 	}
 
-	// SetClip: the current port clips to the region.
+	// SetClip: nothing is drawn here.
 	public static void em(MacRegion** rgn)
 	{
-		if (currentPort != null)
-			currentPort->clipRgn = rgn;
 	}
 
-	// GetClip: the current port's clip is copied back into the region.
+	// GetClip: nothing is drawn here.
 	public static void el(MacRegion** rgn)
 	{
-		if (currentPort != null && currentPort->clipRgn != null)
-			(*rgn)->rgnBBox = (*currentPort->clipRgn)->rgnBBox;
 	}
 
-	// PaintRect: the rect is kept on the current port; no pixel is written.
+	// PaintRect: nothing is drawn here.
 	public static void ek(Rect* r)
 	{
-		if (currentPort != null)
-			currentPort->paintedRect = *r;
 	}
 
 	//---------------------------------------------------------------------

@@ -1,21 +1,17 @@
 // Stand-in for the sound output device, the concrete SoundOutModule behind
-// Engine.soundStart/soundOut/soundStop. It keeps its window handle, its AudioSetting, the
-// graph it was started for and the packets handed to it; it plays nothing.
-using System.Collections.Generic;
-
+// Engine.soundStart/soundOut/soundStop. It keeps its AudioSetting, the graph it was started
+// for and the last packet handed to it until a reset drops it; it plays nothing.
 namespace melvimex
 {
 	public unsafe class SoundOutDevice : SoundOutModule
 	{
-		public readonly HWND* hwnd;
 		public AudioSetting audioSetting;
 		public object playingGraph;
-		public readonly List<AudioPacket> packets = new List<AudioPacket>();
+		public AudioPacket lastPacket;
 
 		public SoundOutDevice(HWND* hwnd)
 			: base(hwnd)
 		{
-			this.hwnd = hwnd;
 		}
 
 		public override void setAudioSetting(AudioSetting setting)
@@ -30,10 +26,8 @@ namespace melvimex
 
 		public override void soundOut(object source_graph, AudioPacket packet)
 		{
-			lock (packets)
-			{
-				packets.Add(packet);
-			}
+			// A needReset packet drops what is queued, as a reset does on the real device.
+			lastPacket = packet.needReset ? null : packet;
 		}
 
 		public override void start(object source_graph)

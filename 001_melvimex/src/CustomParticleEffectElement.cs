@@ -49,13 +49,6 @@ namespace melvimex
 			resource.penMaskShader = new PixelShader( asm);
 		}
 
-		public override PluginResource CreatePluginResource()
-		{
-			ParticleEffectElementResource resource = new ParticleEffectElementResource();
-			createParticleEffectPluginResource( resource);
-			return( resource);
-		}
-
 		/// <summary>
 		/// リソースの受け渡し
 		/// </summary>

@@ -43,11 +43,22 @@ namespace melvimex
 
 				foreach (string path in args)
 				{
-					Graph graph = Graph.createSimpleFileSourceGraph(path, null, true);
-					// The end is reported on the render thread; the frame keeps the window's
-					// messages running until then.
+					Graph graph;
+					try
+					{
+						graph = Graph.createSimpleFileSourceGraph(path, null, true);
+					}
+					catch (NotSupportedFileException)
+					{
+						Console.WriteLine("not supported: " + path);
+						continue;
+					}
+					// The end or a failure is reported on the render thread; the frame keeps the
+					// window's messages running until then.
 					DispatcherFrame frame = new DispatcherFrame();
 					graph.onReachedPlayEndTime += delegate(Graph g) { frame.Continue = false; };
+					graph.onNotSupportedFile += delegate(Graph g) { Console.WriteLine("not supported: " + path); frame.Continue = false; };
+					graph.onRenderingError += delegate(Graph g) { Console.WriteLine("failed to play: " + path); frame.Continue = false; };
 					graph.Start();
 					Dispatcher.PushFrame(frame);
 					graph.Stop();

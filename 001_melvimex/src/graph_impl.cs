@@ -927,6 +927,20 @@ namespace melvimex
 			}
 			foreach (var layer in privateLayerList)
 			{
+				// A simple graph on a timeline layer takes its media information as the root one
+				// does in renderingLoop, and is left alone until it has; then its layer is fitted
+				// to its real size.
+				var graph = layer.source as Graph;
+				if (null != graph && graph.isSimpleGraph && false == graph.isInitMedia)
+				{
+					graph.initMedia();
+					if (false == graph.isInitMedia)
+					{
+						continue;
+					}
+					graph.updateLayerTransform(Width, Height);
+				}
+
 				var time = (DrawSchedule)( schd.deepCopy() );
 				time.isParentPlayTime = (isPlayTime(time) & time.isParentPlayTime);						// グラフ側の再生時刻であれば子供はレイヤ１つの再生時間以下になっている。
 				if (layer != null && false == isSimpleGraph)
@@ -988,6 +1002,7 @@ namespace melvimex
 				canPlay = true;			// 再生機能初期値はON
 				isInitMedia = false;	// 画像 or 動画の初期化が終わってるかどうか。
 				isLoopPlayMode = true;
+				privateState = PlayState.STOP;	// A new graph is stopped until Start.
 				is_UseProjectResolutionMode = true;
 
 				// Both lock objects must exist before any layer is added, since layers share

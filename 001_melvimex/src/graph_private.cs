@@ -149,16 +149,14 @@ namespace melvimex
 		/// <param name="play_speed">再生速度</param>
 		public void Start(bool logo, double play_speed)
 		{
+			bool need_seek = false;
 			lock (lockPrivateState)
 			{
 				//** 再生速度を変更しているか。
 				if (this.play_speed != play_speed )
 				{
 					this.play_speed = play_speed;
-					if ( false == this.isAlreadySeeked )
-					{
-						this.SeekWithTime(this.Time);
-					}
+					need_seek = (false == this.isAlreadySeeked);
 				}
 
 				is_state_change_requested = false;
@@ -215,6 +213,13 @@ namespace melvimex
 						}
 					}
 				}
+			}
+
+			// The seek takes seekClass, which prepareNextFrame takes before lockPrivateState, so it
+			// is made after leaving lockPrivateState.
+			if (need_seek)
+			{
+				this.SeekWithTime(this.Time);
 			}
 		}
 

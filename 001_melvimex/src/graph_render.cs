@@ -471,20 +471,12 @@ namespace melvimex
 		/// fades out over its end when a neighbour starts just after it, and cross-fades over the
 		/// part it shares with a partly overlapping layer. A neighbour that can't play shows
 		/// nothing, so that edge is cut. The result is the lowest of these; full intensity is
-		/// reported as a cut, since nothing is faded. A layer whose graph is in manual mode uses
-		/// its manual fade.
+		/// reported as a cut, since nothing is faded.
 		/// </summary>
 		/// <param name="time">グラフの時刻</param>
 		void calcTransition(long time, GraphLayer layer, out TransitionKind kind, out double intensity)
 		{
 			long layer_time = time - layer.StartPoint;
-			var graph = layer.source as Graph;
-			if (null != graph && false == graph.isAutoTransitionMode)
-			{
-				graph.calcManualTransition(layer.source.InPoint + layer_time, out kind, out intensity);
-				return;
-			}
-
 			long duration = layer.source.ActualDuration;
 			intensity = 1.0;
 
@@ -745,7 +737,6 @@ namespace melvimex
 				writer.writeAttribute("CharCode", Info.CharCode);
 				writer.writeAttribute("Name", Info.Name);
 				writer.writeAttribute("isSimpleGraph", isSimpleGraph.ToString());
-				writer.writeAttribute("isInitMedia", isInitMedia.ToString());
 				writer.writeAttribute("Width", Width.ToString());
 				writer.writeAttribute("Height", Height.ToString());
 				writer.writeAttribute("OneFrameTime", OneFrameTime.ToString());
@@ -753,11 +744,7 @@ namespace melvimex
 				writer.writeAttribute("Duration", Duration.ToString());
 				writer.writeAttribute("InPoint", InPoint.ToString());
 				writer.writeAttribute("OutPoint", OutPoint.ToString());
-				writer.writeAttribute("hasAudio", hasAudio.ToString());
-				writer.writeAttribute("hasVisual", hasVisual.ToString());
-				writer.writeAttribute("canPlay", canPlay.ToString());
 				writer.writeAttribute("isLoopPlayMode", isLoopPlayMode.ToString());
-				writer.writeAttribute("Volume", uiVolume.ToString());
 				writer.writeAttribute("SoundFadeInEndTime", m_sndFadeIn_endTime.ToString());
 				writer.writeAttribute("SoundFadeOutStartTime", m_sndFadeOut_startTime.ToString());
 				writer.writeAttribute("InPointVolume", m_soundInPointVolume.ToString());

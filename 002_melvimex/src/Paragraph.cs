@@ -235,7 +235,9 @@ namespace melvimex
 				var flg		= false;
 				for(var index = base_index; index < desc.str.Length; index++)
 				{
-					w		+= desc.font.GetWidth(desc.str[index]) + desc.chr_blank;
+					// The line's width takes only the characters that it holds, not the one that
+					// ends it.
+					var chr_w	= desc.font.GetWidth(desc.str[index]) + desc.chr_blank;
 
 					//強制改行対応(外部で文字列加工を行っても良い)
 
@@ -247,7 +249,7 @@ namespace melvimex
 
 					//WIDTH対応
 
-					if(w >= desc.w && index > base_index)
+					if(w + chr_w >= desc.w && index > base_index)
 					{
 						// The index > base_index test keeps at least one character per line, so a
 						// box narrower than a glyph still advances and never loops forever.
@@ -255,6 +257,8 @@ namespace melvimex
 						flg				= true;
 						break;
 					}
+
+					w		+= chr_w;
 				}
 
 				//x座標は決まる
@@ -314,9 +318,8 @@ namespace melvimex
 			switch(desc.v_align)
 			{
 			case ALIGN.MIN: ;									break;
-			// Works out to half the block height. With height 40, y is 20, which is taken off
-			// every character at 304.
-			case ALIGN.MDL: y =  desc.h  * 0.5F - (desc.h -height)	* 0.5F;break;
+			// Half of MAX, so the block is centred in the box.
+			case ALIGN.MDL: y =(desc.h -height)	* 0.5F;break;
 			case ALIGN.MAX: y =  desc.h - height;break;
 			}
 			for(var index = 0; index < current.Count; index++)

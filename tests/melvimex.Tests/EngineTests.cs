@@ -92,15 +92,12 @@ namespace melvimex.Tests
 				Assert.Same(graph, device.playingGraph);
 				Engine.soundOut(graph, packet);
 				Engine.soundOut(graph, null);
+				Assert.Same(packet, device.lastPacket);
 				Engine.soundReset(graph);
+				Assert.Null(device.lastPacket);
 				Assert.Equal(48000, Engine.getSoundOutAudioSetting().samplesPerSec);
 				Engine.soundStop(graph);
 				Assert.Null(device.playingGraph);
-
-				Assert.Equal(2, device.packets.Count);
-				Assert.Same(packet, device.packets[0]);
-				Assert.True(device.packets[1].needReset);
-				Assert.Equal(0, device.packets[1].sampleCount);
 			}
 			finally
 			{

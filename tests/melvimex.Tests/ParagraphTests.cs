@@ -48,11 +48,24 @@ namespace melvimex.Tests
 		}
 
 		[Fact]
-		public void RightAlignmentEndsTheLineAtTheRightEdge()
+		public void RightAlignmentEndsEachLineAtTheRightEdge()
 		{
-			var chars = Layout("ab", 300f, Paragraph.ALIGN.MAX, Paragraph.ALIGN.MIN);
+			// Lines ended by '\n', and lines ended by wrapping.
+			foreach (var (str, w) in new[] { ("ab\ncd", 300f), ("abcdef", 40f) })
+			{
+				var lines = Layout(str, w, Paragraph.ALIGN.MAX, Paragraph.ALIGN.MIN).GroupBy(c => c.line).ToArray();
 
-			Assert.Equal(150f, chars[1].x + chars[1].w, 2);
+				Assert.True(lines.Length > 1);
+				Assert.All(lines, line => Assert.Equal(w * 0.5f, line.Last().x + line.Last().w, 2));
+			}
+		}
+
+		[Fact]
+		public void MiddleAlignmentCentresTheBlockBetweenTopAndBottom()
+		{
+			float y(Paragraph.ALIGN v_align) => Layout("ab", 300f, Paragraph.ALIGN.MIN, v_align)[0].y;
+
+			Assert.Equal((y(Paragraph.ALIGN.MIN) + y(Paragraph.ALIGN.MAX)) * 0.5f, y(Paragraph.ALIGN.MDL), 2);
 		}
 
 		[Fact]
