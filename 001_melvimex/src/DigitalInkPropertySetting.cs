@@ -621,10 +621,10 @@ namespace melvimex
                     // ・DigitalInkEditingModeに型変換
                     ParamTemplate param = ((ParamTemplate)param_list[i]);
                     DigitalInkEditingModeListParam digitalInkEditingMode_param = getInkCanvasEditingModePresetParamFromEditingMode(set_setting.digitalInkEditingMode, use_particleInkIcon);
-                    // If the current editing mode has no preset, the lookup returns null and this
-                    // line throws. Only the modes listed in getInkCanvasEditingModePresetList have
-                    // a preset.
-                    param.ValueNotAnimated = digitalInkEditingMode_param.itemName;
+                    // Only the modes listed in getInkCanvasEditingModePresetList have a preset; the
+                    // others leave the mode unchanged.
+                    if (digitalInkEditingMode_param != null)
+                        param.ValueNotAnimated = digitalInkEditingMode_param.itemName;
                 }
                 else if (param_list[i].Name.CompareTo(TextInkSize) == 0)
                 {

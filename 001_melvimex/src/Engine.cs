@@ -1052,10 +1052,9 @@ namespace melvimex
 		{
 			string ret;
 			byte[] hashdata;
-			// Lower-cased first so paths differing only in case share one cache entry. ASCII
-			// encoding turns any non-ASCII character into '?', so such paths can hash alike.
+			// Lower-cased first so paths differing only in case share one cache entry.
 			src_path = src_path.ToLower();
-			hashdata = Encoding.ASCII.GetBytes(src_path);
+			hashdata = Encoding.UTF8.GetBytes(src_path);
 
 			MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 

@@ -660,6 +660,14 @@ namespace melvimex
 						}
 					}
 				}
+				else
+				{
+					// A time was missing: the removed keyframes go back unshifted.
+					foreach(IParamKeyframe<Type> rem_keyframe in removed_keyframes)
+					{
+						addKeyframeCore(PrivateKeyframeList,rem_keyframe);
+					}
+				}
 			}
 			finally
 			{
@@ -739,6 +747,11 @@ namespace melvimex
 						break;
 					}
 					left_keyframe=keyframe;
+				}
+				// The last non-moving keyframe must lie before the range too.
+				if(left_keyframe!=null && min_shifted_time<=left_keyframe.Time)
+				{
+					result = false;
 				}
 			}
 			finally

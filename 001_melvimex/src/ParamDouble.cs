@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows.Media;
 using System.Xml;//アニメーションデータセーブ用
 
@@ -215,9 +216,8 @@ namespace melvimex
 			writer.writeAttribute("CharCode", CharCode );
 			writer.writeAttribute("Enable", Enable.ToString());
 			writer.writeAttribute("Animated", Animated.ToString());
-			// ToString and Double.Parse both use the current culture, so files carry that
-			// culture's number format.
-			writer.writeAttribute("ValueNotAnimated", ValueNotAnimated.ToString() );
+			// Written and read in the invariant culture, so a file reads the same under any locale.
+			writer.writeAttribute("ValueNotAnimated", ValueNotAnimated.ToString(CultureInfo.InvariantCulture) );
 			foreach(IParamKeyframe<double> keyframe in PrivateKeyframeList)
 			{
 				keyframe.save(writer);
@@ -263,7 +263,7 @@ namespace melvimex
 			url = reader.GetAttribute("ValueNotAnimated");
 			if(url != null)
 			{
-				ValueNotAnimated=Double.Parse(url);
+				ValueNotAnimated=Double.Parse(url, CultureInfo.InvariantCulture);
 			}
 			
 			//更にリーダーを進める
@@ -310,14 +310,13 @@ namespace melvimex
 				double val2 = (val>mMaxValue)?mMaxValue:((val<mMinValue)?mMinValue:val);
 				ValueNotAnimated=val2;
 				
-				// The source keyframe instances are added as they are, not copied, and are clamped
-				// in place. A parameter with different bounds can therefore change the source's
+				// Copies of the source keyframes are added and clamped, so the source keeps its
 				// values.
 				this.PrivateKeyframeList.Clear();
 				foreach(IParamKeyframe<double> k in cw.KeyframeList)
 				{
 					//キーフレームを追加
-					AddKeyframe(k);
+					AddKeyframe((IParamKeyframe<double>)k.deepCopy());
 				}
 			}
 		}

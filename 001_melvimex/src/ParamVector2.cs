@@ -1,6 +1,7 @@
  using System;
 using System.Xml;
 using System.Diagnostics;
+using System.Globalization;
 
 namespace melvimex
 {
@@ -112,11 +113,10 @@ namespace melvimex
 			// Each axis goes out as its own attribute, and load reads them back under the same
 			// names.
 			float temp = this.ValueNotAnimated.x;
-			// float.ToString uses the current culture, and load parses with the current culture
-			// too, so a file moved between locales can fail to read.
-			writer.writeAttribute("ValueNotAnimatedX", temp.ToString());
+			// Written and read in the invariant culture, so a file reads the same under any locale.
+			writer.writeAttribute("ValueNotAnimatedX", temp.ToString(CultureInfo.InvariantCulture));
 			temp = this.ValueNotAnimated.y;
-			writer.writeAttribute("ValueNotAnimatedY", temp.ToString());
+			writer.writeAttribute("ValueNotAnimatedY", temp.ToString(CultureInfo.InvariantCulture));
 			foreach (IParamKeyframe<Vector2> keyf in this.PrivateKeyframeList)
 			{
 				keyf.save(writer);
@@ -138,9 +138,9 @@ namespace melvimex
 			attr = reader.GetAttribute("ValueNotAnimatedX");
 			// Writes straight into the current value's x, so the instance returned by the getter
 			// is changed in place.
-			if (null != attr) this.ValueNotAnimated.x = float.Parse(attr);
+			if (null != attr) this.ValueNotAnimated.x = float.Parse(attr, CultureInfo.InvariantCulture);
 			attr = reader.GetAttribute("ValueNotAnimatedY");
-			if (null != attr) this.ValueNotAnimated.y = float.Parse(attr);
+			if (null != attr) this.ValueNotAnimated.y = float.Parse(attr, CultureInfo.InvariantCulture);
 
 			// An empty element has no keyframe children and no end tag, so reading on would
 			// consume the following sibling.

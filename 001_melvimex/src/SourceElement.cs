@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Threading;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 namespace melvimex
@@ -948,10 +949,10 @@ namespace melvimex
             {
                 string local2 = reader.GetAttribute("BaselineWidth");
                 if (null != local2)
-                    local1.baselineWidth = double.Parse(local2);
+                    local1.baselineWidth = double.Parse(local2, CultureInfo.InvariantCulture);
                 string local3 = reader.GetAttribute("BaselineHeight");
                 if (null != local3)
-                    local1.baselineHeight = double.Parse(local3);
+                    local1.baselineHeight = double.Parse(local3, CultureInfo.InvariantCulture);
                 int local4 = reader.Depth;
                 if (reader.Read())
                 {
@@ -1296,8 +1297,8 @@ namespace melvimex
             if (!this.isInitLayerTransform)
                 return;
             writer.beginNode("LayerTransform");
-            writer.writeAttribute("BaselineWidth", this.transform.baselineWidth.ToString());
-            writer.writeAttribute("BaselineHeight", this.transform.baselineHeight.ToString());
+            writer.writeAttribute("BaselineWidth", this.transform.baselineWidth.ToString(CultureInfo.InvariantCulture));
+            writer.writeAttribute("BaselineHeight", this.transform.baselineHeight.ToString(CultureInfo.InvariantCulture));
             this.transform.anchorPoint.save(writer);
             this.transform.scale.save(writer);
             this.transform.translate.save(writer);

@@ -32,8 +32,8 @@ namespace melvimex
                     string file_path = Engine.getExeDirPath() + System.IO.Path.DirectorySeparatorChar + xaml_name;
                     if (System.IO.File.Exists(file_path))
                     {
-                        // When Load throws, the stream is never closed before the rethrow, and the
-                        // outer catch turns the error into a null result.
+                        // When Load throws, the stream is closed before the rethrow, and the outer
+                        // catch turns the error into a null result.
                         System.IO.FileStream fs = new System.IO.FileStream(file_path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                         Exception ex = null;
                         try
@@ -43,6 +43,7 @@ namespace melvimex
                         catch (Exception e)
                         {
                             ex = e;
+                            fs.Close();
                             throw new System.Windows.Markup.XamlParseException("", ex);
                         }
                         fs.Close();
@@ -77,8 +78,9 @@ namespace melvimex
                                     {
                                         System.IO.FileStream imageFile = new System.IO.FileStream(png_name, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                                         System.Windows.Media.Imaging.PngBitmapDecoder bmpFrame = new System.Windows.Media.Imaging.PngBitmapDecoder(
-                                          imageFile, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.Default);
+                                          imageFile, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
                                         img.Source = bmpFrame.Frames[0];
+                                        imageFile.Close();
                                     }
                                     else
                                     {
@@ -87,8 +89,9 @@ namespace melvimex
                                         {
                                             System.IO.FileStream imageFile = new System.IO.FileStream(jpg_name, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
                                             System.Windows.Media.Imaging.JpegBitmapDecoder bmpFrame = new System.Windows.Media.Imaging.JpegBitmapDecoder(
-                                              imageFile, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.Default);
+                                              imageFile, System.Windows.Media.Imaging.BitmapCreateOptions.PreservePixelFormat, System.Windows.Media.Imaging.BitmapCacheOption.OnLoad);
                                             img.Source = bmpFrame.Frames[0];
+                                            imageFile.Close();
                                         }
                                     }
                                 }
@@ -283,9 +286,10 @@ namespace melvimex
             bool file_opened = false;
             // 次に編集ファイルを使用してリストをインポート
 			if( System.IO.File.Exists( list_path ) ){
+                System.Xml.XmlTextReader reader = null;
                 try
                 {
-                    System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(list_path);
+                    reader = new System.Xml.XmlTextReader(list_path);
 					if( reader != null ){
                         reader.WhitespaceHandling = System.Xml.WhitespaceHandling.None;
 						while( reader.Read() ){
@@ -299,14 +303,18 @@ namespace melvimex
 						}
 						reader.Close();
 						reader = null;
-                        // Set only after the whole file is read; a parse error part-way keeps the
-                        // entries read so far and then also appends the scanned files.
+                        // Set only after the whole file is read; a parse error part-way drops the
+                        // entries read so far, and the scanned files are listed instead.
                         file_opened = true;
 					}
 				}
 				catch (Exception ex){
 					Debug.Print( ex.Message );
 					Debug.DebugAssert( false );
+					if( reader != null ){
+						reader.Close();
+					}
+					list.Clear();
 				}
 			}
             // 最後に編集ファイルから読んだ内容が正しくないならインスコパス直下をコピー

@@ -625,7 +625,7 @@ namespace melvimex
 				// Each layer gets its own copy of the schedule; graphToLayer gives it in layer
 				// time.
 				var schd2 = (DrawSchedule)(schd.deepCopy());
-				if ( layer.source.isPlayTime( layer.graphToLayer(schd2) ) )
+				if ( null != layer.source && layer.source.isPlayTime( layer.graphToLayer(schd2) ) )
 				{
 					layer.source.onPreDraw( layer.graphToLayer(schd2) );
 				}
@@ -694,7 +694,7 @@ namespace melvimex
 				var schd2 = (DrawSchedule)(schd.deepCopy());
 				// A child is in parent play time only if this graph is also playing at this time.
 				schd2.isParentPlayTime = (isPlayTime(schd) & schd2.isParentPlayTime);
-				if ( layer.source.isPlayTime(layer.graphToLayer( schd2 )) )
+				if ( null != layer.source && layer.source.isPlayTime(layer.graphToLayer( schd2 )) )
 				{
 					if (false == layer.source.isReadyToDraw( layer.graphToLayer(schd2) ) )
 					{
@@ -733,7 +733,7 @@ namespace melvimex
 			{
 				var schd2 = (DrawSchedule)(schd.deepCopy());
 				schd2.isParentPlayTime = (isPlayTime(schd) & schd2.isParentPlayTime);
-				if (!layer.source.isResourceReady(layer.graphToLayer(schd2)))
+				if (null != layer.source && !layer.source.isResourceReady(layer.graphToLayer(schd2)))
 				{
 					return false;
 				}

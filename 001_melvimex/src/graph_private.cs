@@ -757,10 +757,11 @@ namespace melvimex
 				}
 			}
 
+			// Only queues the seek, under seekClass like SeekWithFrame; prepareNextFrame applies it.
+			Monitor.Enter(seekClass);
 			isAlreadySeeked = true;
-
-			// Only queues the seek; prepareNextFrame applies it.
 			seekTime = this.OneFrameTime * now_frame;
+			Monitor.Exit(seekClass);
 		}
 		/// <summary>
 		/// フレーム cursor位置

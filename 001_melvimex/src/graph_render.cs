@@ -556,7 +556,7 @@ namespace melvimex
 			{
 				var schd2 = layer.graphToLayer(info);
 				schd2.isParentPlayTime = (isPlayTime(info) & schd2.isParentPlayTime);
-				if (false == layer.source.hasAudio || false == layer.source.isPlayTime(schd2))
+				if (null == layer.source || false == layer.source.hasAudio || false == layer.source.isPlayTime(schd2))
 				{
 					layer.layersAudioBuffer = null;
 					continue;

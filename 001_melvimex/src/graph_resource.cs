@@ -254,7 +254,7 @@ namespace melvimex
 			{
 				var schd2 = (DrawSchedule)(info.deepCopy());
 				schd2.isParentPlayTime = (isPlayTime(info) & schd2.isParentPlayTime);
-				if (layer.source.hasVisual && layer.source.isPlayTime(layer.graphToLayer(schd2)))
+				if (null != layer.source && layer.source.hasVisual && layer.source.isPlayTime(layer.graphToLayer(schd2)))
 				{
 					layer.Target.Reset();
 					layer.source.Draw(layer.Target, layer.graphToLayer(schd2));
@@ -278,8 +278,7 @@ namespace melvimex
 						TransitionKind kind = TransitionKind.Fade;
 						double opacity = 1.0;
 						var graph = layer.source as Graph;
-						// Every layer source is taken to be a Graph here.
-						if (graph.isAutoTransitionMode)
+						if (graph != null && graph.isAutoTransitionMode)
 						{
 							calcTransition(info.renderTime, layer, out kind, out opacity);
 						}

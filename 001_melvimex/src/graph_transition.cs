@@ -237,6 +237,10 @@ namespace melvimex
 				long end = layer.source.ActualDuration + layer.StartPoint;
 				foreach (var other in privateLayerList)
 				{
+					if (null == other.source)
+					{
+						continue;
+					}
 					long other_start = other.StartPoint;
 					long other_end = other.source.ActualDuration + other.StartPoint;
 					if (other.source.hasVisual && other != layer)
@@ -313,7 +317,7 @@ namespace melvimex
 			{
 				foreach (var layer in privateLayerList)
 				{
-					if (layer.source.isPlayTime(layer.graphToLayer(schd)) && layer.source.hasVisual && !layer.source.isTextSource)
+					if (null != layer.source && layer.source.isPlayTime(layer.graphToLayer(schd)) && layer.source.hasVisual && !layer.source.isTextSource)
 					{
 						layers.Add(layer);
 					}
@@ -323,7 +327,7 @@ namespace melvimex
 			{
 				foreach (var layer in privateLayerList)
 				{
-					if (layer.source.isPlayTime(layer.graphToLayer(schd)))
+					if (null != layer.source && layer.source.isPlayTime(layer.graphToLayer(schd)))
 					{
 						layers.Add(layer);
 					}
@@ -386,9 +390,9 @@ namespace melvimex
 		bool isLoopedBack(long now, long end_time)
 		{
 			bool looped = false;
-			// A loop-back is assumed when time moved further than what was left to the end since
-			// the last check.
-			if (now - m_lastCheckedTime > end_time - now)
+			// A loop-back is assumed when time moved back further than what was left to the end
+			// at the last check.
+			if (m_lastCheckedTime - now > end_time - m_lastCheckedTime)
 			{
 				looped = true;
 			}
@@ -415,7 +419,7 @@ namespace melvimex
 		{
 			if (layer != null && layer.source != null)
 			{
-				Graph graph = (Graph)layer.source;
+				Graph graph = layer.source as Graph;
 				if (graph != null)
 				{
 					return !graph.privateCanPlay;

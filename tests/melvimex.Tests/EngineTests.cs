@@ -64,6 +64,8 @@ namespace melvimex.Tests
 			// md5 of "c:\movies\photo.jpeg" and of "c:\movies\clip.gif"
 			Assert.Equal(dir + "2a0de9eddc746b5628a369d8d8c30628.dravonia.jpg", Engine.getCashFilePath("C:\\Movies\\Photo.JPEG"));
 			Assert.Equal(dir + "da8643db46d823c9e918cc0a96cb1ae6.dravonia.png", Engine.getCashFilePath("c:\\movies\\clip.gif"));
+			// Paths differing only in non-ASCII characters get their own entries.
+			Assert.NotEqual(Engine.getCashFilePath("c:\\movies\\\u6d77.jpg"), Engine.getCashFilePath("c:\\movies\\\u5c71.jpg"));
 		}
 
 		[Fact]

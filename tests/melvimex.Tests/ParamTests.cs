@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Xml;
 using Xunit;
 
@@ -36,6 +38,11 @@ namespace melvimex.Tests
 			Assert.True(p.ShiftKeyframe(100, 300));
 			Assert.Equal(new List<long> { 200, 400 }, p.GetParamKeyframeTime());
 			Assert.Equal("x", p.KeyframeList[1].Value);
+
+			// A missing time shifts nothing and loses nothing; a shift onto the last keyframe is refused.
+			Assert.False(p.ShiftKeyframe(new List<long> { 200, 999 }, 10));
+			Assert.Equal(new List<long> { 200, 400 }, p.GetParamKeyframeTime());
+			Assert.False(p.CanShiftKeyframe(new List<long> { 200 }, 200));
 		}
 
 		[Fact]
@@ -93,17 +100,30 @@ namespace melvimex.Tests
 			check.AddKeyframe(new BoolKeyframe { Time = 30, Value = false });
 			ParamVector2 vec = new ParamVector2("Pos", "P", 1.5f, -2f);
 			vec.AddKeyframe(Vec(40, 3f, 4f));
+			ParamTemplate template = new ParamTemplate("Tmpl", "M", null, "a.xaml");
+			template.AddKeyframe(Str(50, "b.xaml"));
 
 			StringWriter xml = new StringWriter();
-			using (XmlWriter w = XmlWriter.Create(xml))
+			// Saved under a comma-decimal locale, loaded under this one.
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
 			{
-				ProjectWriter writer = new ProjectWriter(w);
-				writer.beginNode("ParamList");
-				combo.save(writer);
-				text.save(writer);
-				check.save(writer);
-				vec.save(writer);
-				writer.endNode();
+				using (XmlWriter w = XmlWriter.Create(xml))
+				{
+					ProjectWriter writer = new ProjectWriter(w);
+					writer.beginNode("ParamList");
+					combo.save(writer);
+					text.save(writer);
+					check.save(writer);
+					vec.save(writer);
+					template.save(writer);
+					writer.endNode();
+				}
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 
 			// Each param reads its own element back, as ParameterListLoad hands it over.
@@ -111,6 +131,7 @@ namespace melvimex.Tests
 			ParamString t2 = new ParamString();
 			ParamCheckBox b2 = new ParamCheckBox();
 			ParamVector2 v2 = new ParamVector2("", "", 0f, 0f);
+			ParamTemplate m2 = new ParamTemplate();
 			using (XmlReader r = XmlReader.Create(new StringReader(xml.ToString())))
 			{
 				r.ReadToDescendant("ParamComboBox");
@@ -121,6 +142,8 @@ namespace melvimex.Tests
 				b2.load(r);
 				r.ReadToFollowing("ParamVector2");
 				v2.load(r);
+				r.ReadToFollowing("ParamTemplate");
+				m2.load(r);
 			}
 
 			Assert.Equal("Combo", c2.Name);
@@ -141,6 +164,7 @@ namespace melvimex.Tests
 			Assert.Equal(-2f, v2.ValueNotAnimated.y);
 			Assert.Equal(40, v2.KeyframeList[0].Time);
 			Assert.Equal(4f, v2.KeyframeList[0].Value.y);
+			Assert.Equal("b.xaml", m2.KeyframeList[0].Value);
 
 			// setValue applies a loaded param to an element's own one, keeping that one's items.
 			ParamComboBox target = new ParamComboBox("Combo", "C", "k2", items);
