@@ -86,6 +86,7 @@ namespace melvimex
 
 		public static PixelShader psYV12toRGB;
 		public static PixelShader psYV12toRGBInterlace;
+		public static PixelShader psNV12toRGB;
 		public static List<Vector4> psYV12toRGBConstantsBT601;
 		public static List<Vector4> psYV12toRGBConstantsBT709;
 
@@ -258,6 +259,21 @@ namespace melvimex
  "\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n" +
  "\t\t\t\t\t\t\tmov\tr0.a, c4.a\t\t\t\t\t\t\t\t\t\t\n" +
  "\t\t\t\t\t\t\t");
+
+			// NV12 keeps U and V interleaved in one two-channel plane (t1): U is its first channel,
+			// read as r, and V its second, read as a. The constants are psYV12toRGB's.
+			psNV12toRGB = new PixelShader(
+ "   ps.1.4\n" +
+ "\tdef\tc4, 0.0f, 0.0f, 0.0f, 1.0f\n" +
+ "\ttexld\tr0, t0\t; y\n" +
+ "\ttexld\tr1, t1\t; uv\n" +
+ "\tsub r3.r, r0.r, c3.r\t\t; (y- 16)->r\n" +
+ "\tsub r3.g, r1.r, c3.g\t\t; (u-127)->g\n" +
+ "\tsub r3.b, r1.a, c3.b\t\t; (v-127)->b\n" +
+ "\tdp3_x2\tr0.r, c0, r3\n" +
+ "\tdp3_x2\tr0.g, c1, r3\n" +
+ "\tdp3_x2\tr0.b, c2, r3\n" +
+ "\tmov\tr0.a, c4.a\n");
 
 			// Unlike psYV12toRGB, this ps_2_0 variant samples chroma at a per-pixel offset uv,
 			// read from the switcher (s0) and sign (s1) textures, and doubles the result with mul

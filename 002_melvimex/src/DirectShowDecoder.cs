@@ -369,9 +369,10 @@ namespace melvimex {
 
                 PlanerYUVTextureSetNV textureSet = nvTextureSet;
                 param.Texture0 = textureSet.texY;
-                // NV12 keeps U and V interleaved in one plane, so only two textures are bound.
+                // NV12 keeps U and V interleaved in one plane, so only two textures are bound and
+                // the NV12 shader reads both from the second.
                 param.Texture1 = textureSet.texUV;
-                param.PixelShader = Engine.psYV12toRGB;
+                param.PixelShader = Engine.psNV12toRGB;
 
                 Drawing.Draw( param );
             }

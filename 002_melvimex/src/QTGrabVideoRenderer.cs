@@ -116,7 +116,7 @@ namespace melvimex
             { Module1.ek(gworld); pOffscreenGWorld = null; }
             sbyte* buffer = pPixelBuffer;
             if (buffer != null)
-            { Module1.ek((void*)buffer); pPixelBuffer = null; }
+            { Module1.ek((void*)buffer); pPixelBuffer = null; pPixelBufferAligned = null; }
             MacRegion** region = ClipRegion;
             if (region != null)
             { Module1.ek(region); ClipRegion = null; }
@@ -281,13 +281,12 @@ namespace melvimex
         }
         /// <summary>
         /// Returns 0 if anything was actually stopped, 1 if neither video nor audio had started.
-        /// The video thread is joined only after a first frame, so a thread that has not rendered
-        /// yet is left running.
+        /// The video thread is stopped and joined even before its first frame.
         /// </summary>
         public int playStop()
         {
             int ret = 1;
-            if (flag_first_frame_rendering == true)
+            if (flag_first_frame_rendering == true || mThread_ != null)
             {
                 @lock();
                 isTimeToDie = true;

@@ -147,7 +147,7 @@ namespace melvimex
         public bool hasVideo()
         {
            
-            return grabVideoRenderer.hasVideo();
+            return (grabVideoRenderer != null) ? grabVideoRenderer.hasVideo() : false;
         }
 
         public bool hasAudio()

@@ -21,8 +21,9 @@ namespace melvimex
 
         public static void terminateQT()
         {
-            Module1.QTTerminate();
+            // The Movie Toolbox is left before QuickTime is terminated.
             Module1.ExitMovies();
+            Module1.QTTerminate();
         }
 
 
@@ -30,8 +31,8 @@ namespace melvimex
         public static void resetQT()
         {
             // Shuts down and restarts in the same order as terminateQT followed by beginQT.
-            Module1.QTTerminate();
             Module1.ExitMovies();
+            Module1.QTTerminate();
 
             Module1.QTInitialize( 0 );
             Module1.EnterMovies();

@@ -13,7 +13,7 @@ namespace melvimex
     {
         /// <summary>
         /// State shared between the pool thread and the render thread; the flags are read across
-        /// threads with no lock or volatile.
+        /// threads with no volatile. The end of a load and a clear meet under its lock.
         /// </summary>
         private class LoadContext
         {
@@ -38,6 +38,18 @@ namespace melvimex
         private List<Texture> textures;
         private bool useWicDecoder;
         private System.ValueType imageMediaInfo;
+
+        /// <summary>
+        /// Frees the textures and vertex a load built, for a load that is never collected.
+        /// </summary>
+        private static void DisposeLoaded(LoadContext context) {
+            foreach (Texture texture in context.textures) {
+                texture.Dispose();
+            }
+            if (context.vertex != null) {
+                context.vertex.Dispose();
+            }
+        }
         
         /// <summary>
         /// Runs on a pool thread. With no proxy, a TooBigSizeException leads to a cached downscale
@@ -111,7 +123,8 @@ namespace melvimex
             }
             catch (CreateResourceAbortException abortException) {
                 Debug.Print("(dispose)create resource thread exception : " + abortException.Message);
-                // Cleared without Dispose; the cancelled loads are only removed from the list.
+                // The cancelled loads are freed and removed from the list.
+                DisposeLoaded(context);
                 context.textures.Clear();
                 context.vertex = null;
                 context.error = abortException;
@@ -123,18 +136,26 @@ namespace melvimex
             }
             catch (Exception exception) {
                 Debug.Print("create resource thread exception : " + exception.Message);
+                // A failed load frees the frames it built, so none is drawn without a vertex.
+                DisposeLoaded(context);
+                context.textures.Clear();
                 context.error = exception;
                 context.succeeded = false;
             }
             // Reached on every path, so isResourceReady can never wait forever on a finished
-            // thread.
-            context.isLoading = false;
+            // thread. A clear that came after the last cancel check is seen here.
+            lock (context) {
+                if (context.isCanceled) {
+                    DisposeLoaded(context);
+                }
+                context.isLoading = false;
+            }
         }
         
         /// <summary>
         /// When loading is still under way, only a cancel flag is set; the pool thread keeps
-        /// running and its result is never collected, because loadContext is set to null
-        /// afterwards.
+        /// running and frees its result, which is never collected, because loadContext is set to
+        /// null afterwards. A load already finished is freed here.
         /// </summary>
         private void ReleaseInstanceResource() {
             if (this.InstanceResourceState == ResourceState.Created) {
@@ -161,7 +182,12 @@ namespace melvimex
             else {
                 LoadContext context = this.loadContext;
                 if (context != null) {
-                    context.isCanceled = true;
+                    lock (context) {
+                        context.isCanceled = true;
+                        if (!context.isLoading) {
+                            DisposeLoaded(context);
+                        }
+                    }
                 }
             }
             this.InstanceResourceState = ResourceState.None;
@@ -325,16 +351,18 @@ namespace melvimex
                                     {
                                         Int32Rect empty = Int32Rect.Empty;
                                         formatConvertedBitmap.CopyPixels(empty, buffer, (int)pixelCount << 2, pixelWidth << 2);
+                                        // The texture is created from the buffer before FreeHGlobal,
+                                        // and only when CopyPixels filled it.
+                                        staticTexture = new StaticTexture(pixelWidth, pixelHeight, ColorFmt.A8R8G8B8, (void*)buffer, pixelHeight * pixelWidth << 2);
+                                        context.textures.Add(staticTexture);
                                     }
                                     catch (FileFormatException) {
                                         Debug.Print("File Format Exception");
+                                        throw;
                                     }
-                                    // The texture is created from the buffer before FreeHGlobal,
-                                    // and is built even when CopyPixels threw a
-                                    // FileFormatException.
-                                    staticTexture = new StaticTexture(pixelWidth, pixelHeight, ColorFmt.A8R8G8B8, (void*)buffer, pixelHeight * pixelWidth << 2);
-                                    context.textures.Add(staticTexture);
-                                    Marshal.FreeHGlobal(buffer);
+                                    finally {
+                                        Marshal.FreeHGlobal(buffer);
+                                    }
                                 }
                             }
                         }

@@ -17,7 +17,8 @@ namespace melvimex
         {
             /// <summary>
             /// Filled in by the pool thread and read by isResourceReady on the caller's side; the
-            /// fields are plain, with no lock or volatile.
+            /// fields are plain, with no volatile. The end of creation and a clear meet under the
+            /// tag's lock.
             /// </summary>
             public Vertex vertex;
             public Texture texture;
@@ -207,13 +208,31 @@ namespace melvimex
             {
                 createException = e;
                 Debug.Print("create resource thread exception : " + createException.Message);
+                // Like the abort, frees what this call made.
+                if (texture != null)
+                {
+                    texture.Dispose();
+                }
+                if (vertex != null)
+                {
+                    vertex.Dispose();
+                }
                 info.createException = createException;
                 info.isCreateFinished = false;
             }
 
             // Always reached, whether creation succeeded, was aborted or failed; this is the
-            // signal isResourceReady polls.
-            info.isCreateWorking = false;
+            // signal isResourceReady polls. A clear that came after the last cancel check is seen
+            // here, and the results are freed.
+            lock (info)
+            {
+                if (info.isDestroyWorking && info.texture != null)
+                {
+                    info.texture.Dispose();
+                    info.vertex.Dispose();
+                }
+                info.isCreateWorking = false;
+            }
         }
 
         /// <summary>
@@ -451,7 +470,8 @@ namespace melvimex
             }
 
             // Frees resources directly only once creation has finished. Otherwise it tells the
-            // running thread to abort, and the thread frees its own partial results.
+            // running thread to abort, and the thread frees its own partial results; the results
+            // of a thread already done are freed here.
             if (this.InstanceResourceState == ResourceState.Created)
             {
                 /* リソースの破棄 */
@@ -470,7 +490,15 @@ namespace melvimex
             {
                 if (createResourceInfo != null)
                 {
-                    createResourceInfo.isDestroyWorking = true;
+                    lock (createResourceInfo)
+                    {
+                        createResourceInfo.isDestroyWorking = true;
+                        if (!createResourceInfo.isCreateWorking && createResourceInfo.texture != null)
+                        {
+                            createResourceInfo.texture.Dispose();
+                            createResourceInfo.vertex.Dispose();
+                        }
+                    }
                 }
             }
             this.InstanceResourceState = ResourceState.None;
@@ -513,6 +541,11 @@ namespace melvimex
                 }
                 else
                 {
+                    // A failed creation is reported here instead of drawing a missing texture.
+                    if (createResourceInfo.createException != null)
+                    {
+                        throw new NormalError("createResource Error", createResourceInfo.createException);
+                    }
                     /* 作成終了していたら、ここでリソースを挿す */
                     createResourceInfo.isCreateFinished = true;
                     // Cleared so that later creations keep the user's color and do not reapply the

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using QuickTime;
 using Xunit;
 
@@ -86,6 +87,43 @@ namespace melvimex.Tests
 				Assert.Equal(new[] { int.MinValue, 0, 127 << 24, 0 }, read(audio, 4));
 			}
 			File.Delete(path);
+		}
+
+		[Fact]
+		public void VideoStopBeforeTheFirstFrameEndsTheThreadAndCloseDropsThePixels()
+		{
+			string path = Path.GetTempFileName();
+			using (QTGrabVideoRenderer video = new QTGrabVideoRenderer())
+			{
+				video.openMovie(path);
+				typeof(QTGrabVideoRenderer).GetField("has_video_flag", Private).SetValue(video, true);
+
+				// The render thread waits for the lock held here, so it has drawn nothing when the stop comes.
+				video.@lock();
+				video.streamPlay(0, QT_AVRENDERMODE.NORMAL);
+				Thread stopper = new Thread(() => video.playStop());
+				stopper.Start();
+				while (stopper.IsAlive && (stopper.ThreadState & ThreadState.WaitSleepJoin) == 0)
+					Thread.Sleep(1);
+				Assert.False(video.isFirstFrameRendered());
+				video.unlock();
+				stopper.Join();
+				Assert.Equal(1, video.getStatusOfRenderring());
+
+				video.streamPlay(0, QT_AVRENDERMODE.NORMAL);
+				Assert.Equal(0, video.getStatusOfRenderring());
+				video.Dispose();
+				Assert.True(video.getSampleBuffer() == null);
+			}
+			File.Delete(path);
+		}
+
+		[Fact]
+		public void PlayerWithoutARendererHasNoVideoNorAudio()
+		{
+			QTPlayer player = new QTPlayer();
+			Assert.False(player.hasVideo());
+			Assert.False(player.hasAudio());
 		}
 
 		[Fact]
