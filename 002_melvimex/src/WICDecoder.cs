@@ -139,6 +139,7 @@ namespace melvimex
                 // A failed load frees the frames it built, so none is drawn without a vertex.
                 DisposeLoaded(context);
                 context.textures.Clear();
+                context.vertex = null;
                 context.error = exception;
                 context.succeeded = false;
             }
