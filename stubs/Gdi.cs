@@ -1,6 +1,6 @@
-// Stand-in for Win32 GDI (user32 GetDC and gdi32 SelectObject), which the font setting of
-// the plugins calls through Module1. It keeps the object selected into each device context and
-// hands back the previous one, as SelectObject does. It draws nothing.
+// Stand-in for Win32 GDI (user32 GetDC/ReleaseDC and gdi32 SelectObject/DeleteObject), which
+// the font setting of the plugins calls through Module1. It keeps the object selected into each
+// device context and hands back the previous one, as SelectObject does. It draws nothing.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -41,5 +41,17 @@ public static unsafe partial class Module1
 			selectedObjects[(IntPtr)hdc] = (IntPtr)obj;
 			return (void*)old;
 		}
+	}
+
+	// ReleaseDC: the screen context is kept for the next GetDC.
+	public static int ReleaseDC(int hwnd, e* hdc)
+	{
+		return 1;
+	}
+
+	// DeleteObject: there are no native objects here to free.
+	public static int DeleteObject(void* obj)
+	{
+		return 1;
 	}
 }

@@ -292,7 +292,7 @@ namespace melvimex
 				// makes the load throw and the exception is rethrown after logging.
 				Stream myStream = myAssembly.GetManifestResourceStream("Blur.xaml"); 
 
-				StreamReader myReader = new StreamReader(myStream, Encoding.UTF8);
+				using StreamReader myReader = new StreamReader(myStream, Encoding.UTF8);
 				myControl = (UIElement)XamlReader.Load(myReader.BaseStream);
 			}
 			catch(Exception e)

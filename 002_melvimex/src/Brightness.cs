@@ -154,7 +154,7 @@ namespace melvimex
 				Assembly myAssembly = Assembly.GetExecutingAssembly(); 
 				Stream myStream = myAssembly.GetManifestResourceStream("Brightness.xaml"); 
 
-				StreamReader myReader = new StreamReader(myStream, Encoding.UTF8);
+				using StreamReader myReader = new StreamReader(myStream, Encoding.UTF8);
 				myControl = (FrameworkElement)XamlReader.Load(myReader.BaseStream);
 				// The icon image is filled in only if the XAML defines an element named "image".
 				img = (System.Windows.Controls.Image)myControl.FindName("image");

@@ -200,9 +200,8 @@ namespace melvimex
         {
             try
             {
-                StreamReader reader;
                 Assembly executingAssembly = Assembly.GetExecutingAssembly();
-                reader = new StreamReader(executingAssembly.GetManifestResourceStream("Clipping.xaml"), Encoding.UTF8);
+                using StreamReader reader = new StreamReader(executingAssembly.GetManifestResourceStream("Clipping.xaml"), Encoding.UTF8);
                 FrameworkElement element = (FrameworkElement) XamlReader.Load(reader.BaseStream);
                 Image image = (Image) element.FindName("image");
                 if (image != null)

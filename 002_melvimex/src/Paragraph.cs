@@ -50,7 +50,7 @@ namespace melvimex
 				if (all_)
 				{
 					font.op_Assign(d_.font);
-					str		= string.Copy(d_.str);
+					str		= d_.str;
 				}
 				v_align			= d_.v_align		;
 				h_align			= d_.h_align		;
@@ -99,6 +99,10 @@ namespace melvimex
 								&&(chr_blank		== d_.chr_blank			)
 								&&(w				== d_.w					)
 								&&(h				== d_.h					)
+								&&(shadow_flg		== d_.shadow_flg		)
+								&&(shadow_color		== d_.shadow_color		)
+								&&(shadow_pos[0]	== d_.shadow_pos[0]		)
+								&&(shadow_pos[1]	== d_.shadow_pos[1]		)
 					;
 				return !val;
 			}
@@ -222,7 +226,7 @@ namespace melvimex
 			(
 				  var base_index	= 0
 				
-				; base_index < desc.str.Length
+				; desc.str != null && base_index < desc.str.Length
 				
 				; base_index++
 			)
@@ -345,6 +349,10 @@ namespace melvimex
 			if(disposing)
 			{
 				// マネージドステートをクリーンアップ
+				for(var index = 0; index < character.Count; index++)
+				{
+					character[index]?.Dispose();
+				}
 				desc.Dispose();
 			}
 		}

@@ -89,7 +89,7 @@ namespace melvimex
                 // The XAML and the PNG are read from resources embedded in this assembly.
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 //アセンブリに埋め込まれているリソースのファイル名と、XAMLを読み込む
-                StreamReader sr = new StreamReader(
+                using StreamReader sr = new StreamReader(
                     myAssembly.GetManifestResourceStream("Particle.xaml")
                     , Encoding.UTF8);
                 FrameworkElement response = (FrameworkElement)XamlReader.Load(sr.BaseStream);

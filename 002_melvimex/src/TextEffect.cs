@@ -95,7 +95,7 @@ namespace melvimex
 
 
                 //アセンブリに埋め込まれているリソースのファイル名と、XAMLを読み込む
-                StreamReader sr = new StreamReader(
+                using StreamReader sr = new StreamReader(
                     myAssembly.GetManifestResourceStream("Text.xaml")
                     , Encoding.UTF8);
                 UIElement response = (UIElement)XamlReader.Load(sr.BaseStream);

@@ -28,8 +28,7 @@ namespace melvimex
                 Info.Name = MessageTable.get("textTextFrameEffectTitle");
                 Info.Auth = "DravoNia inc.";
                 Info.DetailInfo = "TextFrame Effect Plugin";
-                // The same CharCode as TextEffect.
-                Info.CharCode = "DravoNia.Text";
+                Info.CharCode = "DravoNia.TextFrame";
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
@@ -57,7 +56,7 @@ namespace melvimex
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 //アセンブリに埋め込まれているリソースのファイル名と、XAMLを読み込む
-                StreamReader sr = new StreamReader(
+                using StreamReader sr = new StreamReader(
                     myAssembly.GetManifestResourceStream("TextFrame.xaml")
                     , Encoding.UTF8);
                 FrameworkElement response = (FrameworkElement)XamlReader.Load(sr.BaseStream);

@@ -271,7 +271,7 @@ namespace melvimex
             {
                 Assembly myAssembly = Assembly.GetExecutingAssembly();
                 //アセンブリに埋め込まれているリソースのファイル名と、XAMLを読み込む
-                StreamReader sr = new StreamReader(
+                using StreamReader sr = new StreamReader(
                     myAssembly.GetManifestResourceStream("Threshold.xaml")
                     , Encoding.UTF8);
                 UIElement response = (UIElement)XamlReader.Load(sr.BaseStream);

@@ -64,12 +64,14 @@ namespace melvimex
 		/// <returns>成否</returns>
 		unsafe public bool End()
 		{
-			// End only restores the font; it does not clear is_begin, so IsValid stays true
-			// afterwards.
+			// The font made in Begin is selected out and deleted, and the device context is
+			// released, so each Begin is undone.
 			if(!is_begin)
 				return false;
 
-			Module1.ek(hdc, (void*)old_font);
+			Module1.DeleteObject(Module1.ek(hdc, (void*)old_font));
+			Module1.ReleaseDC(0, hdc);
+			is_begin = false;
 
 			return true;
 		}
@@ -149,9 +151,12 @@ namespace melvimex
 		/// </summary>
 		public virtual unsafe FontSetting op_Assign(FontSetting f_)
 		{
-			// Only the font is cloned; the device handle and saved font are shared with the
-			// source, and name and size are not copied.
+			// The font is cloned with its name and size, and the font held before is released;
+			// the device handle and saved font are shared with the source.
+			font?.Dispose();
 			font		= (System.Drawing.Font)f_.font.Clone();
+			name		= f_.name;
+			size		= f_.size;
 			is_begin	= f_.is_begin;
 			hdc			= f_.hdc;
 			old_font	= f_.old_font;
@@ -186,10 +191,14 @@ namespace melvimex
 		{
 			if(disposing)
 			{
+				font?.Dispose();
 				unsafe
 				{
 					Module1.eg(d3d_bitmap);
 					Module1.eg(glyph_bitmap);
+					// A second Dispose frees nothing more.
+					d3d_bitmap		= null;
+					glyph_bitmap	= null;
 				}
 			}
 			else

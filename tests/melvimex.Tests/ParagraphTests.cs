@@ -84,5 +84,53 @@ namespace melvimex.Tests
 			Assert.Equal(2, characters.Length);
 			Assert.All(characters, c => Assert.Equal(0x11223344, (int)c.GetType().GetField("color", flags).GetValue(c)));
 		}
+
+		[Fact]
+		public void AShadowChangeReachesTheCharacters_AndDisposeFreesThem()
+		{
+			var desc = new Paragraph.Desc();
+			desc.font.Set("DejaVu Sans", 20f);
+			desc.str = "ab";
+			desc.w = 1000f;
+			var paragraph = new Paragraph();
+			paragraph.Setup(desc);
+			desc.shadow_color = 0x55;
+			paragraph.Setup(desc);
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			var characters = ((IList)typeof(Paragraph).GetField("character", flags).GetValue(paragraph)).Cast<object>().ToArray();
+
+			// The character info keeps the shadow colour in its index field.
+			Assert.All(characters, c =>
+			{
+				var info = c.GetType().GetField("info", flags).GetValue(c);
+				Assert.Equal(0x55, (int)info.GetType().GetField("index").GetValue(info));
+			});
+			paragraph.Dispose();
+			Assert.All(characters, c =>
+			{
+				var resource = c.GetType().GetField("resource", flags).GetValue(c);
+				Assert.True(((Surface)resource.GetType().GetField("tex").GetValue(resource)).isDisposed);
+			});
+		}
+
+		[Fact]
+		public void ANullStringMakesNoCharacters()
+		{
+			Assert.Empty(Layout(null, 1000f, Paragraph.ALIGN.MIN, Paragraph.ALIGN.MIN));
+		}
+
+		[Fact]
+		public void AFontSettingCopyTakesTheSize_AndDisposingTwiceIsSafe()
+		{
+			var source = new FontSetting();
+			source.Set("DejaVu Sans", 20f);
+			var copy = new FontSetting();
+			copy.Set("DejaVu Sans", 10f);
+			copy.op_Assign(source);
+
+			Assert.Equal(20f, copy.GetSize());
+			copy.Dispose();
+			copy.Dispose();
+		}
 	}
 }
