@@ -40,14 +40,17 @@ namespace melvimex
         private System.ValueType imageMediaInfo;
 
         /// <summary>
-        /// Frees the textures and vertex a load built, for a load that is never collected.
+        /// Frees the textures and vertex a load built, for a load that is never collected, and
+        /// leaves the context empty, so a second call frees nothing.
         /// </summary>
         private static void DisposeLoaded(LoadContext context) {
             foreach (Texture texture in context.textures) {
                 texture.Dispose();
             }
+            context.textures.Clear();
             if (context.vertex != null) {
                 context.vertex.Dispose();
+                context.vertex = null;
             }
         }
         
@@ -125,8 +128,6 @@ namespace melvimex
                 Debug.Print("(dispose)create resource thread exception : " + abortException.Message);
                 // The cancelled loads are freed and removed from the list.
                 DisposeLoaded(context);
-                context.textures.Clear();
-                context.vertex = null;
                 context.error = abortException;
                 context.succeeded = false;
             }
@@ -138,8 +139,6 @@ namespace melvimex
                 Debug.Print("create resource thread exception : " + exception.Message);
                 // A failed load frees the frames it built, so none is drawn without a vertex.
                 DisposeLoaded(context);
-                context.textures.Clear();
-                context.vertex = null;
                 context.error = exception;
                 context.succeeded = false;
             }
