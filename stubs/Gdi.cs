@@ -6,12 +6,12 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 // HDC__
-public struct e
+public struct HDC
 {
 }
 
-// HGDIOBJ__
-public struct z
+// HFONT__
+public struct HFONT
 {
 }
 
@@ -20,19 +20,19 @@ public static unsafe partial class Module1
 	private static IntPtr screenDC;
 	private static readonly Dictionary<IntPtr, IntPtr> selectedObjects = new Dictionary<IntPtr, IntPtr>();
 
-	// GetDC: the window handle 0 is the screen, which is the only context here.
-	public static e* ek(int hwnd)
+	// The window handle 0 is the screen, which is the only context here.
+	public static HDC* GetDC(int hwnd)
 	{
 		lock (selectedObjects)
 		{
 			if (screenDC == IntPtr.Zero)
 				screenDC = Marshal.AllocHGlobal(1);
-			return (e*)screenDC;
+			return (HDC*)screenDC;
 		}
 	}
 
-	// SelectObject: returns the object that was selected before.
-	public static void* ek(e* hdc, void* obj)
+	// Returns the object that was selected before.
+	public static void* SelectObject(HDC* hdc, void* obj)
 	{
 		lock (selectedObjects)
 		{
@@ -43,13 +43,13 @@ public static unsafe partial class Module1
 		}
 	}
 
-	// ReleaseDC: the screen context is kept for the next GetDC.
-	public static int ReleaseDC(int hwnd, e* hdc)
+	// The screen context is kept for the next GetDC.
+	public static int ReleaseDC(int hwnd, HDC* hdc)
 	{
 		return 1;
 	}
 
-	// DeleteObject: there are no native objects here to free.
+	// There are no native objects here to free.
 	public static int DeleteObject(void* obj)
 	{
 		return 1;

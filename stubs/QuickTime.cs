@@ -1,7 +1,7 @@
 // Stand-in for Apple QuickTime for Windows as the QuickTime plugin calls it through Module1:
 // QTML start/stop, the Movie Toolbox (movie files, movies, tracks, media, movie time),
 // QuickDraw GWorlds, regions and rects, the Memory Manager (NewPtrClear/DisposePtr), movie
-// audio extraction, and the native strings of QTUtility. The obfuscated em/el/eh/eg/ek names
+// audio extraction. The obfuscated em/el/eh/eg/ek names
 // are the ones QTDecoderResource and QTGrabVideoRenderer call.
 // It keeps what it is handed (movie time, GWorld, rects, the extraction format and start time,
 // strings) and answers from that. It decodes, draws and plays nothing: a movie opened here has
@@ -422,19 +422,5 @@ public static unsafe partial class Module1
 	{
 		Marshal.FreeHGlobal((IntPtr)session);
 		return 0;
-	}
-
-	//---------------------------------------------------------------------
-	// Native strings
-	//---------------------------------------------------------------------
-	// The native strings are the std::string and std::wstring that Engine fills (stubs/StdString.cs).
-	public static void AssignString(cn* s, char* text)
-	{
-		aph(s, text);
-	}
-
-	public static void AssignString(ae* s, sbyte* text)
-	{
-		ri(s, text);
 	}
 }

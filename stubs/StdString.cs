@@ -1,18 +1,18 @@
 // Stand-in for the C++ standard library's std::string and std::wstring, which
-// Engine.String2string/String2wstring fill through Module1.rg/ri and api/aph. It really holds
-// a native, NUL-terminated copy of the chars it is given.
+// Engine.String2string/String2wstring and QTUtility fill through Module1.InitString and
+// AssignString. It really holds a native, NUL-terminated copy of the chars it is given.
 using System;
 using System.Runtime.InteropServices;
 
 // std::string
-public unsafe struct ae
+public unsafe struct NativeString
 {
 	public sbyte* ptr;
 	public int size;
 }
 
 // std::wstring
-public unsafe struct cn
+public unsafe struct NativeWideString
 {
 	public char* ptr;
 	public int size;
@@ -21,14 +21,14 @@ public unsafe struct cn
 public static unsafe partial class Module1
 {
 	// std::string(): empty
-	public static void rg(ae* s)
+	public static void InitString(NativeString* s)
 	{
 		s->ptr = null;
 		s->size = 0;
 	}
 
 	// std::string::assign(const char*)
-	public static void ri(ae* s, sbyte* text)
+	public static void AssignString(NativeString* s, sbyte* text)
 	{
 		int n = 0;
 		while (text[n] != 0)
@@ -42,14 +42,14 @@ public static unsafe partial class Module1
 	}
 
 	// std::wstring(): empty
-	public static void api(cn* s)
+	public static void InitString(NativeWideString* s)
 	{
 		s->ptr = null;
 		s->size = 0;
 	}
 
 	// std::wstring::assign(const wchar_t*)
-	public static void aph(cn* s, char* text)
+	public static void AssignString(NativeWideString* s, char* text)
 	{
 		int n = 0;
 		while (text[n] != 0)

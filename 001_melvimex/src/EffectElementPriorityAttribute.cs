@@ -4,7 +4,8 @@ namespace melvimex
 {
 	/// <summary>
 	/// エフェクトの優先度
-	/// Priority of an effect plugin class; Module1.rh reads it when it builds the EffectPluginFactory.
+	/// Priority of an effect plugin class; Module1.CreateEffectPluginFactory reads it when it
+	/// builds the EffectPluginFactory.
 	/// </summary>
 	[AttributeUsage( AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
 	public sealed class EffectElementPriorityAttribute : Attribute

@@ -371,7 +371,7 @@ namespace melvimex
 			// Builds a 2048x1 A8R8G8B8 texture of alternating texels, 1024 pairs of 4 bytes each =
 			// 8192 bytes, so the YUY2 shader's cnd steps can tell even from odd pixels within each
 			// packed pair.
-			void* pMask = global::Module1.rh(1024*4*2);
+			void* pMask = global::Module1.malloc(1024*4*2);
 			uint *pMaskU = (uint*)pMask;
 			for (uint i = 0; i < 1024; ++i) {
 				*pMaskU++ = 0xFF00FFFF;
@@ -384,7 +384,7 @@ namespace melvimex
 				pMask, 1024*4*2);
 			// The buffer is freed right after the texture is built, so StaticTexture must copy the
 			// data during construction.
-			global::Module1.rb(pMask);
+			global::Module1.free(pMask);
 
 			
 			// YUY2 rows hold four components because the shader's dp4 covers both luma samples of
@@ -649,22 +649,22 @@ namespace melvimex
 			return graph;
 		}
 
-        public static unsafe void String2string(ae* @out, string @in)
+        public static unsafe void String2string(NativeString* @out, string @in)
 		{
-			// The HGLOBAL copy must be freed only after rg/ri have used it; ANSI conversion loses
-			// characters outside the current code page.
+			// The HGLOBAL copy must be freed only after AssignString has copied it; ANSI conversion
+			// loses characters outside the current code page.
 			IntPtr store = Marshal.StringToHGlobalAnsi(@in);
-			global::Module1.rg(@out);
-			global::Module1.ri(@out, (sbyte*)store.ToPointer());
+			global::Module1.InitString(@out);
+			global::Module1.AssignString(@out, (sbyte*)store.ToPointer());
 			Marshal.FreeHGlobal(store);
 		}
 
-        public static unsafe void String2wstring(cn* @out, string @in)
+        public static unsafe void String2wstring(NativeWideString* @out, string @in)
 		{
 			// Same pattern as String2string, using a UTF-16 copy so no characters are lost.
 			IntPtr store = Marshal.StringToHGlobalUni(@in);
-			global::Module1.api(@out);
-			global::Module1.aph(@out, (char*)store.ToPointer());
+			global::Module1.InitString(@out);
+			global::Module1.AssignString(@out, (char*)store.ToPointer());
 			Marshal.FreeHGlobal(store);
 		}
 
@@ -691,7 +691,7 @@ namespace melvimex
 			Debug.Log("# Plugin Assembly");
 
 			// Must run before the loaders below, which read pluginAssemblies.
-			akb(); // プラグインロード関数
+			LoadPluginAssemblies(); // プラグインロード関数
 			
 			
 			Debug.Log("\n# VisualFileSource Plugin");
@@ -720,7 +720,7 @@ namespace melvimex
 						// plugin does not stop the others from loading.
 						try
 						{
-							factory = global::Module1.ri(assembly, type);
+							factory = global::Module1.CreateFileSourcePluginFactory(assembly, type);
 							factories.Add(factory);
 							Debug.Log(string.Format(" auth: {0,-16} | name: {1,-24} | ver: {2}.{3}.{4}",
 								factory.Info.Auth, factory.Info.Name,
@@ -746,7 +746,7 @@ namespace melvimex
 					{
 						try
 						{
-							factory = global::Module1.rh(assembly, type);
+							factory = global::Module1.CreateEffectPluginFactory(assembly, type);
 							factories.Add(factory);
 							Debug.Log(string.Format(" auth: {0,-16} | name: {1,-24} | ver: {2}.{3}.{4}",
 								factory.Info.Auth, factory.Info.Name,
@@ -772,7 +772,7 @@ namespace melvimex
 					{
 						try
 						{
-							factory = global::Module1.rg(assembly, type);
+							factory = global::Module1.CreateCaptorPluginFactory(assembly, type);
 							factories.Add(factory);
 							Debug.Log(string.Format(" auth: {0,-16} | name: {1,-24} | ver: {2}.{3}.{4}",
 								factory.Info.Auth, factory.Info.Name,

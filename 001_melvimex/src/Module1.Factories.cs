@@ -12,13 +12,13 @@ using melvimex;
 public static unsafe partial class Module1
 {
 	// ファイルソースプラグインのファクトリ
-	public static FileSourcePluginFactory ri(Assembly assembly, Type type)
+	public static FileSourcePluginFactory CreateFileSourcePluginFactory(Assembly assembly, Type type)
 	{
 		return new FileSourcePluginFactory(assembly, type.FullName);
 	}
 
 	// エフェクトプラグインのファクトリ
-	public static EffectPluginFactory rh(Assembly assembly, Type type)
+	public static EffectPluginFactory CreateEffectPluginFactory(Assembly assembly, Type type)
 	{
 		// An effect without [EffectElementPriority] gets priority 0.
 		double priority = 0.0;
@@ -31,7 +31,7 @@ public static unsafe partial class Module1
 	}
 
 	// キャプチャプラグインのファクトリ
-	public static CaptorPluginFactory rg(Assembly assembly, Type type)
+	public static CaptorPluginFactory CreateCaptorPluginFactory(Assembly assembly, Type type)
 	{
 		return new CaptorPluginFactory(assembly, type.FullName);
 	}

@@ -49,7 +49,7 @@ namespace melvimex
 		/// <summary>
 		/// プラグインフォルダのアセンブリ (*.dll) を pluginAssemblies に読み込む
 		/// </summary>
-		private static void akb()
+		private static void LoadPluginAssemblies()
 		{
 			// Cleared first so that reloading does not list an assembly twice.
 			pluginAssemblies.Clear();

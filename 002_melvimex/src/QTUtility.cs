@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using QuickTime;
-using NativeString = ae;
-using NativeWideString = cn;
 
 namespace melvimex
 {

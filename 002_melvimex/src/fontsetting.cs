@@ -15,8 +15,8 @@ namespace melvimex
 			font				= null;
 			// Two unmanaged buffers are allocated here and released in Dispose, on both the
 			// disposing and the finalizer path.
-			glyph_bitmap		= (sbyte*)Module1.el(1048576u);
-			d3d_bitmap			= (uint*)Module1.el(4194304u);
+			glyph_bitmap		= (sbyte*)Module1.malloc(1048576u);
+			d3d_bitmap			= (uint*)Module1.malloc(4194304u);
 		}
 		/// <summary>
 		/// フォントを設定
@@ -47,12 +47,12 @@ namespace melvimex
 			if(null==font)
 				return false;
 		
-			hdc = Module1.ek(0);
+			hdc = Module1.GetDC(0);
 
 			System.IntPtr hf = font.ToHfont();
 
 			// The previously selected object is kept so End can restore it.
-			old_font = (global::z*)Module1.ek(hdc, hf.ToPointer());
+			old_font = (global::HFONT*)Module1.SelectObject(hdc, hf.ToPointer());
 
 			is_begin = true;
 			return true;
@@ -69,7 +69,7 @@ namespace melvimex
 			if(!is_begin)
 				return false;
 
-			Module1.DeleteObject(Module1.ek(hdc, (void*)old_font));
+			Module1.DeleteObject(Module1.SelectObject(hdc, old_font));
 			Module1.ReleaseDC(0, hdc);
 			is_begin = false;
 
@@ -194,8 +194,8 @@ namespace melvimex
 				font?.Dispose();
 				unsafe
 				{
-					Module1.eg(d3d_bitmap);
-					Module1.eg(glyph_bitmap);
+					Module1.free(d3d_bitmap);
+					Module1.free(glyph_bitmap);
 					// A second Dispose frees nothing more.
 					d3d_bitmap		= null;
 					glyph_bitmap	= null;
@@ -205,8 +205,8 @@ namespace melvimex
 			{
 				unsafe
 				{
-					Module1.eg(d3d_bitmap);
-					Module1.eg(glyph_bitmap);
+					Module1.free(d3d_bitmap);
+					Module1.free(glyph_bitmap);
 				}
 			}
 		}
@@ -225,8 +225,8 @@ namespace melvimex
 		protected string name;
 		protected bool is_begin;
 	
-		unsafe protected global::e* hdc;
-		unsafe protected global::z* old_font;
+		unsafe protected global::HDC* hdc;
+		unsafe protected global::HFONT* old_font;
 
 		unsafe protected sbyte* glyph_bitmap;
 		unsafe protected uint* d3d_bitmap;

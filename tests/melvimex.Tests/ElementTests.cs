@@ -72,7 +72,7 @@ namespace melvimex.Tests
 		[Fact]
 		public void EffectFactory_TakesThePriorityFromTheAttribute()
 		{
-			EffectPluginFactory factory = global::Module1.rh(typeof(PriorityEffect).Assembly, typeof(PriorityEffect));
+			EffectPluginFactory factory = global::Module1.CreateEffectPluginFactory(typeof(PriorityEffect).Assembly, typeof(PriorityEffect));
 			Assert.Equal(25.0, factory.Priority);
 			Assert.Equal("Test.Counting", factory.charCode);
 			Assert.IsType<PriorityEffect>(factory.CreateInstance());

@@ -21,7 +21,7 @@ namespace melvimex.Tests
 		public void EffectIsCreatedByItsCharCode()
 		{
 			FieldInfo field = typeof(Engine).GetField("effectFactories", BindingFlags.NonPublic | BindingFlags.Static);
-			field.SetValue(null, new List<EffectPluginFactory> { global::Module1.rh(typeof(CodeEffect).Assembly, typeof(CodeEffect)) });
+			field.SetValue(null, new List<EffectPluginFactory> { global::Module1.CreateEffectPluginFactory(typeof(CodeEffect).Assembly, typeof(CodeEffect)) });
 			try
 			{
 				Assert.IsType<CodeEffect>(Engine.CreateEffectElement("Test.Code"));
@@ -71,10 +71,10 @@ namespace melvimex.Tests
 		[Fact]
 		public void NativeStringsHoldTheConvertedText()
 		{
-			ae s;
+			NativeString s;
 			Engine.String2string(&s, "movie.mp4");
 			Assert.Equal("movie.mp4", new string(s.ptr, 0, s.size));
-			cn w;
+			NativeWideString w;
 			Engine.String2wstring(&w, "動画.mp4");
 			Assert.Equal("動画.mp4", new string(w.ptr, 0, w.size));
 		}
