@@ -1,20 +1,18 @@
-// Stand-in for COM start-up (CoInitialize / CoUninitialize), which the capture graph calls
-// through bq. It keeps how many starts are open on the calling thread; it starts nothing.
+// Stand-in for COM start-up (ole32 CoInitialize / CoUninitialize), which the capture graph calls
+// through Module1. It keeps how many starts are open on the calling thread; it starts nothing.
 using System;
 
-public static class bq
+public static partial class Module1
 {
 	[ThreadStatic]
 	private static int openCount;
 
-	// CoInitialize
-	public static void akr()
+	public static void CoInitialize()
 	{
 		openCount++;
 	}
 
-	// CoUninitialize
-	public static void aks()
+	public static void CoUninitialize()
 	{
 		openCount--;
 	}

@@ -51,20 +51,20 @@ namespace melvimex {
         }
 
         /// <summary>
-        /// The flag makes these calls idempotent, so each bq.akr is paired with at most one bq.aks
-        /// from CoUninitialize.
+        /// The flag makes these calls idempotent, so each Module1.CoInitialize is paired with at
+        /// most one Module1.CoUninitialize.
         /// </summary>
         private void CoInitialize() {
             if (isCoInitializeing == false) {
                 // COMの初期化
-                bq.akr();
+                Module1.CoInitialize();
                 isCoInitializeing = true;
             }
         }
         private void CoUninitialize() {
             if (isCoInitializeing == true) {
                 // COMの終了
-                bq.aks();
+                Module1.CoUninitialize();
                 isCoInitializeing = false;
             }
         }
