@@ -148,7 +148,7 @@ namespace melvimex {
 		public static String TextDirection = MessageTable.get( "TextEffectDirection");
 		public static String TextDepth = MessageTable.get( "TextEffectDepth");
 
-		private void aob()
+		private void setInfo()
 		{
 			Info.Name = TextName;
 			Info.Auth = "DravoNia inc.";
@@ -180,7 +180,7 @@ namespace melvimex {
 			{
 				Debug.Assert( drop_shadow != null);
 
-				aob();
+				setInfo();
 				
 				List<String> tmp_str_list = new List<String>();
 				tmp_str_list.Add( "ON");

@@ -46,7 +46,7 @@ namespace melvimex {
 		/// </summary>
 		public static String RestrictRendering = "RestrictRendering";
 
-		private void aoa()
+		private void setInfo()
 		{
 			Info.Name = TextName;
 			Info.Auth = "DravoNia inc.";
@@ -82,7 +82,7 @@ namespace melvimex {
 			{
 				Debug.Assert( text_property != null);
 
-				aoa();
+				setInfo();
 
 				// The combo box stores FontFamily.ToString() as its key; convListStringToFont
 				// looks the family up again by that same string.
