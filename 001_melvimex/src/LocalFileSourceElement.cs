@@ -15,19 +15,6 @@ namespace melvimex
 		protected FileStream file_lock;
 
 		/// <summary>
-		/// ファイルロックを解除
-		/// </summary>
-		private void aoe()
-		{
-			FileStream tmp_file_lock = file_lock;
-			if( tmp_file_lock != null)
-			{
-				tmp_file_lock.Dispose();
-				file_lock = null;
-			}
-		}
-
-		/// <summary>
 		/// ファイルURI
 		/// </summary>
 		override public String fileUri
@@ -91,7 +78,7 @@ namespace melvimex
 			{
 				try
 				{
-					aoe();
+					releaseFileLock();
 				}
 				finally
 				{
