@@ -1,10 +1,9 @@
 // Stand-in for Apple QuickTime for Windows as the QuickTime plugin calls it through Module1:
 // QTML start/stop, the Movie Toolbox (movie files, movies, tracks, media, movie time),
-// QuickDraw GWorlds, regions and rects, the Memory Manager (NewPtrClear/DisposePtr), movie
-// audio extraction. The obfuscated em/el/eh/eg/ek names
-// are the ones QTDecoderResource and QTGrabVideoRenderer call.
-// It keeps what it is handed (movie time, GWorld, rects, the extraction format and start time,
-// strings) and answers from that. It decodes, draws and plays nothing: a movie opened here has
+// QuickDraw GWorlds, regions and rects, the Memory Manager (NewPtrClear/DisposePtr) and movie
+// audio extraction.
+// It keeps what it is handed (movie time, GWorld, rects, the extraction format and start time)
+// and answers from that. It decodes, draws and plays nothing: a movie opened here has
 // no tracks and its audio extraction gives no frames.
 using System;
 using System.IO;
@@ -134,30 +133,6 @@ public static unsafe partial class Module1
 	{
 	}
 
-	// InitializeQTML (QTDecoderResource)
-	public static short em(int flags)
-	{
-		return QTInitialize(flags);
-	}
-
-	// EnterMovies (QTDecoderResource)
-	public static short el()
-	{
-		return EnterMovies();
-	}
-
-	// ExitMovies (QTDecoderResource)
-	public static void eh()
-	{
-		ExitMovies();
-	}
-
-	// TerminateQTML (QTDecoderResource)
-	public static void eg()
-	{
-		QTTerminate();
-	}
-
 	// GetMoviesError: the calls here do not fail.
 	public static short GetMediaResult()
 	{
@@ -171,8 +146,7 @@ public static unsafe partial class Module1
 		return (short)(*refNum != 0 ? 0 : -43); // fnfErr
 	}
 
-	// CloseMovieFile
-	public static short ek(short refNum)
+	public static short CloseMovieFile(short refNum)
 	{
 		return 0;
 	}
@@ -188,8 +162,7 @@ public static unsafe partial class Module1
 		return 0;
 	}
 
-	// DisposeMovie
-	public static void em(MovieType** theMovie)
+	public static void DisposeMovie(MovieType** theMovie)
 	{
 		Marshal.FreeHGlobal((IntPtr)(*theMovie));
 		Marshal.FreeHGlobal((IntPtr)theMovie);
@@ -215,8 +188,7 @@ public static unsafe partial class Module1
 		(*theMovie)->gworld = port;
 	}
 
-	// SetMovieTimeValue
-	public static void ek(MovieType** theMovie, int newTime)
+	public static void SetMovieTimeValue(MovieType** theMovie, int newTime)
 	{
 		(*theMovie)->time = newTime;
 	}
@@ -233,13 +205,13 @@ public static unsafe partial class Module1
 		return m->time;
 	}
 
-	// UpdateMovie: nothing is drawn here.
-	public static void eh(MovieType** theMovie)
+	// Nothing is drawn here.
+	public static void UpdateMovie(MovieType** theMovie)
 	{
 	}
 
-	// MoviesTask: nothing is drawn here.
-	public static void em(MovieType** theMovie, int maxMilliSecToUse)
+	// Nothing is drawn here.
+	public static void MoviesTask(MovieType** theMovie, int maxMilliSecToUse)
 	{
 	}
 
@@ -313,8 +285,7 @@ public static unsafe partial class Module1
 		return 0;
 	}
 
-	// DisposeGWorld
-	public static void ek(CGrafPort* offscreenGWorld)
+	public static void DisposeGWorld(CGrafPort* offscreenGWorld)
 	{
 		Marshal.FreeHGlobal((IntPtr)offscreenGWorld);
 	}
@@ -336,30 +307,29 @@ public static unsafe partial class Module1
 		(*rgn)->rgnBBox = *r;
 	}
 
-	// DisposeRgn
-	public static void ek(MacRegion** rgn)
+	public static void DisposeRgn(MacRegion** rgn)
 	{
 		Marshal.FreeHGlobal((IntPtr)(*rgn));
 		Marshal.FreeHGlobal((IntPtr)rgn);
 	}
 
-	// SetClip: nothing is drawn here.
-	public static void em(MacRegion** rgn)
+	// Nothing is drawn here.
+	public static void SetClip(MacRegion** rgn)
 	{
 	}
 
-	// GetClip: nothing is drawn here.
-	public static void el(MacRegion** rgn)
+	// Nothing is drawn here.
+	public static void GetClip(MacRegion** rgn)
 	{
 	}
 
-	// PaintRect: nothing is drawn here.
-	public static void ek(Rect* r)
+	// Nothing is drawn here.
+	public static void PaintRect(Rect* r)
 	{
 	}
 
 	//---------------------------------------------------------------------
-	// Memory Manager and the pixel buffer
+	// Memory Manager
 	//---------------------------------------------------------------------
 	public static void* NewPtrClear(int byteCount)
 	{
@@ -367,12 +337,6 @@ public static unsafe partial class Module1
 	}
 
 	public static void DisposePtr(void* p)
-	{
-		Marshal.FreeHGlobal((IntPtr)p);
-	}
-
-	// free of a buffer taken with Marshal.AllocHGlobal (the GWorld pixel buffer)
-	public static void ek(void* p)
 	{
 		Marshal.FreeHGlobal((IntPtr)p);
 	}

@@ -12,13 +12,13 @@ namespace melvimex
     {
         public QTDecoderResource()
         {
-            Module1.em(0); //import QuickTime Lib 
-            Module1.el();
+            Module1.QTInitialize(0); //import QuickTime Lib 
+            Module1.EnterMovies();
         }
         private void _releaseQT()
         {
-            Module1.eh();
-            Module1.eg();
+            Module1.ExitMovies();
+            Module1.QTTerminate();
         }
         private void release()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Threading;
 using QuickTime;
 
@@ -45,7 +44,7 @@ namespace melvimex
             mPxMapDepth = 32;
             mRowBytes = mPxMapWidth * 4;
 
-            pPixelBuffer = (sbyte*)Marshal.AllocHGlobal(mRowBytes * mPxMapHeight + 16);
+            pPixelBuffer = (sbyte*)Module1.malloc((uint)(mRowBytes * mPxMapHeight + 16));
             pPixelBufferAligned = (sbyte*)(((long)pPixelBuffer + 15) & ~15L);
 
             CGrafPort* gworld;

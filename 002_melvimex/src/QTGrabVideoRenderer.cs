@@ -107,19 +107,19 @@ namespace melvimex
             @lock();
             short refNum = RefNum;
             if (refNum != 0)
-            { Module1.ek(refNum); RefNum = 0; }
+            { Module1.CloseMovieFile(refNum); RefNum = 0; }
             MovieType** movie = pQTMovie;
             if (movie != null)
-            { Module1.em(movie); pQTMovie = null; }
+            { Module1.DisposeMovie(movie); pQTMovie = null; }
             CGrafPort* gworld = pOffscreenGWorld;
             if (gworld != null)
-            { Module1.ek(gworld); pOffscreenGWorld = null; }
+            { Module1.DisposeGWorld(gworld); pOffscreenGWorld = null; }
             sbyte* buffer = pPixelBuffer;
             if (buffer != null)
-            { Module1.ek((void*)buffer); pPixelBuffer = null; pPixelBufferAligned = null; }
+            { Module1.free(buffer); pPixelBuffer = null; pPixelBufferAligned = null; }
             MacRegion** region = ClipRegion;
             if (region != null)
-            { Module1.ek(region); ClipRegion = null; }
+            { Module1.DisposeRgn(region); ClipRegion = null; }
             // Fields are cleared again after release, so a second close finds nothing to free and
             // does nothing.
             pQTMovie = null;
@@ -360,7 +360,7 @@ namespace melvimex
 // クリックタイムを指定秒へ動かす
 
                   CurrentTime = requestTime; // 現時間（ティック数）の更新
-                  Module1.ek(pQTMovie, requestTime); // 指定時間のフレームへ動かす
+                  Module1.SetMovieTimeValue(pQTMovie, requestTime); // 指定時間のフレームへ動かす
 
 // レンダリングループ
 // 次の３つを繰り返す
@@ -371,7 +371,7 @@ namespace melvimex
 // １ ＞ PixelBuffer_をBlackで塗りつぶす
 // ２ ＞ ClipRegionはムービ−をクリッピングする関数. 全画面なので全部Fillする。
                 
-                  Module1.em(ClipRegion); // Clipping
+                  Module1.SetClip(ClipRegion); // Clipping
 // ３ ＞ ムービーを描く　
 // これはムービーソースによって成果物が異なる。
 // 入れ物が大きい場合はムービーサイズのregionを指定
@@ -379,13 +379,13 @@ namespace melvimex
 // とりあえず, MovieRect_をmovieの後にわたす
 // 水平の位置が中央になっていない場合はちょっと変な事になる。
 
-                  Module1.ek(p_rect); // TimeTableへ描く  
-                  Module1.eh(pQTMovie); // Movieを追加していく
-                  Module1.em(pQTMovie, 0); // ムービーの描画開始 
+                  Module1.PaintRect(p_rect); // TimeTableへ描く  
+                  Module1.UpdateMovie(pQTMovie); // Movieを追加していく
+                  Module1.MoviesTask(pQTMovie, 0); // ムービーの描画開始 
 
 // ４ ClipRegionを設定し直し
 // ５　MovieというかOffScreenGWorldをインスタンスのピクセルバッファにコピー
-                  Module1.el(ClipRegion);
+                  Module1.GetClip(ClipRegion);
                 
         
         // The update and first-frame flags are set last, so a reader never sees them before the
