@@ -10,7 +10,7 @@ namespace melvimex
         /// it can't read, or whose frames together are too large to keep, is loaded as one
         /// texture. Throws TooBigSizeException above 2048 per side.
         /// </summary>
-        private unsafe void oe(bool force_init) {
+        private unsafe void loadImageMediaInfo(bool force_init) {
             if (this.imageMediaInfo != null && !force_init) {
                 return;
             }

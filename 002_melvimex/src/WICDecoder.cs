@@ -458,12 +458,12 @@ namespace melvimex
         /// </summary>
         public override void initMediaInfo([MarshalAs(UnmanagedType.U1)] bool force_init) {
             try {
-                oe(force_init);
+                loadImageMediaInfo(force_init);
             }
             catch (TooBigSizeException) {
                 this.proxyFileUri = CreateProxyFile(this.fileUri, false);
                 if (this.proxyFileUri != null) {
-                    oe(true);
+                    loadImageMediaInfo(true);
                     return;
                 }
                 throw new NotSupportedFileException("failed to resize image");
