@@ -463,7 +463,7 @@ namespace melvimex
 		[return: MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 		public static bool verifyDevice()
 		{
-			bool flag2 = false;
+			bool device_ok = false;
 			
 			if (Drawing.isDeviceLost())
 			{
@@ -472,7 +472,7 @@ namespace melvimex
 					// Lock is taken inside try so the finally can release it; resetDevice must run
 					// with the device lock held so no other thread draws during the reset.
 					Lock();					
-					flag2 = Drawing.resetDevice();
+					device_ok = Drawing.resetDevice();
 				}
 				finally
 				{
@@ -483,9 +483,9 @@ namespace melvimex
 			}
 			else
 			{
-				flag2 = true;
+				device_ok = true;
 			}
-			return flag2;
+			return device_ok;
 		}
 
 		/// <summary>
@@ -554,8 +554,8 @@ namespace melvimex
 				Debug.Assert(factory.ExtList != null);
 				ext_list = factory.ExtList;
 				if (ext_list != null) {
-					foreach (string ext2 in ext_list) {
-						if (ext == ext2.ToLower()) {
+					foreach (string listed_ext in ext_list) {
+						if (ext == listed_ext.ToLower()) {
 							candidate_factories.Add(factory);
 						}
 					}
