@@ -35,24 +35,24 @@ namespace melvimex
         }
         public virtual PluginObject CreateInstance(bool need_plugin_resource)
         {
-            PluginObject obj;
+            PluginObject instance;
             try
             {
                 // Locks on the factory so the shared plugin resource is created at most once, even
                 // when instances are requested from several threads.
                 Monitor.Enter(this);
 
-                obj = (PluginObject)thisAssembly.CreateInstance(className);
-                obj.Factory = this;
+                instance = (PluginObject)thisAssembly.CreateInstance(className);
+                instance.Factory = this;
                 if (need_plugin_resource)
                 {
                     // The first instance that needs a resource creates it; every later instance
                     // gets that same object.
                     if (pluginResource == null)
                     {
-                        pluginResource = obj.CreatePluginResource();
+                        pluginResource = instance.CreatePluginResource();
                     }
-                    obj.SetPluginResource(pluginResource);
+                    instance.SetPluginResource(pluginResource);
                 }
             }
             catch (Exception ex)
@@ -66,7 +66,7 @@ namespace melvimex
                 Monitor.Exit(this);
             }
 
-            return obj;
+            return instance;
         }
         public virtual System.Windows.UIElement CreateIcon()
         {
@@ -116,8 +116,8 @@ namespace melvimex
             this.priority = priority;
             // The priority comes from the caller, while the effect code is read from a fresh
             // instance's Info.
-            EffectElement fs = (EffectElement)CreateInstance(false);
-            this.charCode = fs.Info.CharCode;
+            EffectElement effect = (EffectElement)CreateInstance(false);
+            this.charCode = effect.Info.CharCode;
         }
         public virtual string charCode { get { return charCodeValue; } set { this.charCodeValue = value; } }
         public double Priority { get { return priority; } }
