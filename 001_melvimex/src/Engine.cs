@@ -603,7 +603,7 @@ namespace melvimex
 			// The enumerator is disposed in finally so that returning early on a match still
 			// releases it. Only the first factory with a matching charCode is used; null means no
 			// plugin matched.
-			IEnumerator<EffectPluginFactory> enumerator = ((IEnumerable<EffectPluginFactory>)effectFactories.AsReadOnly()).GetEnumerator();
+			IEnumerator<EffectPluginFactory> enumerator = effectFactories.AsReadOnly().GetEnumerator();
 			try
 			{
 				while (enumerator.MoveNext())
