@@ -51,11 +51,11 @@ namespace melvimex
 				double volume;
 				if (i >= fadeout_start_pos)
 				{
-					volume = fadeout_from + (fadeout_to - fadeout_from) * (i - fadeout_start_pos) / (double)(sampleCount - fadeout_start_pos);
+					volume = fadeout_from + (fadeout_to - fadeout_from) * (i - fadeout_start_pos) / (sampleCount - fadeout_start_pos);
 				}
 				else if (i < normal_last_pos)
 				{
-					volume = fadein_from + (fadein_to - fadein_from) * i / (double)normal_last_pos;
+					volume = fadein_from + (fadein_to - fadein_from) * i / normal_last_pos;
 				}
 				else
 				{
