@@ -502,8 +502,7 @@ namespace melvimex
 		{
 			Graph graph = new Graph();
 			graph.SetPluginResource(pluginResource); // プラグイン情報設定
-			AudioSetting v_audioSetting = getSoundOutAudioSetting();
-			graph.audioSetting = v_audioSetting;
+			graph.audioSetting = getSoundOutAudioSetting();
 
 			return graph;
 		}
