@@ -200,9 +200,8 @@ namespace melvimex
 
         public static string getInfo()
         {
-            bool integrated_codec = use_integrated_codec;
             string str;
-            str = string.Format("Integrated CODEC={0}\nDecode={1}\nEncode={2}", integrated_codec,
+            str = string.Format("Integrated CODEC={0}\nDecode={1}\nEncode={2}", use_integrated_codec,
                 decodeMode.ToString(), encodeMode.ToString());
 
             return str;
