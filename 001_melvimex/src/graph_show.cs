@@ -50,12 +50,12 @@ namespace melvimex
 			{
 				if ( true == isSimpleGraph ) {
 					
-					var liststs = privateLayerList;
-					if(null == liststs) {
+					var layerList = privateLayerList;
+					if(null == layerList) {
 						return false;
 					}
 
-					if (liststs.Count > 0) {
+					if (layerList.Count > 0) {
 						return privateLayerList[0].source.isMovieSource;
 					}else {
 						// An empty simple graph and every timeline graph count as movie sources.
