@@ -835,11 +835,11 @@ namespace melvimex
 		public void fadeInOut( AudioPacket packet, long packet_startTime )
 		{
 			long fillInEndTime;
-			double a = uiVolume;
-			double fadein_from = a;
-			double fadein_to = a;
-			double fadeout_from = a;
-			double fadeout_to = a;
+			double volume = uiVolume;
+			double fadein_from = volume;
+			double fadein_to = volume;
+			double fadeout_from = volume;
+			double fadeout_to = volume;
 
 			int iNormalPositionLastPosition = 0;
 			int iFadeOutStartPosition = packet.sampleCount;
