@@ -306,7 +306,7 @@ namespace melvimex
 				// so seeking the clone never waits on the source graph's lock.
 				var layer_copy = (GraphLayer)layer_org.deepCopy();
 				if(layer_copy.source != null)
-					layer_copy.source.Parent = (MixElement)v;
+					layer_copy.source.Parent = v;
 
                 layer_copy.seekLockObject = v.seekClass;
 				v.privateLayerList.Add(layer_copy);
@@ -477,7 +477,7 @@ namespace melvimex
 					{
                         // A source can belong to only one graph at a time.
                         System.Diagnostics.Debug.Assert(input.Parent == null);
-						input.Parent = (MixElement)this;
+						input.Parent = this;
 					}
 				}
 			}
@@ -514,7 +514,7 @@ namespace melvimex
 				if(layer.source != null)
 				{
                     System.Diagnostics.Debug.Assert(layer.source.Parent != null);
-					layer.source.Parent = (MixElement)null;
+					layer.source.Parent = null;
 				}
 				privateLayerList.Remove(layer);
 				if ( null != layer )
@@ -552,7 +552,7 @@ namespace melvimex
 
 				if ( null != input )
 				{
-					input.Parent = (MixElement)null;
+					input.Parent = null;
 				}
 			}
 			finally
@@ -574,7 +574,7 @@ namespace melvimex
                 if (src != null)
                 {
                     System.Diagnostics.Debug.Assert(src.Parent != null);
-                    src.Parent = (MixElement)null;
+                    src.Parent = null;
                 }
 
                 if (null != layer)
@@ -1103,7 +1103,7 @@ namespace melvimex
 					if(null != layer.source)
 					{
 						// Sources are disposed here, when disposing, since the graph owns them.
-						System.IDisposable v = (System.IDisposable)layer.source;
+						System.IDisposable v = layer.source;
 						if(null != v)
 						{
 							v.Dispose();

@@ -810,7 +810,7 @@ namespace melvimex
 			long frame = 0;
 
 			if( 0 != this.OneFrameTime ) {
-				frame = (long)(time / this.OneFrameTime);
+				frame = time / this.OneFrameTime;
 			}else{
 				frame = 0;
 			}
@@ -827,7 +827,7 @@ namespace melvimex
 
 			if (0 != this.OneFrameTime)
 			{
-				frame = (long)(time / this.OneFrameTime);
+				frame = time / this.OneFrameTime;
 			}
 			else
 			{
@@ -844,7 +844,7 @@ namespace melvimex
 		{
 			// ratio is a share of Duration: 0.5 of a 10 s clip starting at 2 s seeks to 7 s.
 			long now_frame = (long)(this.Duration * ratio);
-			long time = (long)(this.StartTime + now_frame);
+			long time = this.StartTime + now_frame;
 
 			SeekWithTime( time );
 		}		
@@ -856,7 +856,7 @@ namespace melvimex
 		public void SeekWithRatio(double ratio, SeekMode mode)
 		{
 			long now_frame = (long)(this.Duration * ratio);
-			long time = (long)(this.StartTime + now_frame);
+			long time = this.StartTime + now_frame;
 
 			SeekWithTime(time, mode);
 		}
@@ -998,7 +998,7 @@ namespace melvimex
 		{
 			get
 			{
-				return (long)privateFrameCount;
+				return privateFrameCount;
 			}
 			set
 			{
@@ -1171,7 +1171,7 @@ namespace melvimex
 
 			Graph graph = Engine.CreateGraph();
 			graph.isSimpleGraph = true;
-			graph.AddInput((SourceElement)fileSource);
+			graph.AddInput(fileSource);
 			graph.Info.Name = SimpleGraphTextTitle;
 			graph.ParamList.Add(new ParamLine(15.0));
 

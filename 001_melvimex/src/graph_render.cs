@@ -230,7 +230,7 @@ namespace melvimex
 			var frameRateCombo = findParam("FrameRate") as ParamComboBox;
 			if (null != frameRateCombo)
 			{
-				int index = frameRateCombo.indexOfKey((String)(frameRateCombo.ValueNotAnimated));
+				int index = frameRateCombo.indexOfKey(frameRateCombo.ValueNotAnimated);
 				if (g_frameRateSettingList.Count > index && index > 0)
 				{
 					FrameRate = g_frameRateSettingList[index].frameRate;
@@ -258,7 +258,7 @@ namespace melvimex
 			var aspectCombo = findParam("Aspect") as ParamComboBox;
 			if (null != aspectCombo)
 			{
-				int index = aspectCombo.indexOfKey((String)(aspectCombo.ValueNotAnimated));
+				int index = aspectCombo.indexOfKey(aspectCombo.ValueNotAnimated);
 				if (g_aspectRatioSettingList.Count > index && index > 0)
 				{
 					Width = source.Height * g_aspectRatioSettingList[index].AspectRatioX / g_aspectRatioSettingList[index].AspectRatioY;
@@ -282,7 +282,7 @@ namespace melvimex
 			var combo = findParam("Rotation") as ParamComboBox;
 			if (null != combo)
 			{
-				int index = combo.indexOfKey((String)(combo.ValueNotAnimated));
+				int index = combo.indexOfKey(combo.ValueNotAnimated);
 				if (0 <= index && index < g_singleClipRotateSettingList.Count)
 				{
 					return g_singleClipRotateSettingList[index].rotate_mode;
@@ -359,7 +359,7 @@ namespace melvimex
 			var combo = findParam("Deinterlace") as ParamComboBox;
 			if (null != combo)
 			{
-				int index = combo.indexOfKey((String)(combo.ValueNotAnimated));
+				int index = combo.indexOfKey(combo.ValueNotAnimated);
 				if (0 <= index && index < g_deinterlaceSettingList.Count)
 				{
 					return g_deinterlaceSettingList[index].deinitelace_mode;
@@ -702,7 +702,7 @@ namespace melvimex
 				if (is_logo_play)
 				{
 					// The same choice of logo as drawCurrent.
-					Texture logo = (resultHeight > 338) ? (Texture)Engine.logoTexture : Engine.logoSmallTexture;
+					Texture logo = (resultHeight > 338) ? Engine.logoTexture : Engine.logoSmallTexture;
 					_SolidVertexBuffer = Drawing.CreateRectVertex(1, logo.Width, logo.Height, true);
 				}
 			}

@@ -463,7 +463,7 @@ namespace melvimex
 							ParamComboBox combo = findParam("Aspect") as ParamComboBox;
 							if (null != combo)
 							{
-								int index = combo.indexOfKey( (String)( combo.ValueNotAnimated ) );
+								int index = combo.indexOfKey( combo.ValueNotAnimated );
 								// Index 0 (default) or an unknown key uses the source's own size.
 								if (g_aspectRatioSettingList.Count > index && index > 0)
 								{
@@ -490,7 +490,7 @@ namespace melvimex
 							ParamComboBox combo = findParam("Rotation") as ParamComboBox;
 							if (null != combo)
 							{
-								int index = combo.indexOfKey((String)(combo.ValueNotAnimated));
+								int index = combo.indexOfKey(combo.ValueNotAnimated);
 								var setting = g_singleClipRotateSettingList[index];
 
 								// For 90 and 270 degrees width and height are swapped after the
@@ -566,7 +566,7 @@ namespace melvimex
 						// フレームレートの指定
 						{
 							// Index 0 (default) or an unknown key uses the source's own frame rate.
-							int index = sender.indexOfKey((String)(sender.ValueNotAnimated));
+							int index = sender.indexOfKey(sender.ValueNotAnimated);
 							if (g_frameRateSettingList.Count > index && index > 0)
 							{
 								FrameRate = g_frameRateSettingList[index].frameRate;
