@@ -846,7 +846,7 @@ namespace melvimex
 
             // Packet end time in ns: 48000 samples at 48000 Hz gives 1e9 ns = 1 s after
             // packet_startTime; channels cancel out.
-            fillInEndTime = (long)((double)(packet.sampleCount * packet.numChannels * 1000000000L) / (double)(packet.samplesPerSec * packet.numChannels)) + packet_startTime;
+            fillInEndTime = (long)((double)(packet.sampleCount * packet.numChannels * 1000000000L) / (packet.samplesPerSec * packet.numChannels)) + packet_startTime;
 
 			// フェードイン処理
 			if ( m_sndFadeIn_endTime - InPoint > 0 )

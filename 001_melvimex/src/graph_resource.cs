@@ -126,9 +126,9 @@ namespace melvimex
 							// 1920x800 gives min(800/720, 1920/1280) = 1.111.
 							float norm0 = (float)((double)strictMode_ResultHeight / resultHeight);
 							int iWidth = strictMode_ResultWidth;
-							if ((double)(float)resultWidth * (double)norm0 > (float)iWidth)
+							if ((double)(float)resultWidth * norm0 > (float)iWidth)
 							{
-								norm0 = (float)((double)iWidth / (double)resultWidth);
+								norm0 = (float)((double)iWidth / resultWidth);
 							}
 
 							scaling = norm0;

@@ -514,8 +514,8 @@ namespace melvimex
 
 							// The translation shifts by the change in anchor and half the change
 							// in size, so the picture stays in place.
-							vector.x = (float)(((double)transform.anchorPoint.ValueNotAnimated.x - (double)tmpTransform.x) - ( Width - oldWidth ) * 0.5 + vector.x);
-							vector.y = (float)(((double)transform.anchorPoint.ValueNotAnimated.y - (double)tmpTransform.y) - ( Height - oldHeight ) * 0.5 + vector.y);
+							vector.x = (float)(((double)transform.anchorPoint.ValueNotAnimated.x - tmpTransform.x) - ( Width - oldWidth ) * 0.5 + vector.x);
+							vector.y = (float)(((double)transform.anchorPoint.ValueNotAnimated.y - tmpTransform.y) - ( Height - oldHeight ) * 0.5 + vector.y);
 
 							// 接続先へ通知
 							Graph root;

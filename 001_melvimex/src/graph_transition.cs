@@ -189,7 +189,7 @@ namespace melvimex
 					{
 						// Falls from 1 to 0 over the last fade_time: duration 2 s, time 1.5 s
 						// gives 1 - 0.167/0.667 = 0.75.
-						intensity = 1.0 - (double)(fade_time - duration + time) / (double)fade_time;
+						intensity = 1.0 - (double)(fade_time - duration + time) / fade_time;
 					}
 				}
 				else if (time < duration)
@@ -210,7 +210,7 @@ namespace melvimex
 				else
 				{
 					// Rises over the first fade_time: 0.333 s gives about 0.5.
-					intensity = (double)time / (double)fade_time;
+					intensity = (double)time / fade_time;
 				}
 			}
 			else if (time > 0)
