@@ -1059,8 +1059,7 @@ namespace melvimex
 
 
 				//** 再生速度
-				double srcspeed = PlaySpeedNormal;
-				play_speed = srcspeed;
+				play_speed = PlaySpeedNormal;
 
 				singleClipRotate = SingleClipRotateSettingItem.SingleClipRotate.ROTATE_0;
 

@@ -350,8 +350,7 @@ namespace melvimex
 					// ポーズ挙動じゃなく、再生挙動起動させる
 					if (State != PlayState.PLAY_FORWARD)
 					{
-						double play_speed = this.play_speed;
-						Start(is_logo_play, play_speed);
+						Start(is_logo_play, this.play_speed);
 					}
 
 					Engine.soundReset(this);
@@ -385,8 +384,7 @@ namespace melvimex
 				{
 					if (State != PlayState.PLAY_FORWARD)
 					{
-						double play_speed = this.play_speed;
-						Start(is_logo_play, play_speed);
+						Start(is_logo_play, this.play_speed);
 					}
 
 					Engine.soundReset(this);
@@ -950,9 +948,7 @@ namespace melvimex
 			set
 			{
 				// Setting Frame rounds Time down to a frame boundary.
-				long time = (Int64)(OneFrameTime * value);
-
-				Time = time;
+				Time = OneFrameTime * value;
 			}
 		}
 
@@ -966,10 +962,9 @@ namespace melvimex
 			{
                 if (srcSpeed != 1.0 && srcSpeed > 0.0)
                 {
-                    double d = privateDuration;
                     // Duration is shortened by the source speed when the speed is positive and not
                     // 1.0.
-                    return (long)(d / srcSpeed);
+                    return (long)(privateDuration / srcSpeed);
                 }
                 else
                 {

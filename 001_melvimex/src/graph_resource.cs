@@ -28,8 +28,7 @@ namespace melvimex
 		/// </summary>
 		void controlCurrentResource()
 		{
-			AudioSetting setting = audioSetting;
-			ControlInstanceResource(currentSchedule, setting);
+			ControlInstanceResource(currentSchedule, audioSetting);
 		}
 
 		/// <summary>
