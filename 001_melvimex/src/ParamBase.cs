@@ -216,14 +216,14 @@ namespace melvimex
 		}
 
 		//PrivateKeyframeListを深いコピー
-		protected static void CopyKeyframe(ParamBase<Type> dest_param_base,ParamBase<Type> cw)
+		protected static void CopyKeyframe(ParamBase<Type> dest_param_base,ParamBase<Type> src_param_base)
 		{
 			// Fresh lists replace the ones shared by MemberwiseClone, so the copy never changes
 			// the source's keyframes.
 			dest_param_base.PrivateKeyframeList = new List<IParamKeyframe<Type>>();
 			dest_param_base.tempKeyframeList = new List<IParamKeyframe<Type>>();
 			
-			foreach(IParamKeyframe<Type> keyframe in cw.PrivateKeyframeList)
+			foreach(IParamKeyframe<Type> keyframe in src_param_base.PrivateKeyframeList)
 			{
 				//コピー
 				IParamKeyframe<Type> copy_keyframe = (IParamKeyframe<Type>)keyframe.deepCopy();
@@ -703,9 +703,9 @@ namespace melvimex
                     
 					//移動するキーフレームは邪魔しない！
                     bool is_move_keyframe=false;
-                    foreach (long px in originals)
+                    foreach (long original_time in originals)
 					{
-						if(keyframe.Time==px)
+						if(keyframe.Time==original_time)
 						{
 							is_move_keyframe=true;
 							break;
@@ -806,15 +806,15 @@ namespace melvimex
 		/// </summary>
 		public virtual bool HasSameValue(IParamWithKeyframe iparam)
 		{
-			ParamBase<Type> g=iparam as ParamBase<Type>;
-			if(g!=null)
+			ParamBase<Type> src_param=iparam as ParamBase<Type>;
+			if(src_param!=null)
 			{
-				if(!IsSameValue(this.ValueNotAnimated,g.ValueNotAnimated))
+				if(!IsSameValue(this.ValueNotAnimated,src_param.ValueNotAnimated))
 				{
 					return false;
 				}
 				
-				if(this.KeyframeList.Count!=g.KeyframeList.Count)
+				if(this.KeyframeList.Count!=src_param.KeyframeList.Count)
 				{
 					return false;
 				}
@@ -822,7 +822,7 @@ namespace melvimex
 				for(int keyframe_i=0;keyframe_i<this.KeyframeList.Count;keyframe_i++)
 				{
 					IParamKeyframe<Type> mine_keyframe = this.KeyframeList[keyframe_i];
-					IParamKeyframe<Type> src_keyframe = g.KeyframeList[keyframe_i];
+					IParamKeyframe<Type> src_keyframe = src_param.KeyframeList[keyframe_i];
 					if(mine_keyframe.Time!=src_keyframe.Time)
 					{
 						return false;
