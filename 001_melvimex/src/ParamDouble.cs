@@ -233,7 +233,7 @@ namespace melvimex
 			}
 			
 			//attribute取得部分
-			string url="";
+			string attr="";
 			
 			string name = reader.GetAttribute("Name");
 			
@@ -248,22 +248,22 @@ namespace melvimex
 				CharCode=code;
 			}
 			
-			url = reader.GetAttribute("Enable");
-			if(url != null)
+			attr = reader.GetAttribute("Enable");
+			if(attr != null)
 			{
-				Enable	= Boolean.Parse(url);
+				Enable	= Boolean.Parse(attr);
 			}
 			
-			url = reader.GetAttribute("Animated");
-			if(url != null)
+			attr = reader.GetAttribute("Animated");
+			if(attr != null)
 			{
-				Animated= Boolean.Parse(url);
+				Animated= Boolean.Parse(attr);
 			}
 			
-			url = reader.GetAttribute("ValueNotAnimated");
-			if(url != null)
+			attr = reader.GetAttribute("ValueNotAnimated");
+			if(attr != null)
 			{
-				ValueNotAnimated=Double.Parse(url, CultureInfo.InvariantCulture);
+				ValueNotAnimated=Double.Parse(attr, CultureInfo.InvariantCulture);
 			}
 			
 			//更にリーダーを進める
@@ -299,21 +299,21 @@ namespace melvimex
 		{
 			// A cast failure throws here instead of giving null, so the null check only catches a
 			// null argument.
-			ParamDouble cw=(ParamDouble)a;
-			if(cw!=null)
+			ParamDouble src_param=(ParamDouble)a;
+			if(src_param!=null)
 			{
-				this.Enable=cw.Enable;
-				this.Animated=cw.Animated;
+				this.Enable=src_param.Enable;
+				this.Animated=src_param.Animated;
 				
 				//最大最小でサチュレート
-				double val = cw.ValueNotAnimated;
-				double val2 = (val>mMaxValue)?mMaxValue:((val<mMinValue)?mMinValue:val);
-				ValueNotAnimated=val2;
+				double val = src_param.ValueNotAnimated;
+				double saturated_val = (val>mMaxValue)?mMaxValue:((val<mMinValue)?mMinValue:val);
+				ValueNotAnimated=saturated_val;
 				
 				// Copies of the source keyframes are added and clamped, so the source keeps its
 				// values.
 				this.PrivateKeyframeList.Clear();
-				foreach(IParamKeyframe<double> k in cw.KeyframeList)
+				foreach(IParamKeyframe<double> k in src_param.KeyframeList)
 				{
 					//キーフレームを追加
 					AddKeyframe((IParamKeyframe<double>)k.deepCopy());
