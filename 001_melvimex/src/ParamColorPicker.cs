@@ -60,13 +60,10 @@ namespace melvimex
 			writer.beginNode("ParamColorPicker");
 			writer.writeAttribute("Name", this.Name);
 			writer.writeAttribute("CharCode", this.CharCode);
-			bool flag = this.Enable;
-			writer.writeAttribute("Enable" , flag.ToString());
-			flag = this.Animated;
-			writer.writeAttribute("Animated", flag.ToString());
-			Color val = this.ValueNotAnimated;
+			writer.writeAttribute("Enable" , this.Enable.ToString());
+			writer.writeAttribute("Animated", this.Animated.ToString());
 			// Color.ToString writes the "#AARRGGBB" form, which ColorConverter reads back on load.
-			writer.writeAttribute("ValueNotAnimated", val.ToString());
+			writer.writeAttribute("ValueNotAnimated", this.ValueNotAnimated.ToString());
 			foreach (IParamKeyframe<System.Windows.Media.Color> keyf in this.PrivateKeyframeList)
 			{
 				keyf.save(writer);
@@ -120,8 +117,7 @@ namespace melvimex
 			{
 				this.Enable = param_c.Enable;
 				this.Animated = param_c.Animated;
-				System.Windows.Media.Color tmp = param_c.ValueNotAnimated;
-				this.ValueNotAnimated = tmp;
+				this.ValueNotAnimated = param_c.ValueNotAnimated;
 				this.PrivateKeyframeList.Clear();
 				foreach (IParamKeyframe<System.Windows.Media.Color> k in param_c.KeyframeList)
 				{

@@ -106,17 +106,13 @@ namespace melvimex
 			writer.beginNode("ParamVector2");
 			writer.writeAttribute("Name", this.Name);
 			writer.writeAttribute("CharCode", this.CharCode);
-			bool flag = this.Enable;
-			writer.writeAttribute("Enable", flag.ToString());
-			flag = this.Animated;
-			writer.writeAttribute("Animated", flag.ToString());
+			writer.writeAttribute("Enable", this.Enable.ToString());
+			writer.writeAttribute("Animated", this.Animated.ToString());
 			// Each axis goes out as its own attribute, and load reads them back under the same
 			// names.
-			float temp = this.ValueNotAnimated.x;
 			// Written and read in the invariant culture, so a file reads the same under any locale.
-			writer.writeAttribute("ValueNotAnimatedX", temp.ToString(CultureInfo.InvariantCulture));
-			temp = this.ValueNotAnimated.y;
-			writer.writeAttribute("ValueNotAnimatedY", temp.ToString(CultureInfo.InvariantCulture));
+			writer.writeAttribute("ValueNotAnimatedX", this.ValueNotAnimated.x.ToString(CultureInfo.InvariantCulture));
+			writer.writeAttribute("ValueNotAnimatedY", this.ValueNotAnimated.y.ToString(CultureInfo.InvariantCulture));
 			foreach (IParamKeyframe<Vector2> keyf in this.PrivateKeyframeList)
 			{
 				keyf.save(writer);

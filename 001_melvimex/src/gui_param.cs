@@ -70,10 +70,8 @@ namespace melvimex
 			writer.beginNode("ParamString");
 			writer.writeAttribute("Name", base.Name);
 			writer.writeAttribute("CharCode", base.CharCode);
-			bool enable = base.Enable;
-			writer.writeAttribute("Enable", enable.ToString());
-			bool animated = base.Animated;
-			writer.writeAttribute("Animated", animated.ToString());
+			writer.writeAttribute("Enable", base.Enable.ToString());
+			writer.writeAttribute("Animated", base.Animated.ToString());
 			writer.writeAttribute("ValueNotAnimated", base.ValueNotAnimated);
 			foreach (IParamKeyframe<string> item in base.PrivateKeyframeList)
 			{
@@ -385,10 +383,8 @@ namespace melvimex
 			writer.beginNode("ParamTemplate");
 			writer.writeAttribute("Name", base.Name);
 			writer.writeAttribute("CharCode", base.CharCode);
-			bool enable = base.Enable;
-			writer.writeAttribute("Enable", enable.ToString());
-			bool animated = base.Animated;
-			writer.writeAttribute("Animated", animated.ToString());
+			writer.writeAttribute("Enable", base.Enable.ToString());
+			writer.writeAttribute("Animated", base.Animated.ToString());
 			writer.writeAttribute("ValueNotAnimated", base.ValueNotAnimated);
 			// Stored as the enum name so convListStringToViewMode can read it back.
 			writer.writeAttribute("ViewMode", viewMode.mode.ToString());
@@ -674,10 +670,8 @@ namespace melvimex
 			writer.beginNode("ParamComboBox");
 			writer.writeAttribute("Name", base.Name);
 			writer.writeAttribute("CharCode", base.CharCode);
-			bool enable = base.Enable;
-			writer.writeAttribute("Enable", enable.ToString());
-			bool animated = base.Animated;
-			writer.writeAttribute("Animated", animated.ToString());
+			writer.writeAttribute("Enable", base.Enable.ToString());
+			writer.writeAttribute("Animated", base.Animated.ToString());
 			writer.writeAttribute("ValueNotAnimated", base.ValueNotAnimated);
 			foreach (IParamKeyframe<string> item in base.PrivateKeyframeList)
 			{
@@ -893,10 +887,8 @@ namespace melvimex
 			writer.beginNode("ParamRadioButton");
 			writer.writeAttribute("Name", base.Name);
 			writer.writeAttribute("CharCode", base.CharCode);
-			bool enable = base.Enable;
-			writer.writeAttribute("Enable", enable.ToString());
-			bool animated = base.Animated;
-			writer.writeAttribute("Animated", animated.ToString());
+			writer.writeAttribute("Enable", base.Enable.ToString());
+			writer.writeAttribute("Animated", base.Animated.ToString());
 			writer.writeAttribute("ValueNotAnimated", base.ValueNotAnimated);
 			foreach (IParamKeyframe<string> item in base.PrivateKeyframeList)
 			{
@@ -1081,13 +1073,10 @@ namespace melvimex
 			writer.beginNode("ParamCheckBox");
 			writer.writeAttribute("Name", base.Name);
 			writer.writeAttribute("CharCode", base.CharCode);
-			bool enable = base.Enable;
-			writer.writeAttribute("Enable", enable.ToString());
-			bool animated = base.Animated;
-			writer.writeAttribute("Animated", animated.ToString());
+			writer.writeAttribute("Enable", base.Enable.ToString());
+			writer.writeAttribute("Animated", base.Animated.ToString());
 			// Saved as "True" or "False", which bool.Parse reads back in load.
-			bool valueNotAnimated = ValueNotAnimated;
-			writer.writeAttribute("ValueNotAnimated", valueNotAnimated.ToString());
+			writer.writeAttribute("ValueNotAnimated", ValueNotAnimated.ToString());
 			foreach (IParamKeyframe<bool> item in base.PrivateKeyframeList)
 			{
 				item.save(writer);
