@@ -88,32 +88,32 @@ namespace melvimex
 			{
 				global::melvimex.Debug.Assert(false);
 			}
-			string attribute = reader.GetAttribute("Name");
-			if (null != attribute)
+			string nameAttribute = reader.GetAttribute("Name");
+			if (null != nameAttribute)
 			{
-				base.Name = attribute;
+				base.Name = nameAttribute;
 			}
-			string attribute2 = reader.GetAttribute("CharCode");
-			if (null != attribute2)
+			string charCodeAttribute = reader.GetAttribute("CharCode");
+			if (null != charCodeAttribute)
 			{
-				base.CharCode = attribute2;
+				base.CharCode = charCodeAttribute;
 			}
-			string attribute3 = reader.GetAttribute("Enable");
-			if (null != attribute3)
+			string enableAttribute = reader.GetAttribute("Enable");
+			if (null != enableAttribute)
 			{
 				// bool.Parse throws FormatException on anything other than "True" or "False" in
 				// any letter case, so a malformed file stops the load here.
-				base.Enable = bool.Parse(attribute3);
+				base.Enable = bool.Parse(enableAttribute);
 			}
-			string attribute4 = reader.GetAttribute("Animated");
-			if (null != attribute4)
+			string animatedAttribute = reader.GetAttribute("Animated");
+			if (null != animatedAttribute)
 			{
-				base.Animated = bool.Parse(attribute4);
+				base.Animated = bool.Parse(animatedAttribute);
 			}
-			string attribute5 = reader.GetAttribute("ValueNotAnimated");
-			if (null != attribute5)
+			string valueAttribute = reader.GetAttribute("ValueNotAnimated");
+			if (null != valueAttribute)
 			{
-				base.ValueNotAnimated = attribute5;
+				base.ValueNotAnimated = valueAttribute;
 			}
 			if (!reader.IsEmptyElement)
 			{
@@ -124,10 +124,10 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
-							if (iParamKeyframe != null)
+							IParamKeyframe<string> keyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
+							if (keyframe != null)
 							{
-								base.PrivateKeyframeList.Add(iParamKeyframe);
+								base.PrivateKeyframeList.Add(keyframe);
 							}
 						}
 						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamString" && reader.Depth == depth)
@@ -401,35 +401,35 @@ namespace melvimex
 			{
 				global::melvimex.Debug.Assert(false);
 			}
-			string attribute = reader.GetAttribute("Name");
-			if (null != attribute)
+			string nameAttribute = reader.GetAttribute("Name");
+			if (null != nameAttribute)
 			{
-				base.Name = attribute;
+				base.Name = nameAttribute;
 			}
-			string attribute2 = reader.GetAttribute("CharCode");
-			if (null != attribute2)
+			string charCodeAttribute = reader.GetAttribute("CharCode");
+			if (null != charCodeAttribute)
 			{
-				base.CharCode = attribute2;
+				base.CharCode = charCodeAttribute;
 			}
-			string attribute3 = reader.GetAttribute("Enable");
-			if (null != attribute3)
+			string enableAttribute = reader.GetAttribute("Enable");
+			if (null != enableAttribute)
 			{
-				base.Enable = bool.Parse(attribute3);
+				base.Enable = bool.Parse(enableAttribute);
 			}
-			string attribute4 = reader.GetAttribute("Animated");
-			if (null != attribute4)
+			string animatedAttribute = reader.GetAttribute("Animated");
+			if (null != animatedAttribute)
 			{
-				base.Animated = bool.Parse(attribute4);
+				base.Animated = bool.Parse(animatedAttribute);
 			}
-			string attribute5 = reader.GetAttribute("ValueNotAnimated");
-			if (null != attribute5)
+			string valueAttribute = reader.GetAttribute("ValueNotAnimated");
+			if (null != valueAttribute)
 			{
-				base.ValueNotAnimated = attribute5;
+				base.ValueNotAnimated = valueAttribute;
 			}
-			string attribute6 = reader.GetAttribute("ViewMode");
-			if (null != attribute6)
+			string viewModeAttribute = reader.GetAttribute("ViewMode");
+			if (null != viewModeAttribute)
 			{
-				viewMode.mode = TemplateViewMode.convListStringToViewMode(attribute6);
+				viewMode.mode = TemplateViewMode.convListStringToViewMode(viewModeAttribute);
 			}
 			if (!reader.IsEmptyElement)
 			{
@@ -440,10 +440,10 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
-							if (iParamKeyframe != null)
+							IParamKeyframe<string> keyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
+							if (keyframe != null)
 							{
-								base.PrivateKeyframeList.Add(iParamKeyframe);
+								base.PrivateKeyframeList.Add(keyframe);
 							}
 						}
 						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamTemplate" && reader.Depth == depth)
@@ -686,32 +686,32 @@ namespace melvimex
 			{
 				global::melvimex.Debug.Assert(false);
 			}
-			string attribute = reader.GetAttribute("Name");
-			if (null != attribute)
+			string nameAttribute = reader.GetAttribute("Name");
+			if (null != nameAttribute)
 			{
-				base.Name = attribute;
+				base.Name = nameAttribute;
 			}
-			string attribute2 = reader.GetAttribute("CharCode");
-			if (null != attribute2)
+			string charCodeAttribute = reader.GetAttribute("CharCode");
+			if (null != charCodeAttribute)
 			{
-				base.CharCode = attribute2;
+				base.CharCode = charCodeAttribute;
 			}
-			string attribute3 = reader.GetAttribute("Enable");
-			if (null != attribute3)
+			string enableAttribute = reader.GetAttribute("Enable");
+			if (null != enableAttribute)
 			{
-				base.Enable = bool.Parse(attribute3);
+				base.Enable = bool.Parse(enableAttribute);
 			}
-			string attribute4 = reader.GetAttribute("Animated");
-			if (null != attribute4)
+			string animatedAttribute = reader.GetAttribute("Animated");
+			if (null != animatedAttribute)
 			{
-				base.Animated = bool.Parse(attribute4);
+				base.Animated = bool.Parse(animatedAttribute);
 			}
-			string attribute5 = reader.GetAttribute("ValueNotAnimated");
-			if (null != attribute5)
+			string valueAttribute = reader.GetAttribute("ValueNotAnimated");
+			if (null != valueAttribute)
 			{
 				// Goes through this class's setter, not base, so loading a differing value raises
 				// onChanged.
-				ValueNotAnimated = attribute5;
+				ValueNotAnimated = valueAttribute;
 			}
 			// Keyframe children are read only for a non-empty element; the loop stops on this
 			// node's own end tag at the starting depth, so nested elements with the same name do
@@ -725,10 +725,10 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
-							if (iParamKeyframe != null)
+							IParamKeyframe<string> keyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
+							if (keyframe != null)
 							{
-								base.PrivateKeyframeList.Add(iParamKeyframe);
+								base.PrivateKeyframeList.Add(keyframe);
 							}
 						}
 						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamComboBox" && reader.Depth == depth)
@@ -903,30 +903,30 @@ namespace melvimex
 			{
 				global::melvimex.Debug.Assert(false);
 			}
-			string attribute = reader.GetAttribute("Name");
-			if (null != attribute)
+			string nameAttribute = reader.GetAttribute("Name");
+			if (null != nameAttribute)
 			{
-				base.Name = attribute;
+				base.Name = nameAttribute;
 			}
-			string attribute2 = reader.GetAttribute("CharCode");
-			if (null != attribute2)
+			string charCodeAttribute = reader.GetAttribute("CharCode");
+			if (null != charCodeAttribute)
 			{
-				base.CharCode = attribute2;
+				base.CharCode = charCodeAttribute;
 			}
-			string attribute3 = reader.GetAttribute("Enable");
-			if (null != attribute3)
+			string enableAttribute = reader.GetAttribute("Enable");
+			if (null != enableAttribute)
 			{
-				base.Enable = bool.Parse(attribute3);
+				base.Enable = bool.Parse(enableAttribute);
 			}
-			string attribute4 = reader.GetAttribute("Animated");
-			if (null != attribute4)
+			string animatedAttribute = reader.GetAttribute("Animated");
+			if (null != animatedAttribute)
 			{
-				base.Animated = bool.Parse(attribute4);
+				base.Animated = bool.Parse(animatedAttribute);
 			}
-			string attribute5 = reader.GetAttribute("ValueNotAnimated");
-			if (null != attribute5)
+			string valueAttribute = reader.GetAttribute("ValueNotAnimated");
+			if (null != valueAttribute)
 			{
-				base.ValueNotAnimated = attribute5;
+				base.ValueNotAnimated = valueAttribute;
 			}
 			if (!reader.IsEmptyElement)
 			{
@@ -937,10 +937,10 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<string> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
-							if (iParamKeyframe != null)
+							IParamKeyframe<string> keyframe = ParamKeyframeLoad.LoadKeyframe<string>(reader);
+							if (keyframe != null)
 							{
-								base.PrivateKeyframeList.Add(iParamKeyframe);
+								base.PrivateKeyframeList.Add(keyframe);
 							}
 						}
 						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamRadioButton" && reader.Depth == depth)
@@ -1090,30 +1090,30 @@ namespace melvimex
 			{
 				global::melvimex.Debug.Assert(false);
 			}
-			string attribute = reader.GetAttribute("Name");
-			if (null != attribute)
+			string nameAttribute = reader.GetAttribute("Name");
+			if (null != nameAttribute)
 			{
-				base.Name = attribute;
+				base.Name = nameAttribute;
 			}
-			string attribute2 = reader.GetAttribute("CharCode");
-			if (null != attribute2)
+			string charCodeAttribute = reader.GetAttribute("CharCode");
+			if (null != charCodeAttribute)
 			{
-				base.CharCode = attribute2;
+				base.CharCode = charCodeAttribute;
 			}
-			string attribute3 = reader.GetAttribute("Enable");
-			if (null != attribute3)
+			string enableAttribute = reader.GetAttribute("Enable");
+			if (null != enableAttribute)
 			{
-				base.Enable = bool.Parse(attribute3);
+				base.Enable = bool.Parse(enableAttribute);
 			}
-			string attribute4 = reader.GetAttribute("Animated");
-			if (null != attribute4)
+			string animatedAttribute = reader.GetAttribute("Animated");
+			if (null != animatedAttribute)
 			{
-				base.Animated = bool.Parse(attribute4);
+				base.Animated = bool.Parse(animatedAttribute);
 			}
-			string attribute5 = reader.GetAttribute("ValueNotAnimated");
-			if (null != attribute5)
+			string valueAttribute = reader.GetAttribute("ValueNotAnimated");
+			if (null != valueAttribute)
 			{
-				base.ValueNotAnimated = bool.Parse(attribute5);
+				base.ValueNotAnimated = bool.Parse(valueAttribute);
 			}
 			if (!reader.IsEmptyElement)
 			{
@@ -1124,10 +1124,10 @@ namespace melvimex
 					{
 						if (reader.NodeType == System.Xml.XmlNodeType.Element)
 						{
-							IParamKeyframe<bool> iParamKeyframe = ParamKeyframeLoad.LoadKeyframe<bool>(reader);
-							if (iParamKeyframe != null)
+							IParamKeyframe<bool> keyframe = ParamKeyframeLoad.LoadKeyframe<bool>(reader);
+							if (keyframe != null)
 							{
-								base.PrivateKeyframeList.Add(iParamKeyframe);
+								base.PrivateKeyframeList.Add(keyframe);
 							}
 						}
 						else if (reader.NodeType == System.Xml.XmlNodeType.EndElement && reader.Name == "ParamCheckBox" && reader.Depth == depth)
