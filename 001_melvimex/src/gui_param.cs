@@ -27,25 +27,25 @@ namespace melvimex
 		{
 			// Copies the default so the default and current value start as separate string
 			// objects.
-			string value3 = string.Copy(default_val);
-			base.DefaultValue = value3;
-			base.ValueNotAnimated = value3;
+			string defaultCopy = string.Copy(default_val);
+			base.DefaultValue = defaultCopy;
+			base.ValueNotAnimated = defaultCopy;
 		}
 
 		public ParamString(string name, string code, string default_val, [MarshalAs(UnmanagedType.U1)] bool is_visible)
 			: base(name, code, default_val, is_visible)
 		{
-			string value3 = string.Copy(default_val);
-			base.DefaultValue = value3;
-			base.ValueNotAnimated = value3;
+			string defaultCopy = string.Copy(default_val);
+			base.DefaultValue = defaultCopy;
+			base.ValueNotAnimated = defaultCopy;
 		}
 
 		public ParamString(string name, string code, string default_val, string group_name)
 			: base(name, code, default_val, group_name)
 		{
-			string value3 = string.Copy(default_val);
-			base.DefaultValue = value3;
-			base.ValueNotAnimated = value3;
+			string defaultCopy = string.Copy(default_val);
+			base.DefaultValue = defaultCopy;
+			base.ValueNotAnimated = defaultCopy;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -56,13 +56,13 @@ namespace melvimex
 
 		public override object deepCopy()
 		{
-			ParamString obj = (ParamString)base.MemberwiseClone();
+			ParamString ret = (ParamString)base.MemberwiseClone();
 			// MemberwiseClone shares reference fields; the strings are copied again, and keyframes
 			// are copied by CopyKeyframe, so the copy does not share the source's keyframe list.
-			obj.DefaultValue = string.Copy(base.DefaultValue);
-			obj.ValueNotAnimated = string.Copy(base.ValueNotAnimated);
-			CopyKeyframe(obj, this);
-			return obj;
+			ret.DefaultValue = string.Copy(base.DefaultValue);
+			ret.ValueNotAnimated = string.Copy(base.ValueNotAnimated);
+			CopyKeyframe(ret, this);
+			return ret;
 		}
 
 		public override void save(ProjectWriter writer)
@@ -373,9 +373,9 @@ namespace melvimex
 		{
 			// Only keyframes are copied; the template list and viewMode come from the memberwise
 			// copy, so the list object is shared with the source.
-			ParamTemplate obj = (ParamTemplate)base.MemberwiseClone();
-			CopyKeyframe(obj, this);
-			return obj;
+			ParamTemplate ret = (ParamTemplate)base.MemberwiseClone();
+			CopyKeyframe(ret, this);
+			return ret;
 		}
 
 		public override void save(ProjectWriter writer)
@@ -528,9 +528,9 @@ namespace melvimex
 			get
 			{
 				List<string> result = new List<string>();
-				foreach (string value2 in items.Values)
+				foreach (string value in items.Values)
 				{
-					result.Add(value2);
+					result.Add(value);
 				}
 				return result;
 			}
@@ -589,12 +589,12 @@ namespace melvimex
 		}
 
 		[SpecialName]
-		protected void raise_onChanged(ParamComboBox value0)
+		protected void raise_onChanged(ParamComboBox sender)
 		{
 			ComboBoxChangedEventHandler comboBoxChangedEventHandler = changedHandler;
 			if (comboBoxChangedEventHandler != null)
 			{
-				comboBoxChangedEventHandler(value0);
+				comboBoxChangedEventHandler(sender);
 			}
 		}
 
@@ -613,12 +613,12 @@ namespace melvimex
 		}
 
 		[SpecialName]
-		protected void raise_onDropDownClosed(ParamComboBox value0)
+		protected void raise_onDropDownClosed(ParamComboBox sender)
 		{
 			ComboBoxChangedEventHandler comboBoxChangedEventHandler = dropDownClosedHandler;
 			if (comboBoxChangedEventHandler != null)
 			{
-				comboBoxChangedEventHandler(value0);
+				comboBoxChangedEventHandler(sender);
 			}
 		}
 
@@ -640,11 +640,11 @@ namespace melvimex
 		/// </summary>
 		public string convertItemToKey(string item)
 		{
-			foreach (INI item2 in items)
+			foreach (INI entry in items)
 			{
-				if (item2.Value.CompareTo(item) == 0)
+				if (entry.Value.CompareTo(item) == 0)
 				{
-					return item2.Key;
+					return entry.Key;
 				}
 			}
 			return null;
@@ -660,9 +660,9 @@ namespace melvimex
 		{
 			// The items list and both event handler fields are shared with the clone, so handlers
 			// on the source also fire for changes on the copy.
-			ParamComboBox obj = (ParamComboBox)base.MemberwiseClone();
-			CopyKeyframe(obj, this);
-			return obj;
+			ParamComboBox ret = (ParamComboBox)base.MemberwiseClone();
+			CopyKeyframe(ret, this);
+			return ret;
 		}
 
 		public override void save(ProjectWriter writer)
@@ -859,11 +859,11 @@ namespace melvimex
 
 		public string convertItemToKey(string item)
 		{
-			foreach (INI item2 in items)
+			foreach (INI entry in items)
 			{
-				if (item2.Value.CompareTo(item) == 0)
+				if (entry.Value.CompareTo(item) == 0)
 				{
-					return item2.Key;
+					return entry.Key;
 				}
 			}
 			return null;
@@ -877,9 +877,9 @@ namespace melvimex
 
 		public override object deepCopy()
 		{
-			ParamRadioButton obj = (ParamRadioButton)base.MemberwiseClone();
-			CopyKeyframe(obj, this);
-			return obj;
+			ParamRadioButton ret = (ParamRadioButton)base.MemberwiseClone();
+			CopyKeyframe(ret, this);
+			return ret;
 		}
 
 		public override void save(ProjectWriter writer)
@@ -1063,9 +1063,9 @@ namespace melvimex
 
 		public override object deepCopy()
 		{
-			ParamCheckBox obj = (ParamCheckBox)base.MemberwiseClone();
-			CopyKeyframe(obj, this);
-			return obj;
+			ParamCheckBox ret = (ParamCheckBox)base.MemberwiseClone();
+			CopyKeyframe(ret, this);
+			return ret;
 		}
 
 		public override void save(ProjectWriter writer)
@@ -1216,9 +1216,9 @@ namespace melvimex
 
 		public override object deepCopy()
 		{
-			ParamLine obj = (ParamLine)base.MemberwiseClone();
-			CopyKeyframe(obj, this);
-			return obj;
+			ParamLine ret = (ParamLine)base.MemberwiseClone();
+			CopyKeyframe(ret, this);
+			return ret;
 		}
 
 		public override void save(ProjectWriter writer)
