@@ -67,17 +67,17 @@ namespace melvimex
 
 			// The intensity is scaled by 15 and truncated toward zero to give the pass count, so
 			// 0.5 gives 7 passes and anything below 1/15 gives 0.
-			int num = (int)((float)((ParamDouble)ParamList[0]).GetValue(info.renderTime) * 15.0);//ブラーの反復回数を求める
+			int passCount = (int)((float)((ParamDouble)ParamList[0]).GetValue(info.renderTime) * 15.0);//ブラーの反復回数を求める
 
 			//ブラーをほとんどかけない場合は、処理を行わない
-			if(num == 0)
+			if(passCount == 0)
 				return false;
 
 			// Every blur pass renders into this fixed 512x256 ping-pong pair, whatever the layer
 			// size; blurVertex is built for the same size.
 			CycleTarget buf = new CycleTarget(512,256);
 
-			for(int i=0;i<num;i++)
+			for(int i=0;i<passCount;i++)
 			{
 				DrawArg arg = new DrawArg();
 				arg.RenderingTarget	= buf.GetTargetTexture();
