@@ -102,10 +102,10 @@ namespace melvimex
 				// These four constants are the diagonal offsets in UV units, one pixel being
 				// 1/Width or 1/Height of the source element; they fill c0 to c3, which the vertex
 				// shader adds to each texture coordinate.
-				list.Add(new Vector4((float)(-shift / (double)SourceElement.Width ) , (float)(-shift / (double)SourceElement.Height) , 0.0f, 0.0f));
-				list.Add(new Vector4((float)(shift / (double)SourceElement.Width ) , (float)(-shift / (double)SourceElement.Height) , 0.0f, 0.0f));
-				list.Add(new Vector4((float)(-shift / (double)SourceElement.Width ) , (float)(shift / (double)SourceElement.Height) , 0.0f, 0.0f));
-				list.Add(new Vector4((float)(shift / (double)SourceElement.Width ) , (float)(shift / (double)SourceElement.Height) , 0.0f, 0.0f));
+				list.Add(new Vector4((float)(-shift / SourceElement.Width ) , (float)(-shift / SourceElement.Height) , 0.0f, 0.0f));
+				list.Add(new Vector4((float)(shift / SourceElement.Width ) , (float)(-shift / SourceElement.Height) , 0.0f, 0.0f));
+				list.Add(new Vector4((float)(-shift / SourceElement.Width ) , (float)(shift / SourceElement.Height) , 0.0f, 0.0f));
+				list.Add(new Vector4((float)(shift / SourceElement.Width ) , (float)(shift / SourceElement.Height) , 0.0f, 0.0f));
 
 				Matrix44 mat = Drawing.getTargetCenterViewProjectionMatrix(arg.RenderingTarget);
 				// The matrix is appended after the four offsets so it lands in c4, which the
