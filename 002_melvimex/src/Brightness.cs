@@ -32,20 +32,20 @@ namespace melvimex
 				Info.GroupName = MessageTable.get("textMenuEffect");//グループ名
 
 				#region パラメータの登録
-				ParamDouble clitchParam;
+				ParamDouble contrastParam;
 
 				// Contrast ranges from -0.5 to 0.5 and defaults to 0.0 (max, min, default as
 				// given to this constructor).
-				clitchParam = new ParamDouble(MessageTable.get("textBrightnessEffectContrast"),	"Contrast", 0.5,  -0.5,0.0);
-				clitchParam.AnimationIsEnable	= true;//アニメ可能
-				clitchParam.isPercentValue = true;
-				ParamList.Add(clitchParam);
+				contrastParam = new ParamDouble(MessageTable.get("textBrightnessEffectContrast"),	"Contrast", 0.5,  -0.5,0.0);
+				contrastParam.AnimationIsEnable	= true;//アニメ可能
+				contrastParam.isPercentValue = true;
+				ParamList.Add(contrastParam);
 
-				ParamDouble mosParam;
-				mosParam = new ParamDouble(MessageTable.get("textBrightnessEffectTitle"),	"Brightness", 3,  0.0, 1);
-				mosParam.AnimationIsEnable	= true;//アニメ可能
-				mosParam.isPercentValue = true;
-				ParamList.Add(mosParam);
+				ParamDouble brightnessParam;
+				brightnessParam = new ParamDouble(MessageTable.get("textBrightnessEffectTitle"),	"Brightness", 3,  0.0, 1);
+				brightnessParam.AnimationIsEnable	= true;//アニメ可能
+				brightnessParam.isPercentValue = true;
+				ParamList.Add(brightnessParam);
 
 				#endregion
 
