@@ -39,10 +39,10 @@ namespace melvimex
                 this.Info.MinorVersion = 0;
                 this.Info.BuildVersion = 0;
                 this.Info.GroupName = MessageTable.get("textMenuEffect");
-                ParamDouble item = new ParamDouble(MessageTable.get("TextEffectOpacity"), "Opacity", 1.0, 0.0, 1.0);
-                item.AnimationIsEnable = true;
-                item.isPercentValue = true;
-                this.ParamList.Add(item);
+                ParamDouble opacityParam = new ParamDouble(MessageTable.get("TextEffectOpacity"), "Opacity", 1.0, 0.0, 1.0);
+                opacityParam.AnimationIsEnable = true;
+                opacityParam.isPercentValue = true;
+                this.ParamList.Add(opacityParam);
                 this.initialize();
                 // Set after initialize(), which creates the pen switch parameter; this makes it
                 // non-animatable.
@@ -69,14 +69,14 @@ namespace melvimex
 
         public sealed override bool OnDraw(Texture input, TargetTexture output, DrawSchedule info)
         {
-            bool flag = true;
+            bool posiNega = true;
             ParamDouble param = (ParamDouble) this.findParam("Opacity");
-            // num is the inverted opacity. Opacity 1 (the default) gives 0; opacity 0 gives 1,
+            // transparency is the inverted opacity. Opacity 1 (the default) gives 0; opacity 0 gives 1,
             // which skips drawing below.
-            double num = 1.0 - param.GetValue(info.renderTime);
+            double transparency = 1.0 - param.GetValue(info.renderTime);
             // At full transparency the effect does nothing, so false is returned and the scratch
             // target is never allocated.
-            if (num >= 1.0)
+            if (transparency >= 1.0)
             {
                 return false;
             }
@@ -99,10 +99,10 @@ namespace melvimex
             if (info.isRootElement && !info.isStrictMode)
             {
                 // Preview dims rather than hides masked-out pixels: the floor of 0.3 keeps them
-                // visible. Example: opacity 0.5 gives num 0.5 and v = 0.5*0.7+0.3 = 0.65; opacity
+                // visible. Example: opacity 0.5 gives transparency 0.5 and v = 0.5*0.7+0.3 = 0.65; opacity
                 // 1 gives v 0.3.
-                v = (float) ((num * 0.7) + 0.3);
-                if (((ParamCheckBox) this.findParam("InvertMask")).GetValue(info.renderTime) == flag)
+                v = (float) ((transparency * 0.7) + 0.3);
+                if (((ParamCheckBox) this.findParam("InvertMask")).GetValue(info.renderTime) == posiNega)
                 {
                     arg.PixelShader = this.resource.invColor2AlphaPreview;
                 }
@@ -113,10 +113,10 @@ namespace melvimex
             }
             else
             {
-                // Plain shaders add c0 to the mask sample, so a higher num raises the mask value;
-                // at num 0 the mask is the sampled red unchanged.
-                v = (float) num;
-                if (((ParamCheckBox) this.findParam("InvertMask")).GetValue(info.renderTime) == flag)
+                // Plain shaders add c0 to the mask sample, so a higher transparency raises the mask value;
+                // at transparency 0 the mask is the sampled red unchanged.
+                v = (float) transparency;
+                if (((ParamCheckBox) this.findParam("InvertMask")).GetValue(info.renderTime) == posiNega)
                 {
                     arg.PixelShader = this.resource.invColor2Alpha;
                 }
@@ -146,15 +146,15 @@ namespace melvimex
             string asm = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, r1.r\t\t\t\t\t\t\t\n                    ";
             resource.color2Alpha = new PixelShader(asm);
             // Same as above with the alpha inverted, 1 minus the shifted red.
-            string str3 = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, 1-r1.r\t\t\t\t\t\t\t\n                    ";
-            resource.invColor2Alpha = new PixelShader(str3);
+            string invAsm = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tadd\t\t\tr1, r1, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, 1-r1.r\t\t\t\t\t\t\t\n                    ";
+            resource.invColor2Alpha = new PixelShader(invAsm);
             // Preview: blends between the input and the input scaled by c0, weighted by the mask,
             // so masked-out areas show dimmed instead of cleared.
-            string str4 = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, r1.r, r0, r2\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, r1.r\t\t\t\t\t\t\t\n                    ";
-            resource.color2AlphaPreview = new PixelShader(str4);
+            string previewAsm = "   ps_1_4                                          \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, r1.r, r0, r2\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, r1.r\t\t\t\t\t\t\t\n                    ";
+            resource.color2AlphaPreview = new PixelShader(previewAsm);
             // Inverted preview: weights the blend by 1 minus the mask.
-            string text_ = "   ps_1_4                                          \n                                                                        \n                        def\t\t\tc1, 0.3, 0.3, 0.3, 1.0              \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, 1-r1.r, r0, r2\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, 1-r1.r\t\t\t\t\t\t\t\n                    ";
-            resource.invColor2AlphaPreview = new PixelShader(text_);
+            string invPreviewAsm = "   ps_1_4                                          \n                                                                        \n                        def\t\t\tc1, 0.3, 0.3, 0.3, 1.0              \n                                                                        \n                        texld       r0,  t0                                  \n                        texld       r1,  t1                                  \n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tmul\t\t\tr2, r0, c0\t\t\t\t\t\t\t\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\n\t\t\t\t\t\tlrp\t\t\tr0, 1-r1.r, r0, r2\t\t\t\t\t\n\t\t\t\t\t\tmov\t\t\tr0.a, 1-r1.r\t\t\t\t\t\t\t\n                    ";
+            resource.invColor2AlphaPreview = new PixelShader(invPreviewAsm);
             // Base resource setup runs after the shaders are set, so the returned resource is
             // complete.
             base.createParticleEffectPluginResource(resource);
