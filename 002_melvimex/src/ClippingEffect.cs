@@ -82,7 +82,7 @@ namespace melvimex
             }
             // Scratch texture the same size as output, filled with what lies beneath this element;
             // the shader reads its red channel as the mask.
-            TargetTexture target = new TargetTexture(((Surface) output).Width, ((Surface) output).Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
+            TargetTexture target = new TargetTexture(output.Width, output.Height, output.actualWidth, output.actualHeight, ColorFmt.A8R8G8B8);
             // Must run before Drawing.Draw, since Texture1 has to hold the rendered content when
             // the shader samples it.
             this.procAndRender(null, target, info, DrawArg.DestColorOp.Copy);
