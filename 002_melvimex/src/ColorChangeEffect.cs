@@ -44,12 +44,12 @@ namespace melvimex
                 this.Info.GroupName = MessageTable.get("textMenuEffect");
                 // Hue defaults to 0 in the range 0 to 1; saturation below defaults to 0 in the
                 // range -1 to 1.
-                ParamDouble item = new ParamDouble(MessageTable.get("textColorChangeEffectHue"), "Hue", 1.0, 0.0, 0.0);
-                item.AnimationIsEnable = true;
-                this.ParamList.Add(item);
-                ParamDouble double3 = new ParamDouble(MessageTable.get("textColorChangeEffectSaturation"), "Saturation", 1.0, -1.0, 0.0);
-                double3.AnimationIsEnable = true;
-                this.ParamList.Add(double3);
+                ParamDouble hueParam = new ParamDouble(MessageTable.get("textColorChangeEffectHue"), "Hue", 1.0, 0.0, 0.0);
+                hueParam.AnimationIsEnable = true;
+                this.ParamList.Add(hueParam);
+                ParamDouble saturationParam = new ParamDouble(MessageTable.get("textColorChangeEffectSaturation"), "Saturation", 1.0, -1.0, 0.0);
+                saturationParam.AnimationIsEnable = true;
+                this.ParamList.Add(saturationParam);
                 base.initialize();
             }
             catch (Exception)
@@ -71,24 +71,24 @@ namespace melvimex
         {
             // Parameters are read by index, so their order in the constructor has to match: Hue
             // first, then Saturation.
-            ParamDouble double2 = (ParamDouble) base.ParamList[0];
-            ParamDouble double3 = (ParamDouble) base.ParamList[1];
-            float num = (float) double2.GetValue(info.renderTime);
-            float num2 = (float) double3.GetValue(info.renderTime);
+            ParamDouble hueParam = (ParamDouble) base.ParamList[0];
+            ParamDouble saturationParam = (ParamDouble) base.ParamList[1];
+            float hue = (float) hueParam.GetValue(info.renderTime);
+            float saturation = (float) saturationParam.GetValue(info.renderTime);
             // The names must match the uniforms in ColorChange.fx; value is always 0 because this
             // effect exposes only hue and saturation.
-            this.resource.ColorShader.SetFloat("hue", num);
-            this.resource.ColorShader.SetFloat("saturation", num2);
+            this.resource.ColorShader.SetFloat("hue", hue);
+            this.resource.ColorShader.SetFloat("saturation", saturation);
             this.resource.ColorShader.SetFloat("value", 0f);
             // No colour op is set, so whatever the DrawArg default is applies here; the clipping
             // effect differs in using a second texture.
-            DrawArg arg2 = new DrawArg {
+            DrawArg arg = new DrawArg {
                 Vertex = this.vertex,
                 RenderingTarget = output,
                 Texture0 = input,
                 PixelShader = this.resource.ColorShader
             };
-            Drawing.Draw(arg2);
+            Drawing.Draw(arg);
             return true;
         }
 
