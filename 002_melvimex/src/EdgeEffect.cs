@@ -24,7 +24,7 @@ namespace melvimex
 
         public EdgeEffect()
         {
-            bool flag = false;
+            bool createdInManaged = false;
             try
             {
                 Info.Name = MessageTable.get("textEdgeEffectTitle");
@@ -49,11 +49,11 @@ namespace melvimex
 
                 initialize();
 
-                flag = true;
+                createdInManaged = true;
             }
             finally
             {
-                if (!flag)
+                if (!createdInManaged)
                     base.Dispose(true);
             }
         }
@@ -71,10 +71,10 @@ namespace melvimex
         /// </summary>
         public override object deepCopy()
         {
-            EdgeEffect srcEffect = new EdgeEffect();
-            srcEffect.SetPluginResource(pResource);
-            srcEffect.ParamList = paramDeepCopy();
-            return srcEffect;
+            EdgeEffect newEffect = new EdgeEffect();
+            newEffect.SetPluginResource(pResource);
+            newEffect.ParamList = paramDeepCopy();
+            return newEffect;
         }
         
         //-------------------------
@@ -126,11 +126,11 @@ namespace melvimex
             Matrix44 centerMat = Drawing.getTargetCenterViewProjectionMatrix(arg.RenderingTarget);
             Drawing.MatrixToVertexShaderConstant(vsc, centerMat);
             
-            List<Vector4> gcs = new List<Vector4>();
-            arg.PixelShaderConstant = gcs;
+            List<Vector4> psc = new List<Vector4>();
+            arg.PixelShaderConstant = psc;
             // Alpha is 0, so the lerp keeps the source alpha and only the colour channels get the
             // outline.
-            gcs.Add(new Vector4(intensity, intensity, intensity, 0));
+            psc.Add(new Vector4(intensity, intensity, intensity, 0));
             Drawing.Draw(arg);
 
             return true;
@@ -238,9 +238,9 @@ namespace melvimex
             }
         }
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposed)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (disposed)
+            if (disposing)
             {
                 base.Dispose(true);
             }
