@@ -50,18 +50,18 @@ namespace melvimex
                 Info.GroupName = MessageTable.get("textMenuEffect");
                 // OnDraw reads parameters by index. Intensity must stay at index 0, Threshold at 1
                 // and BlackAndWhite at 2.
-                ParamDouble valParam = new ParamDouble(MessageTable.get("textEffectIntensity"), "Intensity", 1.0, 0.0, 0.5);
-                valParam.AnimationIsEnable = true;
-                valParam.isPercentValue = true;
-                ParamList.Add(valParam);
+                ParamDouble intensityParam = new ParamDouble(MessageTable.get("textEffectIntensity"), "Intensity", 1.0, 0.0, 0.5);
+                intensityParam.AnimationIsEnable = true;
+                intensityParam.isPercentValue = true;
+                ParamList.Add(intensityParam);
 
-                ParamDouble valParam3 = new ParamDouble(MessageTable.get("textThresholdEffectThreshold")
+                ParamDouble thresholdParam = new ParamDouble(MessageTable.get("textThresholdEffectThreshold")
                                                       , "Threshold", 1.0, 0.0, 0.3);
-                valParam3.AnimationIsEnable = true;
-                ParamList.Add(valParam3);
+                thresholdParam.AnimationIsEnable = true;
+                ParamList.Add(thresholdParam);
 
-                ParamCheckBox valParam4 = new ParamCheckBox(MessageTable.get("textThresholdEffectBW"), "BlackAndWhite", false, "");
-                ParamList.Add(valParam4);
+                ParamCheckBox bwParam = new ParamCheckBox(MessageTable.get("textThresholdEffectBW"), "BlackAndWhite", false, "");
+                ParamList.Add(bwParam);
 
 
                 // Runs after the three parameters are added. OnDraw also looks up the mask
