@@ -98,10 +98,7 @@ namespace melvimex
                 using StreamReader sr = new StreamReader(
                     myAssembly.GetManifestResourceStream("Text.xaml")
                     , Encoding.UTF8);
-                UIElement response = (UIElement)XamlReader.Load(sr.BaseStream);
-
-
-                return response;
+                return (UIElement)XamlReader.Load(sr.BaseStream);
             }
             catch (Exception e)
             {

@@ -274,8 +274,7 @@ namespace melvimex
                 using StreamReader sr = new StreamReader(
                     myAssembly.GetManifestResourceStream("Threshold.xaml")
                     , Encoding.UTF8);
-                UIElement response = (UIElement)XamlReader.Load(sr.BaseStream);
-                return response;
+                return (UIElement)XamlReader.Load(sr.BaseStream);
             }
             catch (Exception e)
             {
