@@ -203,9 +203,9 @@ namespace melvimex
 			character.Clear();
 			for(var index = 0; index < current.Count; index++)
 			{
-				var param = new FontCharacter(current[index], desc.font);
-				param.Setup(desc.color);
-				character.Add(param);
+				var chr = new FontCharacter(current[index], desc.font);
+				chr.Setup(desc.color);
+				character.Add(chr);
 			}
 			desc.font.End();
 		}
