@@ -296,7 +296,7 @@ namespace melvimex
 						, chr_height
 						, x
 						//基本的に左上を利用するため、行高さはここでずらす
-						, (float)(desc.h * 0.5F - (desc.line_blank + chr_height) * y_offset - chr_height)
+						, desc.h * 0.5F - (desc.line_blank + chr_height) * y_offset - chr_height
 						, desc.shadow_flg
 						, desc.shadow_color
 						, desc.shadow_pos[0]
