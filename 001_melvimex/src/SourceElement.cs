@@ -43,22 +43,22 @@ namespace melvimex
         public SourceElement()
             : base()
         {
-            bool block0 = false;
+            bool constructed = false;
             try
             {
                 this.PrivateEffectList = new List<EffectElement>();
                 this.SubElementList = new List<SubElement>();
                 this.lockObject = new object();
                 this.transform = new TransformParam();
-                ParamCheckBox local1 = new ParamCheckBox(SourceElement.TextTransform, "Transform", false, "");
-                local1.AnimationIsEnable = true;
-                this.ParamList.Add(local1);
+                ParamCheckBox transformSwitch = new ParamCheckBox(SourceElement.TextTransform, "Transform", false, "");
+                transformSwitch.AnimationIsEnable = true;
+                this.ParamList.Add(transformSwitch);
                 this.srcSpeed = 1;
-                block0 = true;
+                constructed = true;
             }
             finally
             {
-                if (!block0)
+                if (!constructed)
                     base.Dispose(true);
             }
         }
@@ -71,23 +71,23 @@ namespace melvimex
         {
             get
             {
-                SourceElement local0 = this;
-                MixElement local4;
-                MixElement local1 = this.parentElement;
-                if (local1 != null)
+                SourceElement root = this;
+                MixElement next;
+                MixElement parent = this.parentElement;
+                if (parent != null)
                 {
 
-                    MixElement local2 = local1;
+                    MixElement element = parent;
                     do
                     {
-                        local0 = local2;
-                        local4 = (MixElement)local0.parentElement;
-                        local2 = local4;
+                        root = element;
+                        next = (MixElement)root.parentElement;
+                        element = next;
                     }
-                    while (local4 != null);
+                    while (next != null);
 
                 }
-                return local0;
+                return root;
             }
         }
 
@@ -97,20 +97,20 @@ namespace melvimex
         /// </summary>
         private void releaseLists()
         {
-            List<EffectElement> local0 = this.PrivateEffectList;
-            if (local0 != null)
+            List<EffectElement> effectList = this.PrivateEffectList;
+            if (effectList != null)
             {
-                IDisposable local1 = (object)local0 as IDisposable;
-                if (local1 != null)
-                    local1.Dispose();
+                IDisposable disposableEffects = (object)effectList as IDisposable;
+                if (disposableEffects != null)
+                    disposableEffects.Dispose();
                 this.PrivateEffectList = null;
             }
-            List<SubElement> local2 = this.SubElementList;
-            if (local2 != null)
+            List<SubElement> subElements = this.SubElementList;
+            if (subElements != null)
             {
-                IDisposable local3 = (object)local2 as IDisposable;
-                if (local3 != null)
-                    local3.Dispose();
+                IDisposable disposableSubElements = (object)subElements as IDisposable;
+                if (disposableSubElements != null)
+                    disposableSubElements.Dispose();
                 this.SubElementList = null;
             }
         }
@@ -127,23 +127,23 @@ namespace melvimex
         /// </summary>
         public void enter()
         {
-            SourceElement local1 = this;
-            MixElement local5;
-            MixElement local2 = this.parentElement;
-            if (local2 != null)
+            SourceElement root = this;
+            MixElement next;
+            MixElement parent = this.parentElement;
+            if (parent != null)
             {
 
-                MixElement local3 = local2;
+                MixElement element = parent;
                 do
                 {
-                    local1 = local3;
-                    local5 = local1.parentElement;
-                    local3 = local5;
+                    root = element;
+                    next = root.parentElement;
+                    element = next;
                 }
-                while (local5 != null);
+                while (next != null);
 
             }
-            Monitor.Enter(local1.lockObject);
+            Monitor.Enter(root.lockObject);
         }
 
         /// <summary>
@@ -152,23 +152,23 @@ namespace melvimex
         /// </summary>
         public void exit()
         {
-            SourceElement local1 = this;
-            MixElement local5;
-            MixElement local2 = this.parentElement;
-            if (local2 != null)
+            SourceElement root = this;
+            MixElement next;
+            MixElement parent = this.parentElement;
+            if (parent != null)
             {
 
-                MixElement local3 = local2;
+                MixElement element = parent;
                 do
                 {
-                    local1 = local3;
-                    local5 = local1.parentElement;
-                    local3 = local5;
+                    root = element;
+                    next = root.parentElement;
+                    element = next;
                 }
-                while (local5 != null);
+                while (next != null);
 
             }
-            Monitor.Exit(local1.lockObject);
+            Monitor.Exit(root.lockObject);
         }
 
         /// <summary>
@@ -177,8 +177,8 @@ namespace melvimex
         /// </summary>
         public void AddEffect(EffectElement peffect)
         {
-            sbyte local0 = !this.PrivateEffectList.Contains(peffect) ? (sbyte)1 : (sbyte)0;
-            Debug.Assert(local0 != 0);
+            sbyte isNew = !this.PrivateEffectList.Contains(peffect) ? (sbyte)1 : (sbyte)0;
+            Debug.Assert(isNew != 0);
             try
             {
                 // enter() sits inside the try, so if it throws, the finally still calls exit() on
@@ -238,9 +238,9 @@ namespace melvimex
         {
             get
             {
-                List<EffectElement> local0 = this.PrivateEffectList;
-                if (local0 != null)
-                    return (IList<EffectElement>)local0;
+                List<EffectElement> effectList = this.PrivateEffectList;
+                if (effectList != null)
+                    return (IList<EffectElement>)effectList;
                 else
                     return (IList<EffectElement>)null;
             }
@@ -685,50 +685,50 @@ namespace melvimex
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool hasSameNameEffect(EffectElement effect)
         {
-            SourceElement local0;
-            MixElement local5;
-            bool local2 = false;
+            SourceElement root;
+            MixElement next;
+            bool found = false;
             try
             {
                 this.enter();
-                IEnumerator<EffectElement> local1 = this.EffectList.GetEnumerator();
+                IEnumerator<EffectElement> enumerator = this.EffectList.GetEnumerator();
                 try
                 {
-                    while (local1.MoveNext())
-                        if (local1.Current.Info.Name.CompareTo(effect.Info.Name) == 0)
+                    while (enumerator.MoveNext())
+                        if (enumerator.Current.Info.Name.CompareTo(effect.Info.Name) == 0)
                         {
-                            local2 = true;
+                            found = true;
                             break;
                         }
                 }
                 finally
                 {
-                    if (null != local1)
-                        local1.Dispose();
+                    if (null != enumerator)
+                        enumerator.Dispose();
                 }
             }
             finally
             {
                 // Releases the root lock by walking the parent chain inline, the same way exit()
                 // does.
-                local0 = this;
-                MixElement local8 = this.parentElement;
-                if (local8 != null)
+                root = this;
+                MixElement parent = this.parentElement;
+                if (parent != null)
                 {
 
-                    MixElement local9 = local8;
+                    MixElement element = parent;
                     do
                     {
-                        local0 = local9;
-                        local5 = (MixElement)local0.parentElement;
-                        local9 = local5;
+                        root = element;
+                        next = (MixElement)root.parentElement;
+                        element = next;
                     }
-                    while (null != local5);
+                    while (null != next);
 
                 }
-                Monitor.Exit(local0.lockObject);
+                Monitor.Exit(root.lockObject);
             }
-            return local2;
+            return found;
         }
 
         public virtual long Duration
