@@ -328,23 +328,23 @@ namespace melvimex
         /// </summary>
         public virtual void Draw(CycleTarget output, DrawSchedule info)
         {
-            bool local4 = true;
+            bool drawn = true;
             if (Element.ResourceState.None == this.InstanceResourceState)
                 return;
             this.OnDraw(output.GetTargetTexture(), info);
             output.Cycle();
-            EffectElement local0;
-            List<EffectElement>.Enumerator local1 = this.PrivateEffectList.GetEnumerator();
-            if (!local1.MoveNext())
+            EffectElement effect;
+            List<EffectElement>.Enumerator enumerator = this.PrivateEffectList.GetEnumerator();
+            if (!enumerator.MoveNext())
                 return;
 
             do
             {
-                local0 = local1.Current;
-                if (local4 == local0.Draw(output.GetRefTexture(), output.GetTargetTexture(), info))
+                effect = enumerator.Current;
+                if (drawn == effect.Draw(output.GetRefTexture(), output.GetTargetTexture(), info))
                     output.Cycle();
             }
-            while (local1.MoveNext());
+            while (enumerator.MoveNext());
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -365,12 +365,12 @@ namespace melvimex
             {
                 if (Element.ResourceState.Created != this.InstanceResourceState)
                     return false;
-                EffectElement local0;
-                List<EffectElement>.Enumerator local1 = this.PrivateEffectList.GetEnumerator();
-                while (local1.MoveNext())
+                EffectElement effect;
+                List<EffectElement>.Enumerator enumerator = this.PrivateEffectList.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    local0 = local1.Current;
-                    if (!local0.isResourceReady(schd))
+                    effect = enumerator.Current;
+                    if (!effect.isResourceReady(schd))
                         return false;
                 }
             }
@@ -395,26 +395,26 @@ namespace melvimex
         /// </summary>
         public override void ControlInstanceResource(DrawSchedule schd, AudioSetting setting)
         {
-            int local0;
+            int lookAheadSeconds;
             if (!schd.isStrictMode)
-                local0 = 5;
+                lookAheadSeconds = 5;
             else
-                local0 = 0;
-            long local1;
-            bool local4 = this.isPlayTime(schd);
-            if (!local4 && !schd.isParentPlayTime)
+                lookAheadSeconds = 0;
+            long timeToInPoint;
+            bool inPlayTime = this.isPlayTime(schd);
+            if (!inPlayTime && !schd.isParentPlayTime)
             {
-                local1 = schd.timeToInPoint;
-                long local2 = (long)local0 * 1000000000;
+                timeToInPoint = schd.timeToInPoint;
+                long lookAheadTime = (long)lookAheadSeconds * 1000000000;
                 // The early-load window needs timeToInPoint negative but no lower than -5e9. For
                 // example, -3e9 (3 seconds before the in point) loads now and -6e9 does not. In
                 // strict mode the window is zero, so only the exact in point qualifies.
-                if (0L <= local2 + local1 && (local1 < 0L && (!schd.isSeeked || schd.seekMode != SeekMode.Accurate) && schd.state != PlayState.PAUSE))
-                    local4 = true;
+                if (0L <= lookAheadTime + timeToInPoint && (timeToInPoint < 0L && (!schd.isSeeked || schd.seekMode != SeekMode.Accurate) && schd.state != PlayState.PAUSE))
+                    inPlayTime = true;
             }
             // Resources are created only from None and cleared only from Creating or Created, so
             // repeated calls on each frame do not create or clear twice.
-            if (local4)
+            if (inPlayTime)
             {
                 if (Element.ResourceState.None == this.InstanceResourceState)
                     this.OnCreateInstanceResource(schd, setting);
@@ -427,29 +427,29 @@ namespace melvimex
 
             // Effects get the same schedule on every call, whatever this clip decided, so each
             // effect manages its own resources.
-            List<EffectElement>.Enumerator local3 = this.PrivateEffectList.GetEnumerator();
-            if (!local3.MoveNext())
+            List<EffectElement>.Enumerator enumerator = this.PrivateEffectList.GetEnumerator();
+            if (!enumerator.MoveNext())
                 return;
 
             do
             {
-                local3.Current.ControlInstanceResource(schd, setting);
+                enumerator.Current.ControlInstanceResource(schd, setting);
             }
-            while (local3.MoveNext());
+            while (enumerator.MoveNext());
         }
 
         public override void ClearInstanceResource()
         {
             this.OnClearInstanceResource();
-            List<EffectElement>.Enumerator local0 = this.PrivateEffectList.GetEnumerator();
-            if (!local0.MoveNext())
+            List<EffectElement>.Enumerator enumerator = this.PrivateEffectList.GetEnumerator();
+            if (!enumerator.MoveNext())
                 return;
 
             do
             {
-                local0.Current.ClearInstanceResource();
+                enumerator.Current.ClearInstanceResource();
             }
-            while (local0.MoveNext());
+            while (enumerator.MoveNext());
         }
 
         public virtual int Width
@@ -535,8 +535,8 @@ namespace melvimex
         {
             get
             {
-                long local0 = this.privateStartTime - this.OneFrameTime;
-                return this.Duration + local0;
+                long startLessOneFrame = this.privateStartTime - this.OneFrameTime;
+                return this.Duration + startLessOneFrame;
             }
 
             // Setting EndTime sets Duration from the distance to StartTime plus one frame. The
@@ -544,14 +544,14 @@ namespace melvimex
             // positive duration.
             set
             {
-                long local1 = this.privateStartTime;
-                long local2 = value - local1;
-                long local0;
-                if (local2 < 0L)
-                    local0 = local1 - value;
+                long start = this.privateStartTime;
+                long difference = value - start;
+                long distance;
+                if (difference < 0L)
+                    distance = start - value;
                 else
-                    local0 = local2;
-                this.Duration = this.OneFrameTime + local0;
+                    distance = difference;
+                this.Duration = this.OneFrameTime + distance;
             }
         }
 
@@ -608,8 +608,8 @@ namespace melvimex
         {
             get
             {
-                long local1 = 1L - this.InPoint;
-                return this.OutPoint + local1;
+                long oneMinusInPoint = 1L - this.InPoint;
+                return this.OutPoint + oneMinusInPoint;
             }
         }
 
@@ -640,8 +640,8 @@ namespace melvimex
                 // set just before it.
                 this.StartTime = this.InPoint;
                 this.EndTime = this.OutPoint;
-                long local1 = this.EndTime - this.StartTime;
-                this.Duration = this.OneFrameTime + local1;
+                long span = this.EndTime - this.StartTime;
+                this.Duration = this.OneFrameTime + span;
             }
         }
 
@@ -653,11 +653,11 @@ namespace melvimex
         {
             if (@in < this.StartTime)
                 @in = this.StartTime;
-            long local1 = this.OneFrameTime / 2L;
-            if (@in > this.OutPoint - local1)
+            long halfFrameTime = this.OneFrameTime / 2L;
+            if (@in > this.OutPoint - halfFrameTime)
             {
-                long local0 = this.OneFrameTime / 2L;
-                @in = this.OutPoint - local0;
+                long halfFrame = this.OneFrameTime / 2L;
+                @in = this.OutPoint - halfFrame;
             }
             this.privateInPoint = (long)(this.srcSpeed * (double)@in);
         }
@@ -669,11 +669,11 @@ namespace melvimex
         {
             if (@out > this.EndTime)
                 @out = this.EndTime;
-            long local1 = this.OneFrameTime / 2L;
-            if (this.InPoint + local1 > @out)
+            long halfFrameTime = this.OneFrameTime / 2L;
+            if (this.InPoint + halfFrameTime > @out)
             {
-                long local0 = this.OneFrameTime / 2L;
-                @out = this.InPoint + local0;
+                long halfFrame = this.OneFrameTime / 2L;
+                @out = this.InPoint + halfFrame;
             }
             this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
         }
@@ -744,12 +744,12 @@ namespace melvimex
             set
             {
                 this.privateDuration = value;
-                long local0;
+                long frameCount;
                 if ((double)this.OneFrameTime != 0.0)
-                    local0 = value / this.OneFrameTime;
+                    frameCount = value / this.OneFrameTime;
                 else
-                    local0 = 0L;
-                this.privateFrameCount = local0;
+                    frameCount = 0L;
+                this.privateFrameCount = frameCount;
             }
         }
 
@@ -840,12 +840,12 @@ namespace melvimex
         /// </summary>
         public long fixTime(long time)
         {
-            long local0;
+            long frames;
             if ((double)this.OneFrameTime != 0.0)
-                local0 = time / this.OneFrameTime;
+                frames = time / this.OneFrameTime;
             else
-                local0 = 0L;
-            return this.OneFrameTime * local0;
+                frames = 0L;
+            return this.OneFrameTime * frames;
         }
 
         /// <summary>
@@ -1261,16 +1261,16 @@ namespace melvimex
         /// </summary>
         protected long getPlayStartTime(DrawSchedule schd)
         {
-            long local0;
+            long playStart;
             if (!schd.isParentPlayTime)
-                local0 = schd.renderTime - schd.timeToInPoint;
+                playStart = schd.renderTime - schd.timeToInPoint;
             else
-                local0 = schd.renderTime;
-            if (local0 < this.StartTime)
-                local0 = this.StartTime;
-            if (local0 > this.EndTime)
-                local0 = this.EndTime;
-            return local0;
+                playStart = schd.renderTime;
+            if (playStart < this.StartTime)
+                playStart = this.StartTime;
+            if (playStart > this.EndTime)
+                playStart = this.EndTime;
+            return playStart;
         }
 
         protected void writeEffectList(ProjectWriter writer)
