@@ -858,21 +858,21 @@ namespace melvimex
         {
             if (reader.Name != "EffectList" || reader.NodeType != XmlNodeType.Element)
                 Debug.Assert(false);
-            List<EffectElement> local0 = new List<EffectElement>();
+            List<EffectElement> effects = new List<EffectElement>();
             if (!reader.IsEmptyElement)
             {
-                int local7 = reader.Depth;
+                int listDepth = reader.Depth;
                 if (reader.Read())
                 {
                     do
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            string local1 = reader.GetAttribute("CharCode");
-                            List<IParam> local2 = null;
-                            Dictionary<string, string> local3 = null;
-                            int local4 = reader.Depth;
-                            string local5 = reader.Name;
+                            string charCode = reader.GetAttribute("CharCode");
+                            List<IParam> paramList = null;
+                            Dictionary<string, string> optionalData = null;
+                            int effectDepth = reader.Depth;
+                            string effectName = reader.Name;
                             // Reads the ParamList and Optional children of this effect node and
                             // stops at its own end tag, so a later sibling is never read as part
                             // of it.
@@ -883,35 +883,35 @@ namespace melvimex
                                     if (reader.NodeType == XmlNodeType.Element)
                                     {
                                         if (reader.Name == "ParamList")
-                                            local2 = Element.loadParameterList(reader);
+                                            paramList = Element.loadParameterList(reader);
                                         else if (reader.Name == "Optional")
-                                            local3 = Element.loadOptionalData(reader);
+                                            optionalData = Element.loadOptionalData(reader);
                                     }
-                                    else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == local5 && reader.Depth == local4)
+                                    else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == effectName && reader.Depth == effectDepth)
                                         break;
                                 }
-                                while (reader.Depth > local4 && reader.Read());
+                                while (reader.Depth > effectDepth && reader.Read());
                             }
-                            if (local1 != null)
+                            if (charCode != null)
                             {
-                                EffectElement local6 = Engine.CreateEffectElement(local1);
-                                if (local6 != null)
+                                EffectElement effect = Engine.CreateEffectElement(charCode);
+                                if (effect != null)
                                 {
-                                    if (local2 != null)
-                                        local6.setParameter(local2);
-                                    if (local3 != null)
-                                        local6.setOptionalData(local3);
-                                    local0.Add(local6);
+                                    if (paramList != null)
+                                        effect.setParameter(paramList);
+                                    if (optionalData != null)
+                                        effect.setOptionalData(optionalData);
+                                    effects.Add(effect);
                                 }
                             }
                         }
-                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "EffectList" && reader.Depth == local7)
+                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "EffectList" && reader.Depth == listDepth)
                             break;
                     }
-                    while (reader.Depth > local7 && reader.Read());
+                    while (reader.Depth > listDepth && reader.Read());
                 }
             }
-            return local0;
+            return effects;
         }
 
         /// <summary>
@@ -921,17 +921,17 @@ namespace melvimex
         public virtual void setEffect(List<EffectElement> input_effects)
         {
             this.PrivateEffectList.Clear();
-            EffectElement local0;
-            List<EffectElement>.Enumerator local1 = input_effects.GetEnumerator();
-            if (!local1.MoveNext())
+            EffectElement effect;
+            List<EffectElement>.Enumerator enumerator = input_effects.GetEnumerator();
+            if (!enumerator.MoveNext())
                 return;
 
             do
             {
-                local0 = local1.Current;
-                this.AddEffect(local0);
+                effect = enumerator.Current;
+                this.AddEffect(effect);
             }
-            while (local1.MoveNext());
+            while (enumerator.MoveNext());
         }
 
         /// <summary>
@@ -944,16 +944,16 @@ namespace melvimex
         {
             if (reader.Name != "LayerTransform" || reader.NodeType != XmlNodeType.Element)
                 Debug.Assert(false);
-            TransformParam local1 = new TransformParam();
+            TransformParam transformParam = new TransformParam();
             if (!reader.IsEmptyElement)
             {
-                string local2 = reader.GetAttribute("BaselineWidth");
-                if (null != local2)
-                    local1.baselineWidth = double.Parse(local2, CultureInfo.InvariantCulture);
-                string local3 = reader.GetAttribute("BaselineHeight");
-                if (null != local3)
-                    local1.baselineHeight = double.Parse(local3, CultureInfo.InvariantCulture);
-                int local4 = reader.Depth;
+                string baselineWidth = reader.GetAttribute("BaselineWidth");
+                if (null != baselineWidth)
+                    transformParam.baselineWidth = double.Parse(baselineWidth, CultureInfo.InvariantCulture);
+                string baselineHeight = reader.GetAttribute("BaselineHeight");
+                if (null != baselineHeight)
+                    transformParam.baselineHeight = double.Parse(baselineHeight, CultureInfo.InvariantCulture);
+                int depth = reader.Depth;
                 if (reader.Read())
                 {
                     do
@@ -962,40 +962,40 @@ namespace melvimex
                         {
                             if (reader.Name == "ParamDouble")
                             {
-                                IParam local5 = ParameterListLoad.ParameterListLoad_Element(reader);
-                                if (local5 != null)
+                                IParam doubleParam = ParameterListLoad.ParameterListLoad_Element(reader);
+                                if (doubleParam != null)
                                 {
-                                    if (!(local5.CharCode == "Rotate") && !(local5.Name == "Rotate"))
+                                    if (!(doubleParam.CharCode == "Rotate") && !(doubleParam.Name == "Rotate"))
                                     {
-                                        if (local5.CharCode == "Scale" || local5.Name == "Scale")
-                                            local1.scale = (ParamDouble)local5;
+                                        if (doubleParam.CharCode == "Scale" || doubleParam.Name == "Scale")
+                                            transformParam.scale = (ParamDouble)doubleParam;
                                     }
                                     else
-                                        local1.rotate = (ParamDouble)local5;
+                                        transformParam.rotate = (ParamDouble)doubleParam;
                                 }
                             }
                             else if (reader.Name == "ParamVector2")
                             {
-                                IParam local6 = ParameterListLoad.ParameterListLoad_Element(reader);
-                                if (local6 != null)
+                                IParam vectorParam = ParameterListLoad.ParameterListLoad_Element(reader);
+                                if (vectorParam != null)
                                 {
-                                    if (!(local6.CharCode == "Translate") && !(local6.Name == "Translate"))
+                                    if (!(vectorParam.CharCode == "Translate") && !(vectorParam.Name == "Translate"))
                                     {
-                                        if (local6.CharCode == "AnchorPoint" || local6.Name == "AnchorPoint")
-                                            local1.anchorPoint = (ParamVector2)local6;
+                                        if (vectorParam.CharCode == "AnchorPoint" || vectorParam.Name == "AnchorPoint")
+                                            transformParam.anchorPoint = (ParamVector2)vectorParam;
                                     }
                                     else
-                                        local1.translate = (ParamVector2)local6;
+                                        transformParam.translate = (ParamVector2)vectorParam;
                                 }
                             }
                         }
-                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "LayerTransform" && reader.Depth == local4)
+                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "LayerTransform" && reader.Depth == depth)
                             break;
                     }
-                    while (reader.Depth > local4 && reader.Read());
+                    while (reader.Depth > depth && reader.Read());
                 }
             }
-            return local1;
+            return transformParam;
         }
 
         public virtual void setTransform(TransformParam transform)
@@ -1019,39 +1019,39 @@ namespace melvimex
             if (this.Width == 0 || this.Height == 0)
                 return;
             this.isInitLayerTransform = true;
-            double local2 = this.transform.baselineHeight / (double)this.Height;
-            if ((double)this.Width * local2 > this.transform.baselineWidth)
-                local2 = this.transform.baselineWidth / (double)this.Width;
-            bool local3 = false;
-            bool local4 = false;
-            bool local5 = false;
+            double fitScale = this.transform.baselineHeight / (double)this.Height;
+            if ((double)this.Width * fitScale > this.transform.baselineWidth)
+                fitScale = this.transform.baselineWidth / (double)this.Width;
+            bool resetScale = false;
+            bool resetTranslate = false;
+            bool resetRotate = false;
             if (designated_param != null)
             {
                 if (designated_param.CompareTo(TransformParam.CharCodeScale) == 0)
-                    local3 = true;
+                    resetScale = true;
                 else if (designated_param.CompareTo(TransformParam.CharCodeTranslate) == 0)
-                    local4 = true;
+                    resetTranslate = true;
                 else if (designated_param.CompareTo(TransformParam.CharCodeRotate) == 0)
-                    local5 = true;
+                    resetRotate = true;
             }
-            if (false == local3 && false == local4 && false == local5)
+            if (false == resetScale && false == resetTranslate && false == resetRotate)
             {
-                local5 = true;
-                local4 = true;
-                local3 = true;
+                resetRotate = true;
+                resetTranslate = true;
+                resetScale = true;
             }
             this.transform.anchorPoint.ValueNotAnimated = new Vector2((float)((double)this.Width * 0.5), (float)((double)this.Height * 0.5));
-            if (local3)
-                this.transform.scale.ValueNotAnimated = local2;
-            double local6 = this.transform.anchorPoint.ValueNotAnimated.x;
-            double local7 = this.transform.baselineWidth * 0.5;
-            double local8 = local7 - (double)this.Width * 0.5 + local6;
-            double local9 = this.transform.anchorPoint.ValueNotAnimated.y;
-            double local10 = this.transform.baselineHeight * 0.5;
-            double local11 = local10 - (double)this.Height * 0.5 + local9;
-            if (local4)
-                this.transform.translate.ValueNotAnimated = new Vector2((float)local8, (float)local11);
-            if (!local5)
+            if (resetScale)
+                this.transform.scale.ValueNotAnimated = fitScale;
+            double anchorX = this.transform.anchorPoint.ValueNotAnimated.x;
+            double halfBaselineWidth = this.transform.baselineWidth * 0.5;
+            double translateX = halfBaselineWidth - (double)this.Width * 0.5 + anchorX;
+            double anchorY = this.transform.anchorPoint.ValueNotAnimated.y;
+            double halfBaselineHeight = this.transform.baselineHeight * 0.5;
+            double translateY = halfBaselineHeight - (double)this.Height * 0.5 + anchorY;
+            if (resetTranslate)
+                this.transform.translate.ValueNotAnimated = new Vector2((float)translateX, (float)translateY);
+            if (!resetRotate)
                 return;
             this.transform.rotate.ValueNotAnimated = 0.0;
         }
@@ -1071,17 +1071,17 @@ namespace melvimex
         {
             if (this.isInitLayerTransform)
             {
-                TransformParam local0 = this.transform;
-                double local1 = baseline_height / local0.baselineHeight;
-                this.transform.scale.ValueNotAnimated = local0.scale.ValueNotAnimated * local1;
-                this.transform.translate.ValueNotAnimated.x = (float)((double)this.transform.translate.ValueNotAnimated.x * local1);
-                this.transform.translate.ValueNotAnimated.y = (float)((double)this.transform.translate.ValueNotAnimated.y * local1);
-                Vector2 local2 = this.transform.translate.ValueNotAnimated;
-                local2.x = (float)((double)(float)((baseline_width - this.transform.baselineWidth * local1) * 0.5) + (double)local2.x);
-                this.transform.scale.MultiplyKeyframeValue(local1);
-                float local3 = (float)local1;
-                this.transform.translate.MultiplyKeyframeValue(new Vector2(local3, local3));
-                this.transform.translate.ShiftKeyframeValue(new Vector2((float)((baseline_width - this.transform.baselineWidth * local1) * 0.5), 0.0f));
+                TransformParam current = this.transform;
+                double ratio = baseline_height / current.baselineHeight;
+                this.transform.scale.ValueNotAnimated = current.scale.ValueNotAnimated * ratio;
+                this.transform.translate.ValueNotAnimated.x = (float)((double)this.transform.translate.ValueNotAnimated.x * ratio);
+                this.transform.translate.ValueNotAnimated.y = (float)((double)this.transform.translate.ValueNotAnimated.y * ratio);
+                Vector2 translate = this.transform.translate.ValueNotAnimated;
+                translate.x = (float)((double)(float)((baseline_width - this.transform.baselineWidth * ratio) * 0.5) + (double)translate.x);
+                this.transform.scale.MultiplyKeyframeValue(ratio);
+                float floatRatio = (float)ratio;
+                this.transform.translate.MultiplyKeyframeValue(new Vector2(floatRatio, floatRatio));
+                this.transform.translate.ShiftKeyframeValue(new Vector2((float)((baseline_width - this.transform.baselineWidth * ratio) * 0.5), 0.0f));
             }
             else
                 this.initLayerTransform(baseline_width, baseline_height, (string)null);
@@ -1095,22 +1095,22 @@ namespace melvimex
         /// </summary>
         public Matrix44 getLayerTransform(long time)
         {
-            Vector2 local0 = this.transform.anchorPoint.GetValue(time);
-            float local1 = (float)this.transform.scale.GetValue(time);
-            Vector2 local2 = this.transform.translate.GetValue(time);
-            float local3 = (float)this.transform.rotate.GetValue(time);
-            Vector2 local4 = new Vector2((float)((double)local2.x - (double)local0.x), (float)((double)local2.y - (double)local0.y));
-            Matrix44 local5 = new Matrix44();
-            local5.SetTransform2D(local0, new Vector2(local1, local1), local3, local4);
-            return local5;
+            Vector2 anchor = this.transform.anchorPoint.GetValue(time);
+            float scale = (float)this.transform.scale.GetValue(time);
+            Vector2 translate = this.transform.translate.GetValue(time);
+            float angle = (float)this.transform.rotate.GetValue(time);
+            Vector2 offset = new Vector2((float)((double)translate.x - (double)anchor.x), (float)((double)translate.y - (double)anchor.y));
+            Matrix44 matrix = new Matrix44();
+            matrix.SetTransform2D(anchor, new Vector2(scale, scale), angle, offset);
+            return matrix;
         }
 
         public void layerTransformAnimationCheckIsVisible([MarshalAs(UnmanagedType.U1)] bool is_visible)
         {
-            IParam local0 = this.findParam("Transform");
-            if (local0 == null)
+            IParam transformSwitch = this.findParam("Transform");
+            if (transformSwitch == null)
                 return;
-            local0.Visible = is_visible;
+            transformSwitch.Visible = is_visible;
         }
 
         public bool layerTransformIsAnimated
@@ -1118,9 +1118,9 @@ namespace melvimex
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                IParam local0 = this.findParam("Transform");
-                if (local0 != null)
-                    return local0.Animated;
+                IParam transformSwitch = this.findParam("Transform");
+                if (transformSwitch != null)
+                    return transformSwitch.Animated;
                 else
                     return false;
             }
@@ -1131,12 +1131,12 @@ namespace melvimex
             if (this.SubElementList.Count <= 0)
                 return;
             writer.beginNode(SourceElement.SubElementListName);
-            SubElement local0;
-            List<SubElement>.Enumerator local1 = this.SubElementList.GetEnumerator();
-            while (local1.MoveNext())
+            SubElement subElement;
+            List<SubElement>.Enumerator enumerator = this.SubElementList.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                local0 = local1.Current;
-                local0.save(writer);
+                subElement = enumerator.Current;
+                subElement.save(writer);
             }
             writer.endNode();
         }
@@ -1145,33 +1145,33 @@ namespace melvimex
         {
             if (reader.Name != SourceElement.SubElementListName || reader.NodeType != XmlNodeType.Element)
                 Debug.Assert(false);
-            List<SubElement> local0 = new List<SubElement>();
+            List<SubElement> subElements = new List<SubElement>();
             if (!reader.IsEmptyElement)
             {
-                int local2 = reader.Depth;
+                int depth = reader.Depth;
                 if (reader.Read())
                 {
                     do
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            SubElement local1 = (SubElement)null;
+                            SubElement subElement = (SubElement)null;
                             if (reader.Name == TextTemplateSetting.MyName)
-                                local1 = (SubElement)TextTemplateSetting.load(reader);
+                                subElement = (SubElement)TextTemplateSetting.load(reader);
                             else if (reader.Name == TextPropertySetting.MyName)
-                                local1 = (SubElement)TextPropertySetting.load(reader);
+                                subElement = (SubElement)TextPropertySetting.load(reader);
                             else if (reader.Name == TextDropShadowSetting.MyName)
-                                local1 = (SubElement)TextDropShadowSetting.load(reader);
-                            if (local1 != null)
-                                local0.Add(local1);
+                                subElement = (SubElement)TextDropShadowSetting.load(reader);
+                            if (subElement != null)
+                                subElements.Add(subElement);
                         }
-                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == SourceElement.SubElementListName && reader.Depth == local2)
+                        else if (reader.NodeType == XmlNodeType.EndElement && reader.Name == SourceElement.SubElementListName && reader.Depth == depth)
                             break;
                     }
-                    while (reader.Depth > local2 && reader.Read());
+                    while (reader.Depth > depth && reader.Read());
                 }
             }
-            return local0;
+            return subElements;
         }
 
         /// <summary>
@@ -1183,27 +1183,27 @@ namespace melvimex
         {
             if (input_subElements == null)
                 return;
-            int local0 = 0;
+            int index = 0;
             if (0 >= this.SubElementList.Count)
                 return;
             do
             {
-                SubElement local2 = this.SubElementList[local0];
-                SubElement local6;
-                List<SubElement>.Enumerator local1 = input_subElements.GetEnumerator();
-                if (local1.MoveNext())
+                SubElement existing = this.SubElementList[index];
+                SubElement input;
+                List<SubElement>.Enumerator enumerator = input_subElements.GetEnumerator();
+                if (enumerator.MoveNext())
                 {
                     do
                     {
-                        local6 = local1.Current;
-                        if (local2.Info.Name.CompareTo(local6.Info.Name) == 0 && local2.GetType().Equals(local6.GetType()))
-                            this.SubElementList[local0] = local6;
+                        input = enumerator.Current;
+                        if (existing.Info.Name.CompareTo(input.Info.Name) == 0 && existing.GetType().Equals(input.GetType()))
+                            this.SubElementList[index] = input;
                     }
-                    while (local1.MoveNext());
+                    while (enumerator.MoveNext());
                 }
-                local0 = local0 + 1;
+                index = index + 1;
             }
-            while (local0 < this.SubElementList.Count);
+            while (index < this.SubElementList.Count);
         }
 
         public MixElement Parent
@@ -1278,12 +1278,12 @@ namespace melvimex
             if (this.PrivateEffectList.Count <= 0)
                 return;
             writer.beginNode("EffectList");
-            EffectElement local0;
-            List<EffectElement>.Enumerator local1 = this.PrivateEffectList.GetEnumerator();
-            while (local1.MoveNext())
+            EffectElement effect;
+            List<EffectElement>.Enumerator enumerator = this.PrivateEffectList.GetEnumerator();
+            while (enumerator.MoveNext())
             {
-                local0 = local1.Current;
-                local0.save(writer);
+                effect = enumerator.Current;
+                effect.save(writer);
             }
             writer.endNode();
         }
