@@ -579,8 +579,7 @@ namespace melvimex
             {
                 if (this.srcSpeed != 1.0 && this.srcSpeed > 0.0)
                 {
-                    double local0 = (double)this.privateInPoint;
-                    return (long)(local0 / this.srcSpeed);
+                    return (long)(this.privateInPoint / this.srcSpeed);
                 }
                 else
                     return this.privateInPoint;
@@ -593,8 +592,7 @@ namespace melvimex
             {
                 if (this.srcSpeed != 1.0 && this.srcSpeed > 0.0)
                 {
-                    double local0 = (double)this.privateOutPoint;
-                    return (long)(local0 / this.srcSpeed);
+                    return (long)(this.privateOutPoint / this.srcSpeed);
                 }
                 else
                     return this.privateOutPoint;
