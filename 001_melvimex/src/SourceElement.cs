@@ -81,7 +81,7 @@ namespace melvimex
                     do
                     {
                         root = element;
-                        next = (MixElement)root.parentElement;
+                        next = root.parentElement;
                         element = next;
                     }
                     while (next != null);
@@ -100,7 +100,7 @@ namespace melvimex
             List<EffectElement> effectList = this.PrivateEffectList;
             if (effectList != null)
             {
-                IDisposable disposableEffects = (object)effectList as IDisposable;
+                IDisposable disposableEffects = effectList as IDisposable;
                 if (disposableEffects != null)
                     disposableEffects.Dispose();
                 this.PrivateEffectList = null;
@@ -108,7 +108,7 @@ namespace melvimex
             List<SubElement> subElements = this.SubElementList;
             if (subElements != null)
             {
-                IDisposable disposableSubElements = (object)subElements as IDisposable;
+                IDisposable disposableSubElements = subElements as IDisposable;
                 if (disposableSubElements != null)
                     disposableSubElements.Dispose();
                 this.SubElementList = null;
@@ -186,7 +186,7 @@ namespace melvimex
                 this.enter();
                 this.PrivateEffectList.Add(peffect);
                 Debug.Assert(this.PrivateEffectList.Contains(peffect));
-                ((Element)peffect).SourceElement = (SourceElement)this;
+                peffect.SourceElement = this;
             }
             finally
             {
@@ -205,7 +205,7 @@ namespace melvimex
             {
                 this.enter();
                 this.PrivateEffectList.Remove(peffect);
-                ((Element)peffect).SourceElement = (SourceElement)null;
+                peffect.SourceElement = null;
             }
             finally
             {
@@ -240,9 +240,9 @@ namespace melvimex
             {
                 List<EffectElement> effectList = this.PrivateEffectList;
                 if (effectList != null)
-                    return (IList<EffectElement>)effectList;
+                    return effectList;
                 else
-                    return (IList<EffectElement>)null;
+                    return null;
             }
         }
 
@@ -620,17 +620,17 @@ namespace melvimex
         {
             if (this.isMovieSource)
             {
-                this.privateInPoint = (long)(this.srcSpeed * (double)@in);
+                this.privateInPoint = (long)(this.srcSpeed * @in);
                 if (@out > this.EndTime)
                     @out = this.EndTime;
-                this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
+                this.privateOutPoint = (long)(this.srcSpeed * @out);
                 if (this.privateOutPoint < this.OneFrameTime / 2L + this.privateInPoint)
                     this.privateOutPoint = this.OneFrameTime / 2L + this.privateInPoint;
             }
             else
             {
-                this.privateInPoint = (long)(this.srcSpeed * (double)@in);
-                this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
+                this.privateInPoint = (long)(this.srcSpeed * @in);
+                this.privateOutPoint = (long)(this.srcSpeed * @out);
                 if (this.privateOutPoint < this.OneFrameTime / 2L + this.privateInPoint)
                     this.privateOutPoint = this.OneFrameTime / 2L + this.privateInPoint;
                 // StartTime and EndTime are read back through the srcSpeed-divided getters, so
@@ -657,7 +657,7 @@ namespace melvimex
                 long halfFrame = this.OneFrameTime / 2L;
                 @in = this.OutPoint - halfFrame;
             }
-            this.privateInPoint = (long)(this.srcSpeed * (double)@in);
+            this.privateInPoint = (long)(this.srcSpeed * @in);
         }
 
         /// <summary>
@@ -673,7 +673,7 @@ namespace melvimex
                 long halfFrame = this.OneFrameTime / 2L;
                 @out = this.InPoint + halfFrame;
             }
-            this.privateOutPoint = (long)(this.srcSpeed * (double)@out);
+            this.privateOutPoint = (long)(this.srcSpeed * @out);
         }
 
         /// <summary>
@@ -718,7 +718,7 @@ namespace melvimex
                     do
                     {
                         root = element;
-                        next = (MixElement)root.parentElement;
+                        next = root.parentElement;
                         element = next;
                     }
                     while (null != next);
@@ -743,7 +743,7 @@ namespace melvimex
             {
                 this.privateDuration = value;
                 long frameCount;
-                if ((double)this.OneFrameTime != 0.0)
+                if (this.OneFrameTime != 0.0)
                     frameCount = value / this.OneFrameTime;
                 else
                     frameCount = 0L;
@@ -797,8 +797,8 @@ namespace melvimex
             set
             {
                 this.privateOneFrameTime = value;
-                if ((double)value != 0.0)
-                    this.privateFrameRate = 1.0E+09 / (double)value;
+                if (value != 0.0)
+                    this.privateFrameRate = 1.0E+09 / value;
                 else
                     this.privateFrameRate = 0.0;
             }
@@ -826,7 +826,7 @@ namespace melvimex
 
         public long Time2Frame(long time)
         {
-            if ((double)this.OneFrameTime != 0.0)
+            if (this.OneFrameTime != 0.0)
                 return time / this.OneFrameTime;
             else
                 return 0L;
@@ -839,7 +839,7 @@ namespace melvimex
         public long fixTime(long time)
         {
             long frames;
-            if ((double)this.OneFrameTime != 0.0)
+            if (this.OneFrameTime != 0.0)
                 frames = time / this.OneFrameTime;
             else
                 frames = 0L;
@@ -1017,9 +1017,9 @@ namespace melvimex
             if (this.Width == 0 || this.Height == 0)
                 return;
             this.isInitLayerTransform = true;
-            double fitScale = this.transform.baselineHeight / (double)this.Height;
-            if ((double)this.Width * fitScale > this.transform.baselineWidth)
-                fitScale = this.transform.baselineWidth / (double)this.Width;
+            double fitScale = this.transform.baselineHeight / this.Height;
+            if (this.Width * fitScale > this.transform.baselineWidth)
+                fitScale = this.transform.baselineWidth / this.Width;
             bool resetScale = false;
             bool resetTranslate = false;
             bool resetRotate = false;
@@ -1038,15 +1038,15 @@ namespace melvimex
                 resetTranslate = true;
                 resetScale = true;
             }
-            this.transform.anchorPoint.ValueNotAnimated = new Vector2((float)((double)this.Width * 0.5), (float)((double)this.Height * 0.5));
+            this.transform.anchorPoint.ValueNotAnimated = new Vector2((float)(this.Width * 0.5), (float)(this.Height * 0.5));
             if (resetScale)
                 this.transform.scale.ValueNotAnimated = fitScale;
             double anchorX = this.transform.anchorPoint.ValueNotAnimated.x;
             double halfBaselineWidth = this.transform.baselineWidth * 0.5;
-            double translateX = halfBaselineWidth - (double)this.Width * 0.5 + anchorX;
+            double translateX = halfBaselineWidth - this.Width * 0.5 + anchorX;
             double anchorY = this.transform.anchorPoint.ValueNotAnimated.y;
             double halfBaselineHeight = this.transform.baselineHeight * 0.5;
-            double translateY = halfBaselineHeight - (double)this.Height * 0.5 + anchorY;
+            double translateY = halfBaselineHeight - this.Height * 0.5 + anchorY;
             if (resetTranslate)
                 this.transform.translate.ValueNotAnimated = new Vector2((float)translateX, (float)translateY);
             if (!resetRotate)
@@ -1056,7 +1056,7 @@ namespace melvimex
 
         public void initLayerTransform(double baseline_width, double baseline_height)
         {
-            this.initLayerTransform(baseline_width, baseline_height, (string)null);
+            this.initLayerTransform(baseline_width, baseline_height, null);
         }
 
         /// <summary>
@@ -1072,8 +1072,8 @@ namespace melvimex
                 TransformParam current = this.transform;
                 double ratio = baseline_height / current.baselineHeight;
                 this.transform.scale.ValueNotAnimated = current.scale.ValueNotAnimated * ratio;
-                this.transform.translate.ValueNotAnimated.x = (float)((double)this.transform.translate.ValueNotAnimated.x * ratio);
-                this.transform.translate.ValueNotAnimated.y = (float)((double)this.transform.translate.ValueNotAnimated.y * ratio);
+                this.transform.translate.ValueNotAnimated.x = (float)(this.transform.translate.ValueNotAnimated.x * ratio);
+                this.transform.translate.ValueNotAnimated.y = (float)(this.transform.translate.ValueNotAnimated.y * ratio);
                 Vector2 translate = this.transform.translate.ValueNotAnimated;
                 translate.x = (float)((double)(float)((baseline_width - this.transform.baselineWidth * ratio) * 0.5) + (double)translate.x);
                 this.transform.scale.MultiplyKeyframeValue(ratio);
@@ -1082,7 +1082,7 @@ namespace melvimex
                 this.transform.translate.ShiftKeyframeValue(new Vector2((float)((baseline_width - this.transform.baselineWidth * ratio) * 0.5), 0.0f));
             }
             else
-                this.initLayerTransform(baseline_width, baseline_height, (string)null);
+                this.initLayerTransform(baseline_width, baseline_height, null);
             this.transform.baselineWidth = baseline_width;
             this.transform.baselineHeight = baseline_height;
         }
@@ -1153,13 +1153,13 @@ namespace melvimex
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            SubElement subElement = (SubElement)null;
+                            SubElement subElement = null;
                             if (reader.Name == TextTemplateSetting.MyName)
-                                subElement = (SubElement)TextTemplateSetting.load(reader);
+                                subElement = TextTemplateSetting.load(reader);
                             else if (reader.Name == TextPropertySetting.MyName)
-                                subElement = (SubElement)TextPropertySetting.load(reader);
+                                subElement = TextPropertySetting.load(reader);
                             else if (reader.Name == TextDropShadowSetting.MyName)
-                                subElement = (SubElement)TextDropShadowSetting.load(reader);
+                                subElement = TextDropShadowSetting.load(reader);
                             if (subElement != null)
                                 subElements.Add(subElement);
                         }
