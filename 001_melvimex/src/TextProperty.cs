@@ -63,7 +63,7 @@ namespace melvimex
             {
                 return false;
             }
-            if (!((System.Windows.TextAlignment)this.alignment).Equals((System.Windows.TextAlignment)that.alignment))
+            if (!this.alignment.Equals(that.alignment))
             {
                 return false;
             }
@@ -76,7 +76,7 @@ namespace melvimex
                 return false;
             }
             // Equals on double treats NaN as equal to NaN, unlike ==.
-            if(!((double)this.size).Equals(that.size))
+            if(!this.size.Equals(that.size))
             {
                 return false;
             }

@@ -122,8 +122,7 @@ namespace melvimex
             {
                 return false;
             }
-            // Casts to the enum, so viewMode must be non-null on both sides or this throws.
-            if (!((TemplateViewModeList)this.viewMode.mode).Equals(((TemplateViewModeList)that.viewMode.mode)))
+            if (!this.viewMode.mode.Equals(that.viewMode.mode))
             {
                 return false;
             }
