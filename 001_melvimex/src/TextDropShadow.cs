@@ -28,8 +28,7 @@ namespace melvimex {
 		public TextDropShadow()
 		{
 			isActivated = true;
-			Color tmp_color = Colors.Black;
-			color = tmp_color;
+			color = Colors.Black;
 			// Defaults: a black shadow at 315 degrees, fully opaque, 3 units deep with a 5 unit
 			// blur.
 			direction = 315;
