@@ -257,7 +257,7 @@ namespace melvimex {
 				}
 				else if( param_list[param_count].Name.CompareTo( TextSize) == 0)
 				{
-					ParamDouble profy = ( ParamDouble)param_list[param_count];
+					ParamDouble pd = ( ParamDouble)param_list[param_count];
 					double tp = set_setting.size;
 					if( tp > maxFontSize)
 					{
@@ -267,7 +267,7 @@ namespace melvimex {
 					{
 						tp = minFontSize;
 					}
-					profy.ValueNotAnimated = tp;
+					pd.ValueNotAnimated = tp;
 				}
 				else if( param_list[param_count].Name.CompareTo( TextFont) == 0)
 				{

@@ -69,7 +69,7 @@ namespace melvimex
                                 Image img = template.FindName("image") as Image;
                                 if (img != null)
                                 {
-                                    System.Reflection.Assembly ie = System.Reflection.Assembly.GetExecutingAssembly();
+                                    System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
                                     // The preview image shares the markup file's name. PNG is
                                     // tried first, then JPG; with neither present the image stays
                                     // unset.
