@@ -38,13 +38,13 @@ namespace melvimex
 
 
         /// <summary>
-        /// s is a byte count. Samples are widened to 32-bit ints, and the capacity is bufferSize /
+        /// size is a byte count. Samples are widened to 32-bit ints, and the capacity is bufferSize /
         /// 4 ints. Example: with capacity 4096, 4000 already buffered and 200 incoming, only 96 are
         /// stored and the rest are dropped.
         /// </summary>
-        private void AppendSamples( byte* h, int s )
+        private void AppendSamples( byte* data, int size )
         {
-            if( h != null )
+            if( data != null )
             {
                 try
                 {
@@ -57,32 +57,32 @@ namespace melvimex
                     ushort bitsPerSample = audioData->kStatus.BitsPerSample;
                     if( bitsPerSample == 8 )
                     {
-                        count = s;
+                        count = size;
                         offset = sampleCount;
                         capacity = bufferSize >> 2;
-                        if( offset + s >= capacity )
+                        if( offset + size >= capacity )
                             count = capacity - offset;
-                        Module1.ConvertSamples8( sampleBuffer + offset, (void*)h, count, false );
+                        Module1.ConvertSamples8( sampleBuffer + offset, (void*)data, count, false );
                         sampleCount += count;
                     }
                     else if( bitsPerSample == 16 )
                     {
-                        count = s / 2;
+                        count = size / 2;
                         offset = sampleCount;
                         capacity = bufferSize >> 2;
                         if( offset + count >= capacity )
                             count = capacity - offset;
-                        Module1.ConvertSamples16( sampleBuffer + offset, (void*)h, count, false );
+                        Module1.ConvertSamples16( sampleBuffer + offset, (void*)data, count, false );
                         sampleCount += count;
                     }
                     else if( bitsPerSample == 32 )
                     {
-                        count = s / 4;
+                        count = size / 4;
                         offset = sampleCount;
                         capacity = bufferSize >> 2;
                         if( offset + count >= capacity )
                             count = capacity - offset;
-                        Module1.CopySamples32( sampleBuffer + offset, (void*)h, count, false );
+                        Module1.CopySamples32( sampleBuffer + offset, (void*)data, count, false );
                         sampleCount += count;
                     }
                     else
@@ -103,25 +103,25 @@ namespace melvimex
         //-------
         // called from this thread
         //-------
-        private static void RenderThreadProc( object h )
+        private static void RenderThreadProc( object state )
         {
             // Holds the monitor except during each 1 ms sleep, so callers taking the lock run only
             // in those gaps. duration is rendered samples over the rate, e.g. 96000 at 48000 Hz
             // gives 2 seconds.
-            QTGrabAudioRenderer s = (QTGrabAudioRenderer)h;
+            QTGrabAudioRenderer renderer = (QTGrabAudioRenderer)state;
             double duration;
 			bool timedOut;
 
             long start = NanoClock.Now;
 
-            Monitor.Enter( s );
+            Monitor.Enter( renderer );
             timedOut = false;
-            if( s.getStatusOfRenderring() != 1 )
+            if( renderer.getStatusOfRenderring() != 1 )
             {
                 do
                 {
                     long elapsed = NanoClock.Now - start;
-                    duration = (double)s.pExtInfo->Duration / (uint)s.audioData->kStatus.SampleRate;
+                    duration = (double)renderer.pExtInfo->Duration / (uint)renderer.audioData->kStatus.SampleRate;
 
                     // timedOut is cleared after each sleep, so it only covers the current pass and
                     // only matters in NORMAL mode.
@@ -129,37 +129,37 @@ namespace melvimex
                         timedOut = true;
 
                     bool doPreview;
-					QT_AVRENDERMODE mode = s.renderMode;
+					QT_AVRENDERMODE mode = renderer.renderMode;
 
 					// VIDEOSYNC previews once video time plus one second reaches the audio end.
 					// FULLSPEED compares scheduledTime against that end in nanoseconds.
 					if( mode == QT_AVRENDERMODE.VIDEOSYNC )
-						doPreview = ( s.getVideoCurrentTime() + 1 ) >= s.startTime + duration;
+						doPreview = ( renderer.getVideoCurrentTime() + 1 ) >= renderer.startTime + duration;
 					else if( mode == QT_AVRENDERMODE.FULLSPEED )
-						doPreview = s.scheduledTime >= ( s.startTime + duration ) * 1000000000.0;
+						doPreview = renderer.scheduledTime >= ( renderer.startTime + duration ) * 1000000000.0;
 					else
 						doPreview = timedOut;
 
                     if( doPreview )
-                        s.PreviewOnMainThreadCallBack( s.pExtInfo );
+                        renderer.PreviewOnMainThreadCallBack( renderer.pExtInfo );
 
                     // A zero wait flag ends the thread without the final preview call below.
-                    if( s.pExtInfo->bwaitflag == 0 )
+                    if( renderer.pExtInfo->bwaitflag == 0 )
                     {
-                        Monitor.Exit( s );
+                        Monitor.Exit( renderer );
                         return;
                     }
 
-                    Monitor.Exit( s );
+                    Monitor.Exit( renderer );
                     Thread.Sleep( 1 );
-                    Monitor.Enter( s );
+                    Monitor.Enter( renderer );
                     timedOut = false;
                 }
-                while( s.getStatusOfRenderring() != 1 );
+                while( renderer.getStatusOfRenderring() != 1 );
             }
             // One last preview after termination is requested.
-            s.PreviewOnMainThreadCallBack( s.pExtInfo );
-            Monitor.Exit( s );
+            renderer.PreviewOnMainThreadCallBack( renderer.pExtInfo );
+            Monitor.Exit( renderer );
         }
         private void StartRenderThread()
         {
@@ -231,11 +231,11 @@ namespace melvimex
         private void ReleaseBuffers()
         {
             this.StopRenderThread();
-            int* int32 = this.sampleBuffer;
+            int* buffer = this.sampleBuffer;
 
-            if( int32 != null )
+            if( buffer != null )
             {
-                Module1.FreeBuffer( int32 );
+                Module1.FreeBuffer( buffer );
                 this.sampleBuffer = null;
             }
         }
@@ -283,17 +283,17 @@ namespace melvimex
 				@lock();
 
 				Module1.memcpy_s( @out, (uint)size, sampleBuffer, (uint)size );
-				int h = sampleCount - ( size >> 2 );
-                sampleCount = h;
+				int remaining = sampleCount - ( size >> 2 );
+                sampleCount = remaining;
 				// The samples left move to the front, so the next read goes on from them.
-				if ( h > 0 )
-					Buffer.MemoryCopy( sampleBuffer + ( size >> 2 ), sampleBuffer, (long)bufferSize, (long)h * 4 );
+				if ( remaining > 0 )
+					Buffer.MemoryCopy( sampleBuffer + ( size >> 2 ), sampleBuffer, (long)bufferSize, (long)remaining * 4 );
 
-                byte s = 0;
+                byte enough = 0;
 
 
-                s = (byte)( 0 > h ? 0 : 1 );
-				Debug.Assert( s != 0 );
+                enough = (byte)( 0 > remaining ? 0 : 1 );
+				Debug.Assert( enough != 0 );
 
 				// A request larger than the buffered count leaves the count at 0.
 				if ( sampleCount < 0 )
@@ -359,10 +359,10 @@ namespace melvimex
         //レンダリング状態を返す
         public int getStatusOfRenderring()
         {
-            int h = 1;
+            int status = 1;
 			if( this.terminateRequested == 0 )
-				h = 0;
-			return h;
+				status = 0;
+			return status;
 		}
 
 
@@ -422,15 +422,15 @@ namespace melvimex
         /// <summary>
         /// The true path stops the thread, frees the native blocks, then frees the sample buffer.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool h)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if(h)
+            if(disposing)
             {
                 StopRenderThread();
-                int* int32 = sampleBuffer;
-                if(int32 != null)
+                int* buffer = sampleBuffer;
+                if(buffer != null)
                 {
-                    Module1.FreeBuffer(int32);
+                    Module1.FreeBuffer(buffer);
                     sampleBuffer = null;
                 }
             }
