@@ -62,7 +62,7 @@ namespace melvimex
                         capacity = bufferSize >> 2;
                         if( offset + size >= capacity )
                             count = capacity - offset;
-                        Module1.ConvertSamples8( sampleBuffer + offset, (void*)data, count, false );
+                        Module1.ConvertSamples8( sampleBuffer + offset, data, count, false );
                         sampleCount += count;
                     }
                     else if( bitsPerSample == 16 )
@@ -72,7 +72,7 @@ namespace melvimex
                         capacity = bufferSize >> 2;
                         if( offset + count >= capacity )
                             count = capacity - offset;
-                        Module1.ConvertSamples16( sampleBuffer + offset, (void*)data, count, false );
+                        Module1.ConvertSamples16( sampleBuffer + offset, data, count, false );
                         sampleCount += count;
                     }
                     else if( bitsPerSample == 32 )
@@ -82,7 +82,7 @@ namespace melvimex
                         capacity = bufferSize >> 2;
                         if( offset + count >= capacity )
                             count = capacity - offset;
-                        Module1.CopySamples32( sampleBuffer + offset, (void*)data, count, false );
+                        Module1.CopySamples32( sampleBuffer + offset, data, count, false );
                         sampleCount += count;
                     }
                     else
@@ -325,10 +325,7 @@ namespace melvimex
         [return: MarshalAs(UnmanagedType.U1)]
         public bool isFirstSampleReceived()
         {
-            int s;
-            s = !this.firstSampleReceived ? 0 : 1;
-            bool h = ( s != 0 );
-            return h;
+            return this.firstSampleReceived;
         }
 
 
@@ -402,7 +399,7 @@ namespace melvimex
                 throw new CriticalError("QuickTime Audio rendering error." + "\ntimeScale = " + 0);
             else
             {
-                return (double)Module1.GetMovieTime ( this.movie, this.movieTime ) / (double)timeScale;
+                return (double)Module1.GetMovieTime ( this.movie, this.movieTime ) / timeScale;
             }
          }
 
