@@ -114,37 +114,37 @@ namespace melvimex
         /// </summary>
         private void videoRenderingThreadFunc(object obj)
         {
-            QTGrabVideoRenderer s = (QTGrabVideoRenderer)obj;
+            QTGrabVideoRenderer renderer = (QTGrabVideoRenderer)obj;
             Rect rect = new Rect();
-            rect.right = (short)s.mPxMapWidth;
-            rect.bottom = (short)s.mPxMapHeight;
+            rect.right = (short)renderer.mPxMapWidth;
+            rect.bottom = (short)renderer.mPxMapHeight;
 
             bool rendered = false;
             long renderedTime = 0;
 
-            s.@lock();
+            renderer.@lock();
             try
             {
-                Module1.SetGWorld(s.pOffscreenGWorld);
-                while (!s.isTimeToDie)
+                Module1.SetGWorld(renderer.pOffscreenGWorld);
+                while (!renderer.isTimeToDie)
                 {
-                    long time = s.scheduled_time_Graph;
+                    long time = renderer.scheduled_time_Graph;
                     if (!rendered || time != renderedTime)
                     {
-                        s.videoRenderingThreadFuncCore(&rect, time);
+                        renderer.videoRenderingThreadFuncCore(&rect, time);
                         rendered = true;
                         renderedTime = time;
-                        if (!s.bStreamPlay)
+                        if (!renderer.bStreamPlay)
                         { break; }
                     }
-                    s.unlock();
+                    renderer.unlock();
                     Thread.Sleep(1);
-                    s.@lock();
+                    renderer.@lock();
                 }
             }
             finally
             {
-                s.unlock();
+                renderer.unlock();
             }
         }
     }
