@@ -92,7 +92,7 @@ namespace melvimex
             setScheduledTime(scheduledTime_Graph);
 
             TimeRecord start;
-            start.value = (int)((double)timeScale * ((double)scheduledTime_Graph / 1000000000.0));
+            start.value = (int)(timeScale * (scheduledTime_Graph / 1000000000.0));
             start.scale = timeScale;
             start.@base = null;
 

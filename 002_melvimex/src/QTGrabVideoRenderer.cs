@@ -324,7 +324,7 @@ namespace melvimex
         /// </summary>
         public double getCurrentTime()
         {
-            return (double)(CurrentTime) / (double)timeScale;
+            return (double)(CurrentTime) / timeScale;
         }
         #endregion
 
@@ -356,7 +356,7 @@ namespace melvimex
         public void videoRenderingThreadFuncCore(Rect * p_rect, long request_renderTime)
         {
 // 指定された秒数からティック数を計算
-            int requestTime = (int)((double)timeScale * ((double)request_renderTime / 1000000000.0));
+            int requestTime = (int)(timeScale * (request_renderTime / 1000000000.0));
 // クリックタイムを指定秒へ動かす
 
                   CurrentTime = requestTime; // 現時間（ティック数）の更新
