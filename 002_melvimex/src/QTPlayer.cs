@@ -152,9 +152,7 @@ namespace melvimex
 
         public bool hasAudio()
         {
-            bool ret = (grabVideoRenderer != null) ? grabVideoRenderer.pQTGrabAudioRenderer != null : false;
-            
-            return ret;
+            return (grabVideoRenderer != null) ? grabVideoRenderer.pQTGrabAudioRenderer != null : false;
         }
 
         public int getAudioBufferedCount()
@@ -171,7 +169,7 @@ namespace melvimex
             QT_AVSYNCSTATE avSyncState = QT_AVSYNCSTATE.NO_PROBLEM;
             if (grabVideoRenderer.hasVideo() && (grabVideoRenderer.pQTGrabAudioRenderer != null))
             {
-                double vTime = (double)grabVideoRenderer.CurrentTime / (double)(grabVideoRenderer.timeScale);
+                double vTime = (double)grabVideoRenderer.CurrentTime / grabVideoRenderer.timeScale;
                 double aTime = grabVideoRenderer.pQTGrabAudioRenderer.getCurrentTime();
                 if (vTime >= aTime + 1)
                 { avSyncState = QT_AVSYNCSTATE.VIDEO_IS_TOO_ADVANCED; }
