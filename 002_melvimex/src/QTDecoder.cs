@@ -83,7 +83,7 @@ namespace melvimex
 
         public QTDecoder()
         {
-            bool flag = false;
+            bool succeeded = false;
             try
             {
                 Info.Name = "QTDecoder";
@@ -93,9 +93,9 @@ namespace melvimex
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                flag = true;
+                succeeded = true;
             }
-            finally { if (!flag) base.Dispose(true); }
+            finally { if (!succeeded) base.Dispose(true); }
         }
 
             private void __finalize()
@@ -146,10 +146,10 @@ namespace melvimex
 
         public sealed override void OnDraw(TargetTexture output, DrawSchedule info)
         {
-            byte notNull = (byte)(InstanceResourceState == ResourceState.Created ? 1 : 0);
+            byte isCreated = (byte)(InstanceResourceState == ResourceState.Created ? 1 : 0);
             // Drawing needs Created. In release builds, a call made earlier dereferences a null
             // player.
-            Debug.Assert(notNull != 0);
+            Debug.Assert(isCreated != 0);
 
             mPlayer.getImage(mTexture);
 
@@ -296,11 +296,11 @@ namespace melvimex
             mMediaInfo = null;
         }
 
-        protected sealed override void Dispose([MarshalAs(UnmanagedType.U1)]bool finalizing)
+        protected sealed override void Dispose([MarshalAs(UnmanagedType.U1)]bool disposing)
         {
             // The same finalize routine runs on both paths. Only the flag passed to the base
             // differs.
-            if (finalizing)
+            if (disposing)
             { try { _finalize(); } finally { base.Dispose(true); } }
             else
             { try { __finalize(); } finally { base.Dispose(false); } }
