@@ -100,8 +100,7 @@ namespace melvimex
 
             private void __finalize()
             {
-                var time = System.DateTime.Now;
-                System.Console.WriteLine("Finalize : QuickTime Decoder " + time.ToString());
+                System.Console.WriteLine("Finalize : QuickTime Decoder " + System.DateTime.Now.ToString());
                 OnClearInstanceResource();
             }
 
