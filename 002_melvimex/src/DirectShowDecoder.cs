@@ -216,8 +216,7 @@ namespace melvimex {
         /// </summary>
         private void CleanupInstance()
         {
-            DateTime now = DateTime.Now;
-            Debug.Print( "Finalize : DShow Decoder " + now.ToString() );
+            Debug.Print( "Finalize : DShow Decoder " + DateTime.Now.ToString() );
 
             OnClearInstanceResource();
         }
@@ -458,7 +457,7 @@ namespace melvimex {
                     // 0.000926. A zero height leaves 0 instead of dividing by zero.
                     float sizeY = 0;
                     if( player.Height != 0 )
-                        sizeY = (float)( 1 / (float)player.Height );
+                        sizeY = 1 / (float)player.Height;
 
                     param.PixelShaderConstant.Add( new Vector4( 0, sizeY, 0, 0 ) );
                 }
