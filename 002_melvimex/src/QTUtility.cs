@@ -42,18 +42,18 @@ namespace melvimex
         {
             // The UTF-16 copy lives only for the AssignString call and is freed right after it.
             System.IntPtr chars = System.Runtime.InteropServices.Marshal.StringToHGlobalUni(s);
-            char* h = (char*)chars.ToPointer();
-            Module1.AssignString(os, h);
-            System.IntPtr p = new System.IntPtr(h);
+            char* text = (char*)chars.ToPointer();
+            Module1.AssignString(os, text);
+            System.IntPtr p = new System.IntPtr(text);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
         }
         public static unsafe void convString2string(String s, NativeString* os)
         {
             // The string is converted with the system ANSI code page before it is assigned.
             System.IntPtr chars = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(s);
-            sbyte* h2 = (sbyte*)chars.ToPointer();
-            Module1.AssignString(os, h2);
-            System.IntPtr p = new System.IntPtr(h2);
+            sbyte* text = (sbyte*)chars.ToPointer();
+            Module1.AssignString(os, text);
+            System.IntPtr p = new System.IntPtr(text);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(p);
         }
         //-------------------------------------------------------------------------
