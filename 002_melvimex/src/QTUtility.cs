@@ -168,7 +168,7 @@ namespace melvimex
                     result = Module1.GetMediaResult();
 
                     if (result == 0)
-                        *outFPS = (double)timeScale * (double)sampleCount / duration;
+                        *outFPS = (double)timeScale * sampleCount / duration;
                 }
             }
             return result;
