@@ -201,7 +201,7 @@ namespace melvimex
         [return: MarshalAs(UnmanagedType.U1)]
         private unsafe bool ProbeByWic(string loadFile, int* width, int* height, bool* msg_of_animated) {
             FileStream fileStream = null;
-            bool flag = false;
+            bool succeeded = false;
             this.useWicDecoder = true;
             try {
                 try {
@@ -238,7 +238,7 @@ namespace melvimex
                         }
                         
                     }
-                    flag = true;
+                    succeeded = true;
                 }
                 catch (TooBigSizeException) {
                     throw;
@@ -252,7 +252,7 @@ namespace melvimex
                     fileStream.Dispose();
                 }
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace melvimex
         }
         
         public WICDecoder() {
-            bool flag = false;
+            bool succeeded = false;
             try {
                 Info.Name = "WICDecoder";
                 Info.Auth = "DravoNia inc.";
@@ -419,10 +419,10 @@ namespace melvimex
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
                 this.textures = new List<Texture>();
-                flag = true;
+                succeeded = true;
             }
             finally {
-                if (!flag) {
+                if (!succeeded) {
                     base.Dispose(true);
                 }
             }
@@ -478,14 +478,14 @@ namespace melvimex
         }
         
         public override void OnDraw(TargetTexture output, DrawSchedule info) {
-            byte b;
+            byte isCreated;
             if (this.InstanceResourceState == ResourceState.Created) {
-                b = 1;
+                isCreated = 1;
             }
             else {
-                b = 0;
+                isCreated = 0;
             }
-            Debug.Assert(b == 1);
+            Debug.Assert(isCreated == 1);
             if (this.textures.Count != 0) {
                 DrawArg drawArg = default(DrawArg);
                 drawArg.Vertex = this.vertex;
@@ -553,14 +553,14 @@ namespace melvimex
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool isResourceReady(DrawSchedule schd) {
             if (this.InstanceResourceState == ResourceState.Creating) {
-                byte b;
+                byte hasContext;
                 if (this.loadContext == null) {
-                    b = 0;
+                    hasContext = 0;
                 }
                 else {
-                    b = 1;
+                    hasContext = 1;
                 }
-                Debug.Assert(b == 1);
+                Debug.Assert(hasContext == 1);
                 if (this.loadContext.isLoading) {
                     if (!this.isPlayTime(schd) && !schd.isStartTrigger) {
                         return base.isResourceReady(schd);
