@@ -226,7 +226,7 @@ namespace melvimex
                                     if (pixelWidth > 2048 || pixelHeight > 2048) {
                                         throw new TooBigSizeException("above 2048 image");
                                     }
-                                    totalBytes += (long)pixelHeight * (long)pixelWidth * 4L;
+                                    totalBytes += (long)pixelHeight * pixelWidth * 4L;
                                 }
                                 // Marks animation only when all frames together take at most 16
                                 // MiB as 32-bit pixels; for example 4 frames of 1024 by 1024 take
@@ -349,8 +349,7 @@ namespace melvimex
                                     IntPtr buffer = Marshal.AllocHGlobal(new IntPtr((long)bufferSize));
                                     try
                                     {
-                                        Int32Rect empty = Int32Rect.Empty;
-                                        formatConvertedBitmap.CopyPixels(empty, buffer, (int)pixelCount << 2, pixelWidth << 2);
+                                        formatConvertedBitmap.CopyPixels(Int32Rect.Empty, buffer, (int)pixelCount << 2, pixelWidth << 2);
                                         // The texture is created from the buffer before FreeHGlobal,
                                         // and only when CopyPixels filled it.
                                         staticTexture = new StaticTexture(pixelWidth, pixelHeight, ColorFmt.A8R8G8B8, (void*)buffer, pixelHeight * pixelWidth << 2);
@@ -493,7 +492,7 @@ namespace melvimex
                 // Frames advance every 67,000,000 time units and wrap by frame count; for example,
                 // renderTime 200,000,000 with 3 frames gives 2. A negative time is folded back
                 // into range.
-                int index = (int)(info.renderTime / 67000000L % (long)this.textures.Count);
+                int index = (int)(info.renderTime / 67000000L % this.textures.Count);
                 if (index < 0) {
                     index = this.textures.Count + index;
                 }
@@ -578,8 +577,7 @@ namespace melvimex
                     List<Texture>.Enumerator enumerator = this.loadContext.textures.GetEnumerator();
                     if (enumerator.MoveNext()) {
                         do {
-                            Texture item = enumerator.Current;
-                            this.textures.Add(item);
+                            this.textures.Add(enumerator.Current);
                         }
                         while (enumerator.MoveNext());
                     }
