@@ -10,7 +10,7 @@ namespace melvimex
     {
         public XAMLDecoder()
         {
-            bool flag = false;
+            bool succeeded = false;
             try
             {
                 Info.Name = "XAMLDecoder";
@@ -31,11 +31,11 @@ namespace melvimex
                 SubElementList.Add(textDropShadowSetting);
                 // A new caption takes its template's text color on the first creation.
                 isUsedTextEffectTemplatesDefaultColor = true;
-                flag = true;
+                succeeded = true;
             }
             finally
             {
-                if (!flag)
+                if (!succeeded)
                 {
                     base.Dispose(true);
                 }
