@@ -15,12 +15,12 @@ namespace melvimex
         private SourceCaptorResource res;
 
         /// <summary>
-        /// If filling Info throws, flag stays false and the base is disposed before the exception
+        /// If filling Info throws, succeeded stays false and the base is disposed before the exception
         /// leaves the constructor.
         /// </summary>
         public SourceCaptor()
         {
-            bool flag = false;
+            bool succeeded = false;
             try
             {
                 Info.Name = "SourceCaptor";
@@ -30,11 +30,11 @@ namespace melvimex
                 Info.MajorVersion = 1;
                 Info.MinorVersion = 0;
                 Info.BuildVersion = 0;
-                flag = true;
+                succeeded = true;
             }
             finally
             {
-                if (!flag) {
+                if (!succeeded) {
                     base.Dispose(true);
                 }
             }
