@@ -161,8 +161,7 @@ namespace melvimex
                     // clears the flag afterwards so this happens only on the first creation.
                     if (info.isUsedTextEffectTemplatesDefaultColor)
                     {
-                        Color color = TextTemplateSetting.getTextEffectTemplatesDefaultColor(info.viewName);
-                        info.property.color = color;
+                        info.property.color = TextTemplateSetting.getTextEffectTemplatesDefaultColor(info.viewName);
                     }
                     info.propSetting.setSetting(info.property);
                     info.dsSetting.setSetting(info.dropShadow);
@@ -646,32 +645,25 @@ namespace melvimex
             textProperty = textPropertySetting.getSetting(0);
             textDropShadow = textDropShadowSetting.getSetting(0);
 
-            double opacity = info.opacity;
             // The values are written with ToString using the current culture. The table's Add
             // throws if a key is already present, so this must be called on an empty table.
-            table.Add("TOpacity", opacity.ToString());
+            table.Add("TOpacity", info.opacity.ToString());
             table.Add("TViewMode", info.viewMode.mode.ToString());
 
             table.Add("PText", textProperty.textData);
             table.Add("PAlign", textProperty.alignment.ToString());
             table.Add("PColor", textProperty.color.ToString());
             table.Add("PWeight", textProperty.weight.ToString());
-            double val = textProperty.size;
-            table.Add("PSize", val.ToString());
+            table.Add("PSize", textProperty.size.ToString());
             table.Add("PFont", textProperty.family.ToString());
             table.Add("PStyle", textProperty.style.ToString());
 
-            bool boolVal = textDropShadow.isActivated;
-            table.Add("DSActivate", boolVal.ToString());
+            table.Add("DSActivate", textDropShadow.isActivated.ToString());
             table.Add("DSColor", textDropShadow.color.ToString());
-            double direction = textDropShadow.direction;
-            table.Add("DSDirection", direction.ToString());
-            double opa = textDropShadow.opacity;
-            table.Add("DSOpacity", opa.ToString());
-            double depth = textDropShadow.shadowDepth;
-            table.Add("DSDepth", depth.ToString());
-            double blur = textDropShadow.blurRadius;
-            table.Add("DSBlur", blur.ToString());
+            table.Add("DSDirection", textDropShadow.direction.ToString());
+            table.Add("DSOpacity", textDropShadow.opacity.ToString());
+            table.Add("DSDepth", textDropShadow.shadowDepth.ToString());
+            table.Add("DSBlur", textDropShadow.blurRadius.ToString());
         }
 
         public sealed override System.ValueType getMediaInfo()
