@@ -167,9 +167,9 @@ namespace melvimex {
         /// Runs on a thread-pool thread. Each member is checked because any may be null. The player
         /// is disposed before the vertex and textures.
         /// </summary>
-        private static void DisposeObjectsInBackground( Object h )
+        private static void DisposeObjectsInBackground( Object state )
         {
-            DisposabledObjects dispobjs = (DisposabledObjects)h;
+            DisposabledObjects dispobjs = (DisposabledObjects)state;
             if( dispobjs.player != null ) { dispobjs.player.Dispose(); dispobjs.player = null; }
             if( dispobjs.vertex != null ) { dispobjs.vertex.Dispose(); dispobjs.vertex = null; }
             if( dispobjs.dynamicTexture != null ) { dispobjs.dynamicTexture.Dispose(); dispobjs.dynamicTexture = null; }
@@ -518,9 +518,9 @@ namespace melvimex {
         /// Creating. A load that ReleaseResources asked to dispose meanwhile disposes what it built;
         /// otherwise it becomes this decoder's, with the player's size, streams and timing.
         /// </summary>
-        private void CreateObjectsInBackground( Object h )
+        private void CreateObjectsInBackground( Object state )
         {
-            AsyncDrawing params_ = (AsyncDrawing)h;
+            AsyncDrawing params_ = (AsyncDrawing)state;
             try
             {
                 DShowPlayer player_ = new DShowPlayer( params_.filePath, params_.mediaInfo, params_.renderTime, params_.audioSetting );
