@@ -112,9 +112,9 @@ namespace melvimex
         /// sleep. A stream draws again whenever the scheduled time has moved; a frame play draws
         /// once and ends.
         /// </summary>
-        private void videoRenderingThreadFunc(object obj)
+        private void videoRenderingThreadFunc(object state)
         {
-            QTGrabVideoRenderer renderer = (QTGrabVideoRenderer)obj;
+            QTGrabVideoRenderer renderer = (QTGrabVideoRenderer)state;
             Rect rect = new Rect();
             rect.right = (short)renderer.mPxMapWidth;
             rect.bottom = (short)renderer.mPxMapHeight;
