@@ -71,8 +71,8 @@ namespace melvimex
         {
             bool posiNega = true;
             ParamDouble param = (ParamDouble) this.findParam("Opacity");
-            // transparency is the inverted opacity. Opacity 1 (the default) gives 0; opacity 0 gives 1,
-            // which skips drawing below.
+            // transparency is the inverted opacity. Opacity 1 (the default) gives 0; opacity 0
+            // gives 1, which skips drawing below.
             double transparency = 1.0 - param.GetValue(info.renderTime);
             // At full transparency the effect does nothing, so false is returned and the scratch
             // target is never allocated.
@@ -99,8 +99,8 @@ namespace melvimex
             if (info.isRootElement && !info.isStrictMode)
             {
                 // Preview dims rather than hides masked-out pixels: the floor of 0.3 keeps them
-                // visible. Example: opacity 0.5 gives transparency 0.5 and v = 0.5*0.7+0.3 = 0.65; opacity
-                // 1 gives v 0.3.
+                // visible. Example: opacity 0.5 gives transparency 0.5 and v = 0.5*0.7+0.3 = 0.65;
+                // opacity 1 gives v 0.3.
                 v = (float) ((transparency * 0.7) + 0.3);
                 if (((ParamCheckBox) this.findParam("InvertMask")).GetValue(info.renderTime) == posiNega)
                 {
@@ -113,8 +113,8 @@ namespace melvimex
             }
             else
             {
-                // Plain shaders add c0 to the mask sample, so a higher transparency raises the mask value;
-                // at transparency 0 the mask is the sampled red unchanged.
+                // Plain shaders add c0 to the mask sample, so a higher transparency raises the mask
+                // value; at transparency 0 the mask is the sampled red unchanged.
                 v = (float) transparency;
                 if (((ParamCheckBox) this.findParam("InvertMask")).GetValue(info.renderTime) == posiNega)
                 {

@@ -15,8 +15,8 @@ namespace melvimex
         private SourceCaptorResource res;
 
         /// <summary>
-        /// If filling Info throws, succeeded stays false and the base is disposed before the exception
-        /// leaves the constructor.
+        /// If filling Info throws, succeeded stays false and the base is disposed before the
+        /// exception leaves the constructor.
         /// </summary>
         public SourceCaptor()
         {
