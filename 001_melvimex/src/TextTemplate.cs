@@ -249,12 +249,12 @@ namespace melvimex
             // 更新のため最初にファイルを消去する(これは最初に行うべき)
             if (isUpdateBoot && System.IO.File.Exists(list_path))
             {
-                System.IO.FileInfo hoge = new System.IO.FileInfo(list_path);
-                if (hoge.IsReadOnly)
+                System.IO.FileInfo list_file = new System.IO.FileInfo(list_path);
+                if (list_file.IsReadOnly)
                 {
                     // XOR clears the read-only flag only because the IsReadOnly test has just
                     // confirmed it is set.
-                    hoge.Attributes ^= System.IO.FileAttributes.ReadOnly;
+                    list_file.Attributes ^= System.IO.FileAttributes.ReadOnly;
                 }
                 System.IO.File.Delete(list_path);
             }
